@@ -1,0 +1,68 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using DeepSoundDesktop.Functions;
+using Application = System.Windows.Application;
+
+namespace DeepSoundDesktop.Forms;
+
+/// <summary>
+/// Interaction logic for AddToPlaylistForm.xaml
+/// </summary>
+public partial class AddToPlaylistForm
+{
+    private readonly MainWindow MainContext;
+
+    public AddToPlaylistForm(MainWindow main)
+    {
+        try
+        {
+            InitializeComponent();
+            MainContext = main;
+        }
+        catch (Exception e)
+        {
+            IMethods.DisplayReportResultTrack(e);
+        }
+    }
+
+    private void BtnDone_OnClick(object sender, RoutedEventArgs e)
+    {
+        try
+        {
+            var trackId = "";
+            if (ListPlaylists.Items.Count > 0)
+            {
+                ApiHelper Api = new ApiHelper(MainContext, Dispatcher);
+                foreach (var x in ListPlaylists.Items)
+                {
+                    // The check box comes from the item template, so it is found through the
+                    // item's generated container.
+                    var lbi = ListPlaylists.ItemContainerGenerator.ContainerFromItem(x) as ListBoxItem;
+                    var checkBox = IMethods.FindVisualChild<CheckBox>(lbi);
+                    if (checkBox != null)
+                        if (checkBox.IsChecked.Equals(true))
+                        {
+                            // The ticked playlist ids are joined with commas, and the last comma
+                            // is trimmed before sending.
+                            var listingId = ((Helpers.Model.FodyClasses.PlaylistDataClass)x).Id.ToString();
+                            if (!string.IsNullOrEmpty(listingId))
+                                trackId += listingId + ",";
+                        }
+                }
+
+                // The request is sent only when at least one playlist is ticked, and it is not
+                // awaited.
+                if (!string.IsNullOrEmpty(trackId))
+                    Api.AddToPlaylist(MainContext.CurrentTrack.Id.ToString(), trackId.TrimEnd(',')).ConfigureAwait(false);
+            }
+
+            // The dialog closes whether or not anything was added.
+            Close();
+        }
+        catch (Exception exception)
+        {
+            IMethods.DisplayReportResultTrack(exception);
+        }
+    }
+}

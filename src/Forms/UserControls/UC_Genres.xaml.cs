@@ -1,0 +1,613 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Drawing;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using DeepSoundClient.Classes.Global;
+using DeepSoundClient.Classes.Tracks;
+using DeepSoundClient.Classes.User;
+using DeepSoundClient.Requests;
+using DeepSoundDesktop.Functions;
+using DeepSoundDesktop.Helpers;
+using DeepSoundDesktop.Helpers.Model.FodyClasses;
+using DeepSoundDesktop.Helpers.Utils;
+using DeepSoundDesktop.SQLite;
+using DeepSoundDesktop.SQLite.DataTables;
+using Button = System.Windows.Controls.Button;
+using Color = System.Windows.Media.Color;
+using DataGrid = System.Windows.Controls.DataGrid;
+using UserControl = System.Windows.Controls.UserControl;
+
+// ReSharper disable EventExceptionNotDocumented
+// ReSharper disable AsyncVoidLambda
+
+namespace DeepSoundDesktop.Forms.UserControls;
+
+public partial class UC_Genres
+{
+    private readonly MainWindow MainContext;
+    public static ObservableCollection<GenresDataClass> _genres = new();
+    public static Dictionary<int, ObservableCollection<SongDataClass>> _genresMusicList = new();
+    private static readonly Dictionary<int, int> _previosPlayed = new();
+
+    public UC_Genres(MainWindow main)
+    {
+        InitializeComponent();
+        ProgressBar.Visibility = Visibility.Visible;
+        ListGenres.ItemsSource = _genres;
+        MainContext = main;
+        GetGenresAndGenresSongs();
+    }
+
+    public int _selectedGenreId;
+
+    private async void GetGenresAndGenresSongs()
+    {
+        try
+        {
+            // The cached genres must be in _genres before the first one is picked. Awaiting
+            // ensures that, and resumes here on the UI thread.
+            await Task.Run(GetGenresCategories_Async); // await this task
+
+            var firstGenre = _genres.FirstOrDefault();
+            if (firstGenre != null)
+            {
+                Dispatcher.Invoke(() => { ListGenreMusic_Title.Text = firstGenre.CateogryName; });
+
+                // With a connection, the genre list is refreshed and the first genre's songs are
+                // loaded, both under the retry policy. The call is not awaited.
+                if (IMethods.CheckForInternetConnection())
+                    PollyController.RunRetryPolicyFunction(new List<Func<Task?>>
+                    {
+                        GetGenresCategories_API, () => GetGenresSongs_API(firstGenre.Id)
+                    });
+                else
+                {
+                    ListGenreSongs.Style = (Style)FindResource("StyleNoConnection");
+                    ListGenres.Style = (Style)FindResource("StyleNoConnection");
+                    ProgressBar.Visibility = Visibility.Collapsed;
+                }
+            }
+            else
+            {
+                // With no cached genres there is no id to load songs for, so only the genre list
+                // is fetched.
+                if (IMethods.CheckForInternetConnection())
+                    PollyController.RunRetryPolicyFunction(new List<Func<Task?>>
+                    {
+                        GetGenresCategories_API
+                    });
+                else
+                {
+                    ListGenreSongs.Style = (Style)FindResource("StyleNoConnection");
+                    ListGenres.Style = (Style)FindResource("StyleNoConnection");
+                    ProgressBar.Visibility = Visibility.Collapsed;
+                }
+            }
+        }
+        catch (Exception e)
+        {
+            e.DisplayReportResultTrack();
+        }
+    }
+
+    private void LoadGenresCategoriesList(GenresObject genres)
+    {
+        try
+        {
+            if (!(genres.Data.Count > 0))
+            {
+                ListGenres.Style = (Style)FindResource("StyleNoContent");
+                return;
+            }
+
+            var countList = genres.Data.Select(genre => new GenresDataClass()
+            {
+                Id = genre.Id,
+                CateogryName = IMethods.HtmlDecodestring(genre.CateogryName),
+                Time = genre.Time,
+                Color = genre.Color,
+                BackgroundThumb = genre.BackgroundThumb,
+                Tracks = genre.Tracks,
+                BitmapImageGenre = IMethods.GetImageFromCache("Genres",genre.BackgroundThumb)
+            }).ToList();
+
+            var urls = new List<string>();
+            countList.ForEach(a => urls.Add(a.BackgroundThumb));
+            IMethods.SaveToLocal("Genres", urls);
+
+            if (_genres.Count != 0)
+            {
+                if (countList.Count > 0)
+                {
+                    // Update genres List
+                    foreach (var item in countList)
+                    {
+                        var i = _genres.FirstOrDefault(x => x.Id == item.Id);
+                        if (i != null)
+                        {
+                            // refresh image
+                            if (i.BackgroundThumb != item.BackgroundThumb)
+                                item.BitmapImageGenre = IMethods.GetImageFromCache("Genres",item.BackgroundThumb);
+
+                            // refresh title
+                            if (i.CateogryName != item.CateogryName) i.CateogryName = IMethods.HtmlDecodestring(item.CateogryName);
+                        }
+                        else
+                        {
+                            // New genres go to the front. Several new genres therefore end up in
+                            // reverse service order.
+                            _genres.Insert(0, item);
+                        }
+                    }
+
+                    // Drops any cached genre the service no longer returns. This runs after the
+                    // insert loop, so new items are never removed.
+                    _genres.RemoveAll(x => countList.All(y => y.Id != x.Id));
+                }
+            }
+            else
+            {
+                // On first load the collection object is replaced, so ItemsSource must be set
+                // again. Otherwise the ListBox keeps showing the old empty instance.
+                _genres = new ObservableCollection<GenresDataClass>(countList);
+                ListGenres.ItemsSource = _genres;
+            }
+
+
+            // The SQLite write runs in the background so the UI thread is not blocked. The titles
+            // are decoded a second time here.
+            Task.Run(() =>
+            {
+                if (countList.Count > 0)
+                {
+                    var sqlEntity = new SqLiteDatabase();
+                    var db = countList.Select(genre => new GenresCategoriesTb
+                    {
+                        Id = genre.Id,
+                        CateogryName = IMethods.HtmlDecodestring(genre.CateogryName),
+                        Time = genre.Time,
+                        Color = genre.Color,
+                        BackgroundThumb = genre.BackgroundThumb,
+                        Tracks = genre.Tracks
+                    }).ToList();
+                    sqlEntity.Insert_ToGenresCategoriesTable(new ObservableCollection<GenresCategoriesTb>(db));
+                }
+            });
+        }
+        catch (Exception e)
+        {
+            e.DisplayReportResultTrack();
+        }
+    }
+
+    private async Task? GetGenresCategories_API()
+    {
+        var (apiStatus, respond) = await RequestsAsync.User.GenresAsync();
+        if (apiStatus != 200 || respond is not GenresObject genres)
+        {
+        }
+        else
+        {
+            LoadGenresCategoriesList(genres);
+        }
+    }
+
+    private void GetGenresCategories_Async()
+    {
+        try
+        {
+            if (AppSettings.ImageOptimizerCachingSystem)
+            {
+                var sqlEntity = new SqLiteDatabase();
+                var sqlData = sqlEntity.Get_From_GenresCategoriesTable();
+                // Replaces the static collection with the stored rows. ItemsSource is set again on
+                // the UI thread below because this method runs inside Task.Run.
+                if (sqlData != null) _genres = sqlData;
+
+                if (_genres.Count > 0)
+                {
+                    Dispatcher.Invoke(() =>
+                    {
+                        foreach (var genre in _genres)
+                        {
+                            genre.BitmapImageGenre = IMethods.GetImageFromCache("Genres",genre.BackgroundThumb);
+                            // ColorTranslator.FromHtml parses the stored hex or named colour. An
+                            // unparseable value throws and ends the loop, leaving later genres
+                            // without images. Its exception is caught and reported below.
+                            genre.ForegroundColor = ToMediaColor(ColorTranslator.FromHtml(genre.Color));
+                        }
+
+                        ListGenres.ItemsSource = _genres;
+                    });
+                }
+            }
+        }
+        catch (Exception e)
+        {
+            e.DisplayReportResultTrack();
+        }
+    }
+
+    private void Btn_ScrollLeft_OnClick(object sender, System.Windows.RoutedEventArgs e)
+    {
+        try
+        {
+            // Origin of the strip relative to this control. An item whose left edge lies left of
+            // it is partly or fully scrolled out.
+            var ds = ListGenres.TransformToAncestor(this).Transform(new System.Windows.Point(0, 0));
+            // Walks from the end so the nearest hidden item to the left is scrolled into view.
+            // ContainerFromIndex returns null for items that have not been generated, which makes
+            // the next line throw; that is caught below.
+            for (var i = ListGenres.Items.Count - 1; i >= 0; i--)
+            {
+                var container = ListGenres.ItemContainerGenerator.ContainerFromIndex(i) as ListBoxItem;
+
+                var topLeft = container.TransformToAncestor(this).Transform(new System.Windows.Point(0, 0));
+                if (!(topLeft.X < ds.X)) continue;
+
+                ListGenres.ScrollIntoView(ListGenres.Items[i]);
+                break;
+            }
+        }
+        catch (Exception exception)
+        {
+            exception.DisplayReportResultTrack();
+        }
+    }
+
+    private void Btn_ScrollRight_OnClick(object sender, System.Windows.RoutedEventArgs e)
+    {
+        try
+        {
+            var ds = ListGenres.TransformToAncestor(this);
+            var topLeftForList = ds.Transform(new System.Windows.Point(0, 0));
+
+            for (var i = 0; i < ListGenres.Items.Count; i++)
+            {
+                var container = ListGenres.ItemContainerGenerator.ContainerFromIndex(i) as ListBoxItem;
+
+                var topLeft = container.TransformToAncestor(this).Transform(new System.Windows.Point(0, 0));
+                // Skips every item that fits fully within the visible width. The first one
+                // crossing the right edge is scrolled into view.
+                if (topLeft.X + container.ActualWidth <= topLeftForList.X + ListGenres.ActualWidth) continue;
+
+                ListGenres.ScrollIntoView(ListGenres.Items[i]);
+                break;
+            }
+        }
+        catch (Exception exception)
+        {
+            exception.DisplayReportResultTrack();
+        }
+    }
+
+
+    private void LoadGenreSongsList(GetTracksByGenresObject tracks, int id)
+    {
+        try
+        {
+            var musicList = new List<SoundDataObject>();
+            // The response carries its tracks in one of two shapes: a list or a keyed dictionary.
+            // The list shape is checked first.
+            if (tracks.Tracks.Data.AnythingArray?.Count > 0)
+            {
+                musicList = tracks.Tracks.Data.AnythingArray;
+            }
+            else if (tracks.Tracks?.Data.SoundList?.Count > 0)
+            {
+                musicList = tracks.Tracks.Data.SoundList.Values.ToList();
+            }
+
+            if (!(musicList.Count > 0))
+            {
+                ListGenreSongs.Style = (Style)FindResource("StyleNoContent");
+                return;
+            }
+
+            var countList = musicList.Select(t => new SongDataClass
+            {
+                ItunesAffiliateUrl = t.ItunesAffiliateUrl,
+                ThumbnailOriginal = t.ThumbnailOriginal,
+                AudioLocationOriginal = t.AudioLocationOriginal,
+                Publisher = t.Publisher,
+                OrgDescription = t.OrgDescription,
+                TimeFormatted = t.TimeFormatted,
+                TagsDefault = t.TagsDefault,
+                TagsArray = t.TagsArray,
+                TagsFiltered = t.TagsFiltered,
+                Url = t.Url,
+                CategoryName = t.CategoryName,
+                SecureUrl = t.SecureUrl,
+                SongArray = t.SongArray,
+                ItunesToken = t.ItunesToken,
+                CountLikes = t.CountLikes,
+                CountViews = t.CountViews,
+                CountShares = t.CountShares,
+                CountComment = t.CountComment,
+                CountFavorite = t.CountFavorite,
+                IsDisLiked = t.IsDisLiked,
+                IsOwner = t.IsOwner,
+                IsLiked = t.IsLiked,
+                IsFavoriated = t.IsFavoriated,
+                CanListen = t.CanListen,
+                AlbumName = t.AlbumName,
+                ItunesTokenUrl = t.ItunesTokenUrl,
+                DeezerUrl = t.DeezerUrl,
+                Comments = t.Comments,
+                CountDislikes = t.CountDislikes,
+                IsPurchased = t.IsPurchased,
+                Src = t.Src,
+                DisplayEmbed = t.DisplayEmbed,
+                Id = t.Id,
+                UserId = t.UserId,
+                AudioId = t.AudioId,
+                Title = IMethods.HtmlDecodestring(t.Title),
+                Description = IMethods.HtmlDecodestring(t.Description),
+                Tags = t.Tags,
+                Thumbnail = t.Thumbnail,
+                Availability = t.Availability,
+                AgeRestriction = t.AgeRestriction,
+                Time = t.Time,
+                Views = t.Views,
+                ArtistId = t.ArtistId,
+                AlbumId = t.AlbumId,
+                SortOrder = t.SortOrder,
+                Price = t.Price,
+                DemoDuration = t.DemoDuration,
+                AudioLocation = t.AudioLocation,
+                DemoTrack = t.DemoTrack,
+                CategoryId = t.CategoryId,
+                Registered = t.Registered,
+                Size = t.Size,
+                DarkWave = t.DarkWave,
+                LightWave = t.LightWave,
+                Shares = t.Shares,
+                Spotlight = t.Spotlight,
+                Ffmpeg = t.Ffmpeg,
+                Lyrics = t.Lyrics,
+                AllowDownloads = t.AllowDownloads,
+                Duration = t.Duration,
+                IsPlay = false,
+                IsReported = t.IsReported,
+                YoutubeUrl = t.YoutubeUrl,
+                FavoritedColor = t.IsFavoriated is true ? new SolidColorBrush(IMethods.ConvertStringToColor("#e32636")) : new SolidColorBrush(Colors.Gray),
+                isPlaying = MaterialDesignThemes.Wpf.PackIconKind.Play
+            }).ToList();
+
+            var urls = new List<string>();
+            countList.ForEach(a => urls.Add(a.Thumbnail));
+            IMethods.SaveToLocal("Songs", urls);
+
+            if (_genresMusicList.ContainsKey(id))
+            {
+                if (countList.Count > 0)
+                {
+                    //Update Genres Songs List
+                    foreach (var item in countList)
+                    {
+                        //check empty AudioLocation
+                        if (!Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute)) continue;
+
+                        var i = _genresMusicList[id].FirstOrDefault(x => x.Id == item.Id);
+                        if (i != null)
+                        {
+                            // refresh image
+                            if (i.Thumbnail != item.Thumbnail) item.BitmapImageSong = IMethods.GetImageFromCache("Songs",item.Thumbnail);
+
+                            // refresh title
+                            if (i.Title != item.Title) i.Title = IMethods.HtmlDecodestring(item.Title);
+
+                            // refresh CategoryName
+                            if (i.CategoryName != item.CategoryName) i.CategoryName = item.CategoryName;
+                        }
+                        else
+                        {
+                            _genresMusicList[id].Insert(0, item);
+                        }
+                    }
+
+                    // Removal compares against the full response, including rows skipped above for
+                    // bad audio locations, so such rows already in the list are kept.
+                    _genresMusicList[id].RemoveAll(x => countList.All(y => y.Id != x.Id));
+                }
+            }
+            else
+            {
+                // A new genre list is filtered once here. The refresh branch filters per item
+                // instead.
+                countList.RemoveAll(soundData => !Uri.IsWellFormedUriString(soundData.AudioLocation, UriKind.RelativeOrAbsolute));
+
+                _genresMusicList.Add(id, new ObservableCollection<SongDataClass>(countList));
+                ListGenreSongs.ItemsSource = _genresMusicList[id];
+
+                // The genre id is recorded only when its list is first created. On later refreshes
+                // ItemsSource is not changed here.
+                _selectedGenreId = id;
+            }
+
+            ProgressBar.Visibility = Visibility.Collapsed;
+        }
+        catch (Exception e)
+        {
+            e.DisplayReportResultTrack();
+        }
+    }
+
+    private async Task? GetGenresSongs_API(int id)
+    {
+        try
+        {
+            // Cached songs are shown straight away and the spinner is hidden. Otherwise the
+            // spinner stays visible until the request finishes.
+            if (_genresMusicList.ContainsKey(id))
+                if (_genresMusicList[id].Count > 0)
+                {
+                    Dispatcher.Invoke(() =>
+                    {
+                        ListGenreSongs.ItemsSource = _genresMusicList[id];
+                        ProgressBar.Visibility = Visibility.Collapsed;
+                    });
+                }
+                else
+                {
+                    Dispatcher.Invoke(() => { ProgressBar.Visibility = Visibility.Visible; });
+                }
+            else
+                Dispatcher.Invoke(() => { ProgressBar.Visibility = Visibility.Visible; });
+
+            // Requests the first 15 tracks with offset 0. Any status other than 200 leaves the
+            // current list as it is.
+            var (apiStatus, respond) = await RequestsAsync.Tracks
+                .GetTracksByGenresAsync(id.ToString(), "15", "0");
+            if (apiStatus.Equals(200))
+            {
+                if (respond is GetTracksByGenresObject musicList)
+                {
+                    LoadGenreSongsList(musicList, id);
+                }
+            }
+        }
+        catch (Exception e)
+        {
+            e.DisplayReportResultTrack();
+        }
+    }
+
+    private void ListGenres_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+    {
+        try
+        {
+            if (ListGenres.SelectedItem is GenresDataClass selectedItem)
+            {
+                Dispatcher.Invoke(() => { ListGenreMusic_Title.Text = selectedItem.CateogryName; });
+
+                // Set before the requests so that the play handler indexes the list of the genre
+                // now selected.
+                _selectedGenreId = selectedItem.Id;
+
+                // Each selection also refetches the genre list along with that genre's songs.
+                if (IMethods.CheckForInternetConnection())
+                    PollyController.RunRetryPolicyFunction(new List<Func<Task?>>
+                    {
+                        GetGenresCategories_API, () => GetGenresSongs_API(_selectedGenreId)
+                    });
+                else
+                {
+                    ListGenres.Style = (Style)FindResource("StyleNoConnection");
+                    ProgressBar.Visibility = Visibility.Collapsed;
+                }
+            }
+        }
+        catch (Exception exception)
+        {
+            exception.DisplayReportResultTrack();
+        }
+    }
+
+    private void BtnPlay_OnClick(object sender, System.Windows.RoutedEventArgs e)
+    {
+        try
+        {
+            if (sender is not Button senderButton) return;
+
+            var item = senderButton.DataContext;
+            // The click may come from a row whose container is not generated; such clicks are
+            // ignored.
+            if (ListGenreSongs.ItemContainerGenerator.ContainerFromItem(item) is not ListBoxItem row) return;
+            {
+                row.IsSelected = true;
+
+                if (row.DataContext is not SongDataClass genreMusic)
+                    return;
+
+                // IndexOf returns -1 if the row is no longer in the selected genre's list. That -1
+                // is then stored and passed to the player unchanged.
+                var index = _genresMusicList[_selectedGenreId].IndexOf(genreMusic);
+
+                // Genre ids are used as dictionary keys, and the code treats 0 as "nothing played
+                // yet": LastOrDefault on an empty dictionary gives key 0. The last entry in
+                // insertion order is taken as the row that was playing. Its Play/Pause icon is
+                // toggled back before the new row is marked.
+                if (!_previosPlayed.Keys.LastOrDefault().Equals(0))
+                {
+                    // Looks up the earlier row by its stored index into that genre's list. This
+                    // assumes that list has not been reordered or shortened since the row was
+                    // played. Inserts at the front and RemoveAll during a refresh both shift the
+                    // indexes.
+                    var previosPlayed = _genresMusicList[_previosPlayed.LastOrDefault().Key][_previosPlayed.LastOrDefault().Value];
+                    previosPlayed.isPlaying = (previosPlayed.isPlaying.Equals(MaterialDesignThemes.Wpf.PackIconKind.Play)) ? MaterialDesignThemes.Wpf.PackIconKind.Pause : MaterialDesignThemes.Wpf.PackIconKind.Play;
+                }
+
+                // Keeps one remembered index per genre. Updating an existing key keeps that key's
+                // original position in the dictionary, so the "last" entry is the genre first
+                // added most recently, not the genre played most recently.
+                if (_previosPlayed.ContainsKey(_selectedGenreId))
+                    _previosPlayed[_selectedGenreId] = index;
+                else
+                    _previosPlayed.Add(_selectedGenreId, index);
+
+                // The icon flips on every click, so clicking the same row twice leaves it showing
+                // Pause, then Play. The earlier-row toggle above also runs for the same row, which
+                // cancels this flip.
+                genreMusic.isPlaying = (genreMusic.isPlaying.Equals(MaterialDesignThemes.Wpf.PackIconKind.Play)) ? MaterialDesignThemes.Wpf.PackIconKind.Pause : MaterialDesignThemes.Wpf.PackIconKind.Play;
+
+                // DisplaySongOnUi runs off the UI thread. The player is given the whole genre list
+                // and the clicked index only after it completes. The key string ties the queue to
+                // this genre; for example, genre 7 gives "_genresMusicList?id7".
+                Task.Run(() => { MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(genreMusic)); }).ContinueWith((i) =>
+                {
+                    MainContext.AudioPlayer.InitializeTracks(_genresMusicList[_selectedGenreId], $"_genresMusicList?id{_selectedGenreId}",index, true);
+                });
+            }
+        }
+        catch (Exception exception)
+        {
+            exception.DisplayReportResultTrack();
+        }
+    }
+
+    private static Color ToMediaColor(System.Drawing.Color color)
+    {
+        return Color.FromArgb(color.A, color.R, color.G, color.B);
+    }
+
+    private void ButtonBase_OnClick(object sender, System.Windows.RoutedEventArgs e)
+    {
+        try
+        {
+            if (sender is not Button senderButton) return;
+
+            var item = senderButton.DataContext;
+            if (ListGenreSongs.ItemContainerGenerator.ContainerFromItem(item) is not ListBoxItem row) return;
+
+            if (row.DataContext is not SongDataClass genreSong)
+                return;
+
+            var apiHelper = new ApiHelper(MainContext, Dispatcher);
+
+            Dispatcher.Invoke(() =>
+            {
+                // The heart colour is flipped from the current IsFavoriated value before the
+                // request. IsFavoriated is not changed here, so repeated clicks show the same
+                // colour unless the API helper updates it.
+                genreSong.FavoritedColor = (!(genreSong.IsFavoriated.HasValue && genreSong.IsFavoriated.Value))
+                    ? new SolidColorBrush(IMethods.ConvertStringToColor("#e32636"))
+                    : new SolidColorBrush(Colors.Gray);
+            });
+
+            // The favourite request is started but not awaited. Its failures do not reach the
+            // catch below.
+            apiHelper.AddOrRemoveFavoriteTrack(genreSong).ConfigureAwait(false);
+        }
+        catch (Exception exception)
+        {
+            exception.DisplayReportResultTrack();
+        }
+    }
+}
