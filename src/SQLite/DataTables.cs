@@ -5,14 +5,13 @@ using DeepSoundClient.Classes.Common;
 using DeepSoundClient.Classes.Global;
 using DeepSoundClient.Classes.Playlist;
 
-namespace DeepSoundDesktop.SQLite;
+namespace DeepSoundDesktop.SQLite.DataTables
+{
 
 /// <summary>
 /// Table types for the local SQLite cache. Each one extends a client data object, which adds its
 /// columns, and has its own auto-increment key.
 /// </summary>
-public class DataTables
-{
     /// <summary>
     /// Options data, with the blog and product category lists stored as text.
     /// </summary>

@@ -3,15 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using DeepSoundDesktop.Functions;
 using DeepSoundDesktop.Helpers;
-using DeepSoundDesktop.Helpers.CacheLoaders;
-using DeepSoundDesktop.Helpers.CacheLoaders.ChowMainMemoryCache;
-using DeepSoundDesktop.Helpers.mpv_Class;
-using DeepSoundDesktop.Helpers.ToastMessages;
 using DeepSoundDesktop.Helpers.Utils;
-using DeepSoundDesktop.Helpers.Vlc_Class;
-using DeepSoundDesktop.Translate;
-using DeepSoundDesktop.WinUI;
-using DeepSoundDesktop.WinUI.FontStyleWindow;
 
 namespace DeepSoundDesktop.Forms.Pages;
 

@@ -740,7 +740,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                             // A news feed item plays only when its audio location is an absolute
                             // URI. The "_newsFeed?id=" key names it per activity.
                             if (track.Count > 0 && Uri.IsWellFormedUriString(track[0].AudioLocation, UriKind.Absolute))
-                                MainContext.AudioPlayer.InitializeTracks(track, "_newsFeed?id=" + data.AId, 0, clickOnList:true);
+                                MainContext.AudioPlayer.InitializeTracks(track, "_newsFeed?id=" + data.AId, 0, play:true);
                         }
                         else
                         {
@@ -762,7 +762,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                                     MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(weeklyTop));
                                 }).ContinueWith(i =>
                                 {
-                                    MainContext.AudioPlayer.InitializeTracks(_weeklyTop, "_weeklyTop", _weeklyTop.IndexOf(weeklyTop), clickOnList: true);
+                                    MainContext.AudioPlayer.InitializeTracks(_weeklyTop, "_weeklyTop", _weeklyTop.IndexOf(weeklyTop), play: true);
                                 });
                             }
                         }

@@ -71,7 +71,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                         {
                             // A message saying the track will be converted later means there is
                             // nothing to edit yet, so only a notice is shown.
-                            var dialog = new DialogHelper(Language.LocalResource.Lbl2_ImportSong_YoutubeMsg, "");
+                            var dialog = new DialogHelper(DeepSoundDesktop.Language.LocalResource.Lbl2_ImportSong_YoutubeMsg, "");
                             dialog.ShowDialog();
                             return;
                         }

@@ -163,7 +163,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                 {
                     // Up to 4 attempts; GetPlaylists_API throws on a non-200 status so the policy
                     // will retry.
-                    Functions.PollyController.RunRetryPolicyFunction(new List<Func<Task>> { GetPlaylists_API }, maxAttempts: 4);
+                    Functions.PollyController.RunRetryPolicyFunction(new List<Func<Task>> { GetPlaylists_API }, retryCount: 4);
                 }
                 else
                 {

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using DeepSoundClient.Requests;
-using DeepSoundDesktop.Forms.Templates.Tabs;
 using DeepSoundDesktop.Functions;
 using DeepSoundDesktop.Helpers;
 using DeepSoundDesktop.Helpers.Model.FodyClasses;

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using DeepSoundClient.Classes.Common;
 using DeepSoundClient.Classes.Global;
 using DeepSoundClient.Requests;
-using DeepSoundDesktop.Forms.Pages.MainWindow;
 using DeepSoundDesktop.Functions;
 using DeepSoundDesktop.Helpers;
 using DeepSoundDesktop.Helpers.Model.FodyClasses;
@@ -69,7 +68,7 @@ public partial class UC_Search : UserControl
                             // With 10 results and the third song chosen (index 2), GetRange(2, 8)
                             // queues 8 songs starting at that one. This runs only after the
                             // display task finishes.
-                            MainContext.AudioPlayer.InitializeTracks(new System.Collections.ObjectModel.ObservableCollection<SongDataClass>(_searchedSongs.ToList().GetRange(index, _searchedSongs.Count - index)), "_searchedSongs");
+                            MainContext.AudioPlayer.InitializeTracks(new System.Collections.ObjectModel.ObservableCollection<SongDataClass>(_searchedSongs.ToList().GetRange(index, _searchedSongs.Count - index)), "_searchedSongs", 0);
                         });
                 }
             }
@@ -236,7 +235,7 @@ public partial class UC_Search : UserControl
                 TimeFormatted = t.TimeFormatted,
                 Publisher = t.Publisher,
                 CountSongs = t.CountSongs,
-                SongCounter = t.CountSongs + " " + Language.LocalResource.label_Songs,
+                SongCounter = t.CountSongs + " " + DeepSoundDesktop.Language.LocalResource.label_Songs,
                 BitmapImageAlbum = IMethods.GetImageFromCache("Songs", t.Thumbnail),
             }).ToList();
 

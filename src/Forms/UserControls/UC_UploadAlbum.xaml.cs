@@ -22,8 +22,6 @@ using DeepSoundClient.Classes.User;
 using DeepSoundClient.Requests;
 using DeepSoundDesktop.Functions;
 using DeepSoundDesktop.Helpers;
-using DeepSoundDesktop.Helpers.Ads;
-using DeepSoundDesktop.Helpers.CacheLoaders;
 using DeepSoundDesktop.Helpers.Model;
 using DeepSoundDesktop.Helpers.Utils;
 using DataFormats = System.Windows.DataFormats;

@@ -274,9 +274,9 @@ public partial class UC_UploadSong : INotifyPropertyChanged
                     // passed 4 attempts with a 4-second sleep.
                     var ffmpegSystem = ListUtils.SettingsSiteList?.FfmpegSystem ?? "on";
                     if (ffmpegSystem == "on")
-                        _ = PollyController.RunRetryPolicyFunction(
+                        PollyController.RunRetryPolicyFunction(
                             new List<Func<Task>> { () => RequestsAsync.Tracks.ConvertTrackAsync(result.AudioId, result.SongLocation) },
-                            retryAttempts: 4, secondsSleep: 4);
+                            retryCount: 4, everySecond: 4);
 
                     // Relative locations get the site URL prefixed, e.g. SongLocation "a/b.mp3"
                     // becomes WebsiteUrl + "/a/b.mp3".

@@ -19,7 +19,7 @@ namespace DeepSoundDesktop.Helpers.Model
     /// display-only state (images, icons, colours, counters) and raises PropertyChanged only when a
     /// value actually changes, so bound views are not refreshed for repeat assignments.
     /// </summary>
-    public class FodyClasses
+    namespace FodyClasses
     {
         public class PlaylistDataClass : PlaylistDataObject, INotifyPropertyChanged
         {
