@@ -70,7 +70,7 @@ namespace DeepSoundClient
                 Folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), packageName, "DeepSoundSite");
                 if (!File.Exists(FilePath))
                 {
-                    var seed = Path.Combine(AppContext.BaseDirectory, "DeepSoundSite");
+                    var seed = Path.Combine(AppContext.BaseDirectory, "Seed");
                     foreach (var file in Directory.GetFiles(seed, "*", SearchOption.AllDirectories))
                     {
                         var target = Path.Combine(Folder, Path.GetRelativePath(seed, file));
@@ -100,9 +100,10 @@ namespace DeepSoundClient
             }
         }
 
+        /// <summary>A seed location made a file URI in the working copy's folder.</summary>
         private static string Absolute(string location)
         {
-            return string.IsNullOrEmpty(location) || Path.IsPathRooted(location) ? location : Path.Combine(Folder, location);
+            return string.IsNullOrEmpty(location) || Uri.IsWellFormedUriString(location, UriKind.Absolute) ? location : new Uri(Path.Combine(Folder, location)).AbsoluteUri;
         }
 
         /// <summary>Runs a request against the loaded site, one at a time.</summary>
@@ -137,14 +138,14 @@ namespace DeepSoundClient
             File.WriteAllText(FilePath, JsonConvert.SerializeObject(Site, Formatting.Indented));
         }
 
-        /// <summary>Copies a local file into the site's media folder and returns its new location.</summary>
+        /// <summary>Copies a local file into the site's media folder and returns its new location, a file URI.</summary>
         public static string StoreMedia(string localFilePath)
         {
             var folder = Path.Combine(Folder, "media", "upload");
             Directory.CreateDirectory(folder);
             var target = Path.Combine(folder, Guid.NewGuid().ToString("N") + Path.GetExtension(localFilePath));
             File.Copy(localFilePath, target);
-            return target;
+            return new Uri(target).AbsoluteUri;
         }
 
         public static (int, object) Error(int status, string message)
