@@ -101,6 +101,9 @@ public partial class App
                 IMethods.DisplayReportResultTrack(exception);
             }
 
+            // Every window built from here on takes the language's direction.
+            if (AppSettings.FlowDirectionRightToLeft)
+                EventManager.RegisterClassHandler(typeof(Window), FrameworkElement.LoadedEvent, new RoutedEventHandler((window, _) => ((Window)window).FlowDirection = FlowDirection.RightToLeft));
 
             // Get data from sqlite
             var dataUser = db.Get_From_LoginTable();

@@ -48,6 +48,7 @@ public partial class LoginForm : Window
 
     private void LoadingCancelButton_OnClick(object sender, RoutedEventArgs e)
     {
+        IsCanceled = true;
     }
 
     #endregion

@@ -1057,8 +1057,7 @@ public partial class MainWindow : Window
     #region Full Screen SetState
 
     /// <summary>
-    /// Installs the min/max hook once the HWND exists. The window XAML shown does not wire
-    /// SourceInitialized, so as written this method only runs if it is attached somewhere else.
+    /// Installs the min/max hook once the HWND exists (SourceInitialized in MainWindow.xaml).
     /// </summary>
     private void MainWindow_OnSourceInitialized(object sender, EventArgs e)
     {

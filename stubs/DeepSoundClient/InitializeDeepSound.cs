@@ -24,7 +24,7 @@ namespace DeepSoundClient
 
         public static Task<(int apiStatus, object respond)> GetOptionsAsync()
         {
-            return SiteStore.Run(site => (200, new Classes.Common.OptionsObject { DataOptions = SiteStore.Clone(site.Options) }));
+            return SiteStore.RunAsMe((site, me) => (200, new Classes.Common.OptionsObject { DataOptions = SiteStore.Clone(site.Options) }));
         }
     }
 }

@@ -1,8 +1,12 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 using DeepSoundClient;
+using DeepSoundClient.Classes.Auth;
+using DeepSoundClient.Requests;
+using DeepSoundDesktop.Functions;
+using DeepSoundDesktop.SQLite;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -30,5 +34,32 @@ internal static class TestEnvironment
     {
         InitializeDeepSound.Initialize(AppSettings.TripleDesAppServiceProvider, typeof(AppSettings).Assembly.GetName(true).Name,
             AvoidNotVerifiedSslPeer: AppSettings.WebExceptionSecurity, AddDebuggingLogs: AppSettings.SetApisReportMode);
+    }
+
+    /// <summary>The app's database with its tables, as the start leaves it.</summary>
+    public static SqLiteDatabase Database()
+    {
+        var db = new SqLiteDatabase();
+        db.CheckTablesStatus();
+        return db;
+    }
+
+    /// <summary>
+    /// The app's ApiHelper without a window: the test host has no WPF to build its dispatcher
+    /// from, and the methods tested use neither.
+    /// </summary>
+    public static ApiHelper ApiHelper()
+    {
+        return (ApiHelper)RuntimeHelpers.GetUninitializedObject(typeof(ApiHelper));
+    }
+
+    /// <summary>Signs the sample user in, as the sign-in form does.</summary>
+    public static async Task<LoginObject> SignInAsync()
+    {
+        InitializeClient();
+        var (_, respond) = await RequestsAsync.Auth.LoginAsync("demo", "demo1234");
+        var login = (LoginObject)respond;
+        Current.AccessToken = login.AccessToken;
+        return login;
     }
 }

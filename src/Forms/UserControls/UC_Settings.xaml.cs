@@ -57,6 +57,11 @@ public partial class UC_Settings
     {
         try
         {
+            // Only a choice the user makes counts: the constructor's selection comes before the
+            // control is loaded.
+            if (!IsLoaded)
+                return;
+
             //get Code Language From XAML
             var langCode = (comboLanguage.SelectedValue as ComboBoxItem)?.Tag as string;
             if (langCode == null)
