@@ -214,18 +214,15 @@ namespace DeepSoundClient
 
         public static PlaylistDataObject Playlist(Site site, StoredPlaylist stored, Account me)
         {
-            var playlist = new PlaylistDataObject
+            return new PlaylistDataObject
             {
                 Id = stored.Id, Name = stored.Name, UserId = stored.UserId, Privacy = stored.Privacy, Url = stored.Url,
                 Thumbnail = stored.Thumbnail, ThumbnailReady = stored.ThumbnailReady, Time = stored.Time, Uid = stored.Uid,
                 PrivacyText = stored.Privacy == 0 ? "Public" : "Private",
                 Songs = stored.TrackIds.Count.ToString(),
                 IsOwner = me != null && stored.UserId == me.User.Id,
+                Publisher = User(site, stored.UserId, me),
             };
-            var publisher = User(site, stored.UserId, me);
-            if (publisher != null)
-                playlist.Publisher = publisher;
-            return playlist;
         }
     }
 }

@@ -686,7 +686,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                                 MainContext.DisplaySongOnUi(((IMapperBase)ClassMapper.Mapper)?.Map<DeepSoundClient.Classes.Global.SoundDataObject>(newRelease));
                             }).ContinueWith((i =>
                             {
-                                MainContext.AudioPlayer.InitializeTracks(_newReleases, "_weeklyTop", _newReleases.IndexOf(newRelease), true);
+                                MainContext.AudioPlayer.InitializeTracks(_newReleases, "_discoverNewReleases", _newReleases.IndexOf(newRelease), true);
                             }));
                         }
                     }

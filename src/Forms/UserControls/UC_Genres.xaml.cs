@@ -114,6 +114,7 @@ public partial class UC_Genres
                 Color = genre.Color,
                 BackgroundThumb = genre.BackgroundThumb,
                 Tracks = genre.Tracks,
+                ForegroundColor = ToMediaColor(ColorTranslator.FromHtml(genre.Color)),
                 BitmapImageGenre = IMethods.GetImageFromCache("Genres",genre.BackgroundThumb)
             }).ToList();
 

@@ -797,9 +797,8 @@ public partial class UC_Music : UserControl
     #endregion
 
     /// <summary>
-    /// Scrolls the horizontal album list forward by selecting the first item whose right edge
-    /// passes the visible right edge. Only the "TopAlbums" tag is mapped; an untagged button leaves
-    /// listView null and the call below throws into the catch.
+    /// Scrolls the horizontal list named by the button's tag forward by selecting the first item
+    /// whose right edge passes the visible right edge.
     /// </summary>
     private void Btn_ScrollRight_OnClick(object sender, RoutedEventArgs e)
     {
@@ -811,6 +810,9 @@ public partial class UC_Music : UserControl
             {
                 case "TopAlbums":
                     listView = ListTopAlbums;
+                    break;
+                case "BestNewReleases":
+                    listView = ListBestNewReleases;
                     break;
             }
 
@@ -848,6 +850,9 @@ public partial class UC_Music : UserControl
             {
                 case "TopAlbums":
                     listView = ListTopAlbums;
+                    break;
+                case "BestNewReleases":
+                    listView = ListBestNewReleases;
                     break;
             }
 
