@@ -19,6 +19,7 @@ public partial class AddToPlaylistForm
         {
             InitializeComponent();
             MainContext = main;
+            ListPlaylists.ItemsSource = UserControls.UC_MyPlaylists._myPlaylists;
         }
         catch (Exception e)
         {

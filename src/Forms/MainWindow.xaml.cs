@@ -975,6 +975,8 @@ public partial class MainWindow : Window
             var fun = new ApiHelper(this, Dispatcher);
             var data = ClassMapper.Mapper?.Map<SongDataClass>(CurrentTrack);
             fun.AddOrRemoveFavoriteTrack(data).ConfigureAwait(false);
+            // The click has flipped the copy's state; the current track keeps in step for the next click.
+            CurrentTrack.IsFavoriated = data.IsFavoriated;
         }
         catch (Exception exception)
         {

@@ -37,14 +37,15 @@ namespace DeepSoundDesktop.Functions
         }
 
         /// <summary>
-        /// Records the favourite change locally first, then sends the toggle to the server. The two
-        /// branches read IsFavoriated before it is flipped further down. A value of true adds the
-        /// track to the list and table, and false removes it.
+        /// Records the favourite change locally first, then sends the toggle to the server. The
+        /// click flips IsFavoriated first: true then adds the track to the list and table, and
+        /// false removes it, as the server's toggle does.
         /// </summary>
         public async Task AddOrRemoveFavoriteTrack(SongDataClass t)
         {
             try
             {
+                t.IsFavoriated = !t.IsFavoriated;
                 SqLiteDatabase sql = new SqLiteDatabase();
                 // Nested objects such as Publisher and Comments become JSON strings here because
                 // the table stores them as text columns. Title and Description are HTML-decoded
@@ -158,8 +159,7 @@ namespace DeepSoundDesktop.Functions
                             {
                                 if (MainContext.UcFavouritesList.First() is UC_Favourites ghj)
                                 {
-                                    if (ghj._favourites.FirstOrDefault(a => a.Id == t.Id) != null)
-                                        ghj._favourites.Remove(t);
+                                    ghj._favourites.RemoveAll(a => a.Id == t.Id);
                                 }
                             }
                         });
@@ -168,12 +168,9 @@ namespace DeepSoundDesktop.Functions
                     }).ConfigureAwait(false);
                 }
 
-                // The flip comes after both branches, so each branch above sees the state from
-                // before the click. Because of ConfigureAwait(false), this line and the API call
-                // may run on a pool thread rather than the UI thread.
-                t.IsFavoriated = !t.IsFavoriated;
                 // The server is called only after the local list and table have changed, so the UI
-                // updates without waiting for the network.
+                // updates without waiting for the network. Because of ConfigureAwait(false), the
+                // call may run on a pool thread rather than the UI thread.
                 var (apiStatus, _) = await RequestsAsync.Tracks.AddOrRemoveFavoriteTrackAsync(t.AudioId);
             }
             catch (Exception e)

@@ -108,4 +108,22 @@ public class CacheTests
 
         Assert.Equal(played[2].Id, Assert.Single(db.Get_From_RecentlyPlayedTable()).Id);
     }
+
+    [Fact]
+    public async Task FavouritesFollowTheHeart()
+    {
+        var login = await TestEnvironment.SignInAsync();
+        var db = TestEnvironment.Database();
+        var favourites = ((GetSoundObject)(await RequestsAsync.User.GetFavoriteAsync(login.Data.Id.ToString(), "20", "0")).respond).Data.SoundList;
+        var other = ((GetTrendingObject)(await RequestsAsync.Common.GetTrendingAsync("12")).respond).TopSongs.First(t => favourites.All(f => f.Id != t.Id));
+        db.Insert_To_FavouritesTable(new ObservableCollection<FavoriteTb>(favourites.Select(Song<FavoriteTb>)));
+
+        // A heart turned on adds the track once; one turned off removes the row of that track.
+        db.Insert_To_FavouritesTable(Song<FavoriteTb>(other));
+        db.Insert_To_FavouritesTable(Song<FavoriteTb>(other));
+        db.Delete_From_FavouritesTable(new FavoriteTb { Id = favourites[0].Id });
+
+        var expected = favourites.Skip(1).Select(f => f.Id).Append(other.Id).OrderBy(i => i);
+        Assert.Equal(expected, db.Get_From_FavouritesTable().Select(f => f.Id).OrderBy(i => i));
+    }
 }

@@ -209,6 +209,8 @@ public partial class UC_Artist
                 AudioId = t.AudioId,
                 CategoryName = t.CategoryName,
                 Price = t.Price,
+                IsOwner = t.IsOwner,
+                IsPurchased = t.IsPurchased,
                 AgeRestriction = t.AgeRestriction,
                 AlbumId = t.AlbumId,
                 ArtistId = t.ArtistId,

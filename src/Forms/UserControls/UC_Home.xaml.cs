@@ -425,6 +425,8 @@ namespace DeepSoundDesktop.Forms.UserControls
                         IsPlay = t.IsPlay,
                         LightWave = t.LightWave,
                         Price = t.Price,
+                        IsOwner = t.IsOwner,
+                        IsPurchased = t.IsPurchased,
                         Shares = t.CountShares,
                         SongArray = t.SongArray,
                         Spotlight = t.Spotlight,
