@@ -243,12 +243,11 @@ namespace DeepSoundDesktop.Forms.UserControls
         }
 
         /// <summary>
-        /// Closes this screen first, then the import screen that opened it.
+        /// Closes this screen, back to the import screen that opened it (the Import tab's root).
         /// </summary>
         private void GoBackAndFinish()
         {
             GoBack();
-            MainContext.UC_RemoveAppended(UcImportMusic);
         }
 
 
