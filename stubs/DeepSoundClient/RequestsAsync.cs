@@ -241,6 +241,9 @@ namespace DeepSoundClient.Requests
             {
                 return Run(site =>
                 {
+                    if (site.Users.All(a => a.User.Id.ToString() != userId))
+                        return Error(404, "User not found");
+
                     var me = Me(site);
                     var (skip, take) = Page(limit, offset);
                     var list = site.Playlists.Where(p => p.UserId.ToString() == userId && (p.Privacy == 0 || p.UserId == me?.User.Id));
