@@ -964,19 +964,13 @@ public partial class MainWindow : Window
             if (CurrentTrack == null)
                 return;
 
-            var hexColor = ((SolidColorBrush)iconFavorite.Foreground).Color.ToString();
-            if (hexColor.Equals(Brushes.Gray.Color.ToString()))
-            {
-                iconFavorite.Foreground = new SolidColorBrush(IMethods.ConvertStringToColor("#e32636"));
-            }
-            else
-                iconFavorite.Foreground = new SolidColorBrush(Colors.Gray);
-
             var fun = new ApiHelper(this, Dispatcher);
             var data = ClassMapper.Mapper?.Map<SongDataClass>(CurrentTrack);
             fun.AddOrRemoveFavoriteTrack(data).ConfigureAwait(false);
-            // The click has flipped the copy's state; the current track keeps in step for the next click.
+            // The click has flipped the copy's state; the current track and the heart's colour
+            // follow it.
             CurrentTrack.IsFavoriated = data.IsFavoriated;
+            iconFavorite.Foreground = data.IsFavoriated == true ? new SolidColorBrush(IMethods.ConvertStringToColor("#e32636")) : new SolidColorBrush(Colors.Gray);
         }
         catch (Exception exception)
         {

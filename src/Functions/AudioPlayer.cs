@@ -135,7 +135,7 @@ namespace DeepSoundDesktop.Functions
                     ResetPrevious();
 
                     TrackType = trackType;
-                    TrackList = listTracks;
+                    TrackList = BackupList = listTracks;
                     CurrentTrackIndex = currentTrackIndex;
                     CurrentTrack = TrackList[CurrentTrackIndex];
                     if(CurrentTrack is null) return;
@@ -152,6 +152,10 @@ namespace DeepSoundDesktop.Functions
                         {
                             TrackList.AddRange(newItems);
                         });
+
+                    // The index is into the caller's list, which may be ordered otherwise than the
+                    // queue, so the same track is found in the queue by its Id.
+                    currentTrackIndex = TrackList.IndexOf(TrackList.First(c => c.Id == listTracks[currentTrackIndex].Id));
 
                     // Picking the track that is already current toggles play and pause instead of
                     // restarting it.
@@ -182,14 +186,14 @@ namespace DeepSoundDesktop.Functions
         {
             try
             {
-                // TrackType holds the playlist id here, so the list is reloaded only when a
-                // different playlist, or a non-playlist list, was loaded before.
-                if (!TrackType.Equals(playlistId))
+                // TrackType holds "_playlist" and the playlist id here, so the list is reloaded
+                // only when a different playlist, or a non-playlist list, was loaded before.
+                if (!TrackType.Equals("_playlist" + playlistId))
                 {
                     ResetPrevious();
 
-                    TrackType = playlistId;
-                    TrackList = playlist;
+                    TrackType = "_playlist" + playlistId;
+                    TrackList = BackupList = playlist;
                     CurrentTrackIndex = index;
                     CurrentTrack = TrackList[CurrentTrackIndex];
                     if (CurrentTrack is null) return;
@@ -228,14 +232,14 @@ namespace DeepSoundDesktop.Functions
         {
             try
             {
-                // TrackType holds the album id here, the same way it holds the playlist id for
-                // playlists.
-                if (!TrackType.Equals(albumId))
+                // TrackType holds "_album" and the album id here, so an album never counts as the
+                // playlist with the same id.
+                if (!TrackType.Equals("_album" + albumId))
                 {
                     ResetPrevious();
 
-                    TrackType = albumId;
-                    TrackList = album;
+                    TrackType = "_album" + albumId;
+                    TrackList = BackupList = album;
                     CurrentTrackIndex = index;
                     CurrentTrack = TrackList[CurrentTrackIndex];
                     if (CurrentTrack is null) return;
@@ -327,8 +331,8 @@ namespace DeepSoundDesktop.Functions
         {
             try
             {
-                // The first shuffle keeps the original list in BackupList so that a later toggle
-                // can restore its order.
+                // BackupList keeps the playing list in its own order so that turning shuffle off
+                // restores it: each list that is loaded sets it, and so does the first shuffle.
                 if (BackupList == null)
                 {
                     BackupList = TrackList;

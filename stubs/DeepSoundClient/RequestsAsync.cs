@@ -514,7 +514,7 @@ namespace DeepSoundClient.Requests
             return new SoundDataObject
             {
                 Id = id, AudioId = audioId, UserId = me.User.Id, ArtistId = me.User.Id, Title = title, AudioLocation = audioLocation,
-                Thumbnail = site.Tracks.First().Thumbnail, Time = Now(), Registered = Now(), Views = "0", Duration = "0:05", Url = site.WebsiteUrl + "/track/" + audioId,
+                Thumbnail = site.Tracks.First().Thumbnail, Time = Now(), Registered = Now(), Views = "0", Duration = site.Tracks.First().Duration, Url = site.WebsiteUrl + "/track/" + audioId,
             };
         }
 

@@ -674,7 +674,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                        {
                            // IndexOf locates the clicked song so playback begins at it and the
                            // rest of the list follows as the queue.
-                           MainContext.AudioPlayer.InitializeTracks(_recentlyPlayed, "_recentlyPlayed", _recentlyPlayed.IndexOf(recentlyPlayed), true);
+                           MainContext.AudioPlayer.InitializeTracks(_recentlyPlayed, "_discoverRecentlyPlayed", _recentlyPlayed.IndexOf(recentlyPlayed), true);
                        }));
                     }
                 }

@@ -104,6 +104,8 @@ namespace DeepSoundDesktop.Forms.UserControls
                     AudioId = t.AudioId,
                     CategoryName = t.CategoryName,
                     Price = t.Price,
+                    IsOwner = t.IsOwner,
+                    IsPurchased = t.IsPurchased,
                     AgeRestriction = t.AgeRestriction,
                     AlbumId = t.AlbumId,
                     ArtistId = t.ArtistId,

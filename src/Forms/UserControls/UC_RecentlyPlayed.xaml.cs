@@ -350,9 +350,10 @@ namespace DeepSoundDesktop.Forms.UserControls
                     MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<DeepSoundClient.Classes.Global.SoundDataObject>(_recentlyPlayed[0]));
                 }).ContinueWith(i =>
                 {
-                    // The whole collection is passed with index 0; this call leaves out the final
-                    // true argument given on a user click.
-                    MainContext.AudioPlayer.InitializeTracks(_recentlyPlayed, "_recentlyPlayed", 0);
+                    // A copy of the whole collection is passed with index 0, since playing moves
+                    // tracks to the top of _recentlyPlayed; this call leaves out the final true
+                    // argument given on a user click.
+                    MainContext.AudioPlayer.InitializeTracks(new ObservableCollection<SongDataClass>(_recentlyPlayed), "_recentlyPlayed", 0);
                 });
             }
             catch (Exception e)
@@ -388,9 +389,11 @@ namespace DeepSoundDesktop.Forms.UserControls
                             MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<DeepSoundClient.Classes.Global.SoundDataObject>(recenltyPlayed));
                         }).ContinueWith(i =>
                         {
-                            // The index is looked up in the live collection; if the track was
-                            // removed by a merge in the meantime, IndexOf gives -1.
-                            MainContext.AudioPlayer.InitializeTracks(_recentlyPlayed, "_recentlyPlayed", _recentlyPlayed.IndexOf(recenltyPlayed), true);
+                            // The player gets a copy, which keeps the order the list had when play
+                            // began while playing moves tracks to the top of _recentlyPlayed; if the
+                            // track was removed by a merge in the meantime, IndexOf gives -1.
+                            var tracks = new ObservableCollection<SongDataClass>(_recentlyPlayed);
+                            MainContext.AudioPlayer.InitializeTracks(tracks, "_recentlyPlayed", tracks.IndexOf(recenltyPlayed), true);
                         });
                     }
                 }
