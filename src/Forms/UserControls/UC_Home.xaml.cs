@@ -321,7 +321,8 @@ namespace DeepSoundDesktop.Forms.UserControls
                             Url = f.UserData.Url,
                             Verified = f.UserData.Verified,
                             Wallet = f.UserData.Wallet,
-                            Website = f.UserData.Website
+                            Website = f.UserData.Website,
+                            IsFollowing = f.UserData.IsFollowing
                         },
                         TrackData = f.TrackData,
                         VisibilityIsPro = f.UserData.IsPro.Equals(1) ? Visibility.Visible : Visibility.Collapsed,

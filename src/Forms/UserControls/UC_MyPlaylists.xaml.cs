@@ -77,6 +77,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                             Id = playlist.Id,
                             Name = Functions.IMethods.HtmlDecodestring(playlist.Name),
                             Privacy = playlist.Privacy,
+                            PrivacyIcon = playlist.Privacy.Equals(0) ? PackIconKind.Earth : PackIconKind.Lock,
                             Time = playlist.Time,
                             Uid = playlist.Uid,
                             UserId = playlist.UserId,
@@ -203,6 +204,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                     Id = playlist.Id,
                     Name = Functions.IMethods.HtmlDecodestring(playlist.Name),
                     Privacy = playlist.Privacy,
+                    PrivacyIcon = playlist.Privacy.Equals(0) ? PackIconKind.Earth : PackIconKind.Lock,
                     Time = playlist.Time,
                     Uid = playlist.Uid,
                     UserId = playlist.UserId,
@@ -241,6 +243,11 @@ namespace DeepSoundDesktop.Forms.UserControls
                             {
                                 playlistsVM.PrivacyText = item.PrivacyText;
                             }
+
+                            // The song count follows the site, for example after a track was
+                            // added to the playlist.
+                            playlistsVM.Songs = item.Songs;
+                            playlistsVM.SongCounter = item.SongCounter;
 
                             playlistsVM.PrivacyIcon = playlistsVM.Privacy.Equals(0) ? PackIconKind.Earth : PackIconKind.Lock;
                         }

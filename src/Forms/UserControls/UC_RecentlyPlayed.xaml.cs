@@ -80,7 +80,8 @@ namespace DeepSoundDesktop.Forms.UserControls
             try
             {
                 // An empty server result shows the no-content style and returns before the cache
-                // is touched, so no local data is changed.
+                // is touched, so no local data is changed; the list stays bound to _recentlyPlayed
+                // by the cache's load, so this session's plays still show.
                 if (recentlyPlayed.Data.SoundList.Count <= 0)
                 {
                     ListRecentlyPlayed.Style = (Style)FindResource("StyleNoContent");
@@ -315,19 +316,17 @@ namespace DeepSoundDesktop.Forms.UserControls
                 if (sqlEntity != null)
                     _recentlyPlayed = sqlEntity;
 
-                if (_recentlyPlayed.Count > 0)
+                // The list is bound even when empty, so the tracks played from now on show at
+                // its top. This method runs through Task.Run, so binding and image loading for
+                // the ListBox must go through the Dispatcher to reach the UI thread.
+                Dispatcher?.Invoke(() =>
                 {
-                    // This method runs through Task.Run, so binding and image loading for the
-                    // ListBox must go through the Dispatcher to reach the UI thread.
-                    Dispatcher?.Invoke(() =>
+                    ListRecentlyPlayed.ItemsSource = _recentlyPlayed;
+                    foreach (var item in _recentlyPlayed)
                     {
-                        ListRecentlyPlayed.ItemsSource = _recentlyPlayed;
-                        foreach (var item in _recentlyPlayed)
-                        {
-                            item.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
-                        }
-                    });
-                }
+                        item.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                    }
+                });
             }
             catch (Exception e)
             {

@@ -125,6 +125,11 @@ public partial class UC_Search : UserControl
             return;
         }
 
+        // Each part shows this search's results only: a part with none is left empty.
+        ListSearchedSongs.ItemsSource = _searchedSongs = new();
+        ListSearchedAlbums.ItemsSource = _searchedAlbums = new();
+        ListSearchedArtists.ItemsSource = _searchedArtists = new();
+
         //>> Songs
         var songObjList = new List<SoundDataObject>();
         // Prefer AnythingArray and fall back to the values of NewReleasesDataList. If both are
@@ -140,8 +145,6 @@ public partial class UC_Search : UserControl
             songObjList = new List<SoundDataObject>(result.Data?.Songs?.NewReleasesDataList?.Values);
         }
 
-        // With no songs, the Songs tab keeps whatever the previous search left in it. The same
-        // holds for albums and artists below.
         if (songObjList.Count > 0)
         {
             //convert Api to List AnythingClass
@@ -297,6 +300,7 @@ public partial class UC_Search : UserControl
                 Url = user.Url,
                 Wallet = user.Wallet,
                 Uploads = user.Uploads,
+                IsFollowing = user.IsFollowing,
                 BitmapImageAvatar = IMethods.GetImageFromCache("Users", user.Avatar),
             }).ToList();
 
