@@ -97,8 +97,8 @@ public partial class LoginForm : Window
             {
                 try
                 {
-                    if(btn_Check.IsChecked == true)
-                        _checked = true;
+                    // "Keep me signed in" follows the box at each attempt.
+                    _checked = btn_Check.IsChecked == true;
                     
                     if (IsCanceled)
                         IsCanceled = false;
@@ -140,10 +140,12 @@ public partial class LoginForm : Window
                                         UserDetails.UserID = result.Data.Id;
                                         UserDetails.Username = result.Data.Username;
                                         UserDetails.Avatar = result.Data.Avatar;
+                                        UserDetails.IsArtist = result.Data.Artist;
                                         UserDetails.IsPro = result.Data.IsPro;
                                         UserDetails.Admin = result.Data.Admin;
                                         
-                                        if (_checked)
+                                        // A cancelled sign-in stores nothing.
+                                        if (_checked && IsCanceled == false)
                                         {
                                             var sql = new SqLiteDatabase();
                                             var userData = new LoginDataTb
@@ -288,11 +290,11 @@ public partial class LoginForm : Window
                                     UserId = resultRegistration.Data.Id.ToString(),
                                     Status = "Active"
                                 };
-                                    
-                                sql.Insert_To_LoginTable(userData);
 
+                                // A cancelled registration stores nothing.
                                 if (IsCanceled == false)
                                 {
+                                    sql.Insert_To_LoginTable(userData);
                                     DialogHost.IsOpen = false;
                                     Hide();
                                         

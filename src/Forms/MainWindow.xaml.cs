@@ -97,6 +97,9 @@ public partial class MainWindow : Window
                 var ins = new WelcomePage(this);
                 ins.Activate();
                 ins.ShowDialog();
+                // A walkthrough closed before its end shows the main window too; it shows again at
+                // the next start, since it wasn't finished.
+                Show();
             }
         }
         catch (Exception exception)

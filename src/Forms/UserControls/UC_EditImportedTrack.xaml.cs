@@ -187,8 +187,8 @@ namespace DeepSoundDesktop.Forms.UserControls
                     //AgeRestrictionComboBox
                     AgeRestrictionComboBox.SelectedIndex = SongsClass.AgeRestriction == 0 ? 0 : 1;
 
-                    //AllowDownloadsComboBox
-                    AllowDownloadsComboBox.SelectedIndex = SongsClass.AllowDownloads == 0 ? 0 : 1;
+                    //AllowDownloadsComboBox: "Yes" is index 0, "No" index 1
+                    AllowDownloadsComboBox.SelectedIndex = SongsClass.AllowDownloads == 0 ? 1 : 0;
 
                     //AvailabilityComboBox
                     AvailabilityComboBox.SelectedIndex = SongsClass.Availability == 0 ? 0 : 1;
@@ -461,8 +461,8 @@ namespace DeepSoundDesktop.Forms.UserControls
             var select = sender as ComboBox;
             var id = select.SelectedIndex;
             var text = ((ComboBoxItem)select.SelectedValue).Content.ToString();
-            // The first item ("Public") maps to "1" and the second ("Private") maps to "0".
-            Status = id == 0 ? "1" : "0";
+            // The first item ("Public") maps to "0" and the second ("Private") maps to "1".
+            Status = id == 0 ? "0" : "1";
             OnSelection(id, text);
         }
 

@@ -102,7 +102,9 @@ public partial class UC_Settings
     {
         try
         {
-            // The cache is cleared before the restart so the new instance starts without it.
+            // The player lets go of the track's file, which may be in the cache, first. The cache
+            // is cleared before the restart so the new instance starts without it.
+            (Window.GetWindow(this) as MainWindow)?.AudioPlayer.Dispose();
             IMethods.DeleteCacheFolders(true);
 
             System.Windows.Forms.Application.Restart();

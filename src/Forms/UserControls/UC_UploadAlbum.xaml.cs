@@ -717,8 +717,8 @@ namespace DeepSoundDesktop.Forms.UserControls
             string selectedGridModelSecond = ((ComboBoxItem)selectedComboBoxGridModel.SelectedValue).Content.ToString();
 
             // Availability is stored here and not in OnSelection, which has no branch for it.
-            // Index 0 ("Public") maps to "1"; "Private" maps to "0".
-            selectedSong.Status = selectedGridModel == 0 ? "1" : "0";
+            // Index 0 ("Public") maps to "0"; "Private" maps to "1".
+            selectedSong.Status = selectedGridModel == 0 ? "0" : "1";
 
             OnSelection(selectedSong, selectedGridModel, selectedGridModelSecond);
         }

@@ -85,8 +85,8 @@ public partial class UC_UploadSong : INotifyPropertyChanged
     private ObservableCollection<string> _PriceList = new ObservableCollection<string>();
     private readonly string CurrencySymbol = "$";
     /// <summary>
-    /// Sent as-is if Availability is never chosen. Index 0 (Public) sets "1" and any other index
-    /// sets "0".
+    /// Sent as-is if Availability is never chosen. Index 0 (Public) sets "0" and any other index
+    /// sets "1".
     /// </summary>
     private string Status = "0";
     private string PathImage = "";
@@ -388,8 +388,8 @@ public partial class UC_UploadSong : INotifyPropertyChanged
         var index = send!.SelectedIndex;
         var value = ((ComboBoxItem)send.SelectedValue).Content.ToString();
 
-        // Public is index 0 and maps to "1". Private maps to "0".
-        Status = index == 0 ? "1" : "0";
+        // Public is index 0 and maps to "0". Private maps to "1".
+        Status = index == 0 ? "0" : "1";
 
         OnSelection(index, value);
     }
