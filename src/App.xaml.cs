@@ -24,8 +24,8 @@ public partial class App
     /// </summary>
     private void App_OnStartup(object sender, StartupEventArgs e)
     {
-        // Any failure during startup is reported here instead of crashing, so a broken step can
-        // leave the app with no window open.
+        // Any failure during startup is reported here instead of crashing; if it left no window
+        // shown, the app shuts down rather than run on unseen.
         try
         {
             //WebExceptionSecurity
@@ -148,6 +148,8 @@ public partial class App
         catch (Exception exception)
         {
             IMethods.DisplayReportResultTrack(exception);
+            if (MainWindow?.IsVisible != true)
+                Shutdown();
         }
     }
 }

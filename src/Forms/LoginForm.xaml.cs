@@ -1,5 +1,5 @@
 using System;
-using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using DeepSoundClient;
@@ -150,7 +150,6 @@ public partial class LoginForm : Window
                                             var sql = new SqLiteDatabase();
                                             var userData = new LoginDataTb
                                             {
-                                                Password = _password,
                                                 AccessToken = result.AccessToken,
                                                 UserData = JsonConvert.SerializeObject(result.Data),
                                                 Username = result.Data.Username,
@@ -190,6 +189,9 @@ public partial class LoginForm : Window
                         }
                         catch (Exception ex)
                         {
+                            DialogMessage.Text = ex.Message;
+                            DialogProgressBar.Visibility = Visibility.Hidden;
+                            IconError.Visibility = Visibility.Visible;
                             ex.DisplayReportResultTrack();
                         }
                     }
@@ -237,21 +239,21 @@ public partial class LoginForm : Window
                     }
                     else if (RegisterEmailTextBox.Text == "")
                     {
-                        PasswordBox.Focus();
+                        RegisterEmailTextBox.Focus();
                         DialogMessage.Text = LocalResource.label_Please_Write_Your_Email;
                         DialogProgressBar.Visibility = Visibility.Hidden;
                         IconError.Visibility = Visibility.Visible;
                     }
                     else if (RegisterPasswordTextBox.Password == "")
                     {
-                        PasswordBox.Focus();
+                        RegisterPasswordTextBox.Focus();
                         DialogMessage.Text = LocalResource.label_Please_Write_Your_Password;
                         DialogProgressBar.Visibility = Visibility.Hidden;
                         IconError.Visibility = Visibility.Visible;
                     }
                     else if (RegisterConfirmPasswordTextBox.Password == "")
                     {
-                        PasswordBox.Focus();
+                        RegisterConfirmPasswordTextBox.Focus();
                         DialogMessage.Text = LocalResource.label_Please_Confirm_Password;
                         DialogProgressBar.Visibility = Visibility.Hidden;
                         IconError.Visibility = Visibility.Visible;
@@ -282,7 +284,6 @@ public partial class LoginForm : Window
 
                                 var userData = new LoginDataTb
                                 {
-                                    Password = _password,
                                     AccessToken = resultRegistration.AccessToken,
                                     UserData = JsonConvert.SerializeObject(resultRegistration.Data),
                                     Username = resultRegistration.Data.Username,
@@ -301,7 +302,7 @@ public partial class LoginForm : Window
                                     // Open MainWindow 
                                     var mainForm = new MainWindow();
                                     mainForm._ucHome = new UC_Home(mainForm);
-                                    Thread.Sleep(2000);
+                                    await Task.Delay(2000);
                                     mainForm.Show();
                                 }
                             }
@@ -344,7 +345,8 @@ public partial class LoginForm : Window
 
     private void Btn_Login_OnKeyDown(object sender, KeyEventArgs e)
     {
-        Btn_Login_Async();
+        if (e.Key == Key.Enter)
+            Btn_Login_Async();
     }
 
     private void Btn_SignUp_OnClick(object sender, RoutedEventArgs e)

@@ -201,6 +201,9 @@ namespace DeepSoundDesktop.Functions
                 }
                 else
                 {
+                    // The index is into the caller's list, which may be ordered otherwise than the
+                    // queue (shuffle), so the same track is found in the queue by its Id.
+                    index = TrackList.IndexOf(TrackList.First(c => c.Id == playlist[index].Id));
                     if (CurrentTrackIndex.Equals(index))
                     {
                         var newItems = playlist.Where(c => !TrackList.Select(fc => fc.Id).Contains(c.Id)).ToList();
@@ -247,6 +250,9 @@ namespace DeepSoundDesktop.Functions
                 }
                 else
                 {
+                    // The index is into the caller's list, which may be ordered otherwise than the
+                    // queue (shuffle), so the same track is found in the queue by its Id.
+                    index = TrackList.IndexOf(TrackList.First(c => c.Id == album[index].Id));
                     if (CurrentTrackIndex.Equals(index))
                     {
                         var newItems = album.Where(c => !TrackList.Select(fc => fc.Id).Contains(c.Id)).ToList();
@@ -358,6 +364,9 @@ namespace DeepSoundDesktop.Functions
                         Shuffeled = false;
                     }
                 }
+
+                // The playing track keeps its place: the index follows it into the new order.
+                CurrentTrackIndex = TrackList.IndexOf(TrackList.FirstOrDefault(a => a.Id == CurrentTrack?.Id));
 
                 if (MainContext.BtnShuffle.Content is PackIcon iconShuffle)
                     iconShuffle.Kind = iconShuffle.SetPackIcon();

@@ -53,6 +53,46 @@ namespace DeepSoundDesktop.SQLite
         }
         //*****End OpenConnection Database*********** 
 
+        /// <summary>
+        /// How many times in a row a call that found the database locked is made again. Each
+        /// attempt already waits out the connection's busy timeout.
+        /// </summary>
+        private const int LockedRetries = 3;
+
+        [ThreadStatic] private static int LockedDepth;
+
+        /// <summary>
+        /// Makes a call that found the database locked again, up to LockedRetries times in a row on
+        /// this thread; past that the error is reported and the default result is returned.
+        /// </summary>
+        private static T RetryWhenLocked<T>(Exception e, Func<T> call)
+        {
+            if (LockedDepth >= LockedRetries)
+            {
+                IMethods.DisplayReportResultTrack(e);
+                return default;
+            }
+
+            LockedDepth++;
+            try
+            {
+                return call();
+            }
+            finally
+            {
+                LockedDepth--;
+            }
+        }
+
+        private static void RetryWhenLocked(Exception e, Action call)
+        {
+            RetryWhenLocked(e, () =>
+            {
+                call();
+                return true;
+            });
+        }
+
 
         //**************************** Start Check Tables Status ****************************
         public void CheckTablesStatus()
@@ -78,11 +118,11 @@ namespace DeepSoundDesktop.SQLite
             }
             catch (Exception e)
             {
-                // "database is locked" is matched by message text. The whole method is retried
-                // recursively with no delay and no attempt limit, so it keeps recursing for as
-                // long as the lock is held. Every public method here follows this pattern.
+                // "database is locked" is matched by message text. The whole method is made
+                // again, a few times at most (RetryWhenLocked). Every public method here follows
+                // this pattern.
                 if (e.Message.Contains("database is locked"))
-                    CheckTablesStatus();
+                    RetryWhenLocked(e, CheckTablesStatus);
                 else
                     IMethods.DisplayReportResultTrack(e);
             }
@@ -115,7 +155,7 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    DropAll();
+                    RetryWhenLocked(e, DropAll);
                 else
                     IMethods.DisplayReportResultTrack(e);
             }
@@ -144,7 +184,7 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    Insert_To_OptionsTable(options);
+                    RetryWhenLocked(e, () => Insert_To_OptionsTable(options));
                 else
                     IMethods.DisplayReportResultTrack(e);
             }
@@ -167,7 +207,7 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    UpdateInSettings(settings);
+                    RetryWhenLocked(e, () => UpdateInSettings(settings));
                 else
                     IMethods.DisplayReportResultTrack(e);
             }
@@ -191,7 +231,7 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    return Get_From_OptionsTable();
+                    return RetryWhenLocked(e, Get_From_OptionsTable);
 
                 IMethods.DisplayReportResultTrack(e);
                 return null;
@@ -229,7 +269,7 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    InsertOrUpdateSettingsApp(settingsData);
+                    RetryWhenLocked(e, () => InsertOrUpdateSettingsApp(settingsData));
                 else
                     IMethods.DisplayReportResultTrack(e);
             }
@@ -263,7 +303,7 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    return GetSettingsApp();
+                    return RetryWhenLocked(e, GetSettingsApp);
 
                 IMethods.DisplayReportResultTrack(e);
                 return null;
@@ -289,7 +329,7 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    Insert_To_LoginTable(userData);
+                    RetryWhenLocked(e, () => Insert_To_LoginTable(userData));
                 else
                     IMethods.DisplayReportResultTrack(e);
             }
@@ -318,7 +358,7 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    return Get_From_LoginTable();
+                    return RetryWhenLocked(e, Get_From_LoginTable);
 
                 IMethods.DisplayReportResultTrack(e);
                 return null;
@@ -370,7 +410,7 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    Insert_To_PlaylistsTable(playlists);
+                    RetryWhenLocked(e, () => Insert_To_PlaylistsTable(playlists));
                 else
                     IMethods.DisplayReportResultTrack(e);
             }
@@ -416,7 +456,7 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    return Get_From_PlaylistsTable();
+                    return RetryWhenLocked(e, Get_From_PlaylistsTable);
                 IMethods.DisplayReportResultTrack(e);
                 return null;
             }
@@ -533,7 +573,7 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    return Get_From_WeeklyTopTable();
+                    return RetryWhenLocked(e, Get_From_WeeklyTopTable);
                 IMethods.DisplayReportResultTrack(e);
                 return null;
             }
@@ -577,7 +617,7 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    Insert_To_WeeklyTopTable(weeklyTops);
+                    RetryWhenLocked(e, () => Insert_To_WeeklyTopTable(weeklyTops));
                 else
                     IMethods.DisplayReportResultTrack(e);
             }
@@ -634,7 +674,7 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    return Get_From_AlbumsDataTable();
+                    return RetryWhenLocked(e, Get_From_AlbumsDataTable);
                 IMethods.DisplayReportResultTrack(e);
                 return null;
             }
@@ -679,7 +719,7 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    Insert_To_AlbumsDataTable(albums);
+                    RetryWhenLocked(e, () => Insert_To_AlbumsDataTable(albums));
                 else
                     IMethods.DisplayReportResultTrack(e);
             }
@@ -794,7 +834,7 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    return Get_From_TopSongsTable();
+                    return RetryWhenLocked(e, Get_From_TopSongsTable);
                 IMethods.DisplayReportResultTrack(e);
                 return null;
             }
@@ -838,7 +878,7 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    Insert_ToTopSongsTable(topSongs);
+                    RetryWhenLocked(e, () => Insert_ToTopSongsTable(topSongs));
                 else
                     IMethods.DisplayReportResultTrack(e);
             }
@@ -879,7 +919,7 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    return Get_From_GenresCategoriesTable();
+                    return RetryWhenLocked(e, Get_From_GenresCategoriesTable);
                 IMethods.DisplayReportResultTrack(e);
                 return null;
             }
@@ -922,7 +962,7 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    Insert_ToGenresCategoriesTable(genres);
+                    RetryWhenLocked(e, () => Insert_ToGenresCategoriesTable(genres));
                 else
                     IMethods.DisplayReportResultTrack(e);
             }
@@ -963,7 +1003,7 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    Insert_To_MyPlaylistsTable(playlists);
+                    RetryWhenLocked(e, () => Insert_To_MyPlaylistsTable(playlists));
                 else
                     IMethods.DisplayReportResultTrack(e);
             }
@@ -1006,7 +1046,7 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    return Get_From_MyPlaylistsTable();
+                    return RetryWhenLocked(e, Get_From_MyPlaylistsTable);
                 IMethods.DisplayReportResultTrack(e);
                 return null;
             }
@@ -1122,7 +1162,7 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    return Get_From_RecentlyPlayedTable();
+                    return RetryWhenLocked(e, Get_From_RecentlyPlayedTable);
                 IMethods.DisplayReportResultTrack(e);
                 return null;
             }
@@ -1165,7 +1205,7 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    Insert_To_RecentlyPlayedTable(weeklyTops);
+                    RetryWhenLocked(e, () => Insert_To_RecentlyPlayedTable(weeklyTops));
                 else
                     IMethods.DisplayReportResultTrack(e);
             }
@@ -1198,7 +1238,7 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    Insert_To_RecentlyPlayedTable(weeklyTop);
+                    RetryWhenLocked(e, () => Insert_To_RecentlyPlayedTable(weeklyTop));
                 else
                     IMethods.DisplayReportResultTrack(e);
             }
@@ -1312,7 +1352,7 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    return Get_From_FavouritesTable();
+                    return RetryWhenLocked(e, Get_From_FavouritesTable);
                 IMethods.DisplayReportResultTrack(e);
                 return null;
             }
@@ -1356,7 +1396,7 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    Insert_To_FavouritesTable(favourites);
+                    RetryWhenLocked(e, () => Insert_To_FavouritesTable(favourites));
                 else
                     IMethods.DisplayReportResultTrack(e);
             }
@@ -1380,7 +1420,7 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    Insert_To_FavouritesTable(favourites);
+                    RetryWhenLocked(e, () => Insert_To_FavouritesTable(favourites));
                 else
                     IMethods.DisplayReportResultTrack(e);
             }
@@ -1405,7 +1445,7 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    Delete_From_FavouritesTable(favourites);
+                    RetryWhenLocked(e, () => Delete_From_FavouritesTable(favourites));
                 else
                     IMethods.DisplayReportResultTrack(e);
             }

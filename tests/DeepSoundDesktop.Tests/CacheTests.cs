@@ -1,14 +1,18 @@
+using System;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using DeepSoundClient.Classes.Common;
 using DeepSoundClient.Classes.Global;
 using DeepSoundClient.Classes.Playlist;
 using DeepSoundClient.Classes.User;
 using DeepSoundClient.Requests;
+using DeepSoundDesktop.SQLite;
 using DeepSoundDesktop.SQLite.DataTables;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using SQLite;
 using Xunit;
 
 namespace DeepSoundDesktop.Tests;
@@ -125,5 +129,27 @@ public class CacheTests
 
         var expected = favourites.Skip(1).Select(f => f.Id).Append(other.Id).OrderBy(i => i);
         Assert.Equal(expected, db.Get_From_FavouritesTable().Select(f => f.Id).OrderBy(i => i));
+    }
+
+    [Fact]
+    public async Task ALockedDatabaseIsTriedAgainAFewTimes()
+    {
+        var db = TestEnvironment.Database();
+        db.Insert_To_LoginTable(new LoginDataTb { Username = "demo" });
+        var path = (string)typeof(SqLiteDatabase).GetField("PathCombine", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        using var other = new SQLiteConnection(path);
+
+        // A lock let go while the read waits: the read goes through.
+        other.Execute("BEGIN EXCLUSIVE");
+        var read = Task.Run(() => db.Get_From_LoginTable());
+        await Task.Delay(1500);
+        other.Execute("ROLLBACK");
+        Assert.Equal("demo", (await read).Username);
+
+        // A lock held on: the read gives up after a few tries instead of retrying without end.
+        other.Execute("BEGIN EXCLUSIVE");
+        read = Task.Run(() => db.Get_From_LoginTable());
+        Assert.Null(await read.WaitAsync(TimeSpan.FromSeconds(20)));
+        other.Execute("ROLLBACK");
     }
 }

@@ -70,6 +70,8 @@ public class StartTests
         await TestEnvironment.ApiHelper().GetOptions_Async();
 
         Assert.Equal("$", Helpers.Utils.ListUtils.SettingsSiteList.CurrencySymbol);
-        Assert.Equal("on", db.Get_From_OptionsTable().FfmpegSystem);
+        var stored = db.Get_From_OptionsTable();
+        Assert.Equal("on", stored.FfmpegSystem);
+        Assert.Equal(("A local sample music site", "http://localhost:8080/themes/default"), (stored.Description, stored.ThemeUrl));
     }
 }
