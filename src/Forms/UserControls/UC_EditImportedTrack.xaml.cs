@@ -147,12 +147,15 @@ namespace DeepSoundDesktop.Forms.UserControls
                     // upload succeeds.
                     PathImage = "";
 
-                    //Thumbnail
-                    var image = new BitmapImage();
-                    image.BeginInit();
-                    image.UriSource = new Uri(SongsClass.Thumbnail);
-                    image.EndInit();
-                    ImageSongThumbnail.Source = image;
+                    //Thumbnail: a track without one shows the "Add image" prompt instead
+                    if (!string.IsNullOrWhiteSpace(SongsClass.Thumbnail))
+                    {
+                        var image = new BitmapImage();
+                        image.BeginInit();
+                        image.UriSource = new Uri(SongsClass.Thumbnail);
+                        image.EndInit();
+                        ImageSongThumbnail.Source = image;
+                    }
                     ToggleAddImageOptions(!string.IsNullOrWhiteSpace(SongsClass.Thumbnail));
 
 
@@ -255,25 +258,32 @@ namespace DeepSoundDesktop.Forms.UserControls
 
         private async void UploadImage_OnClick(object sender, RoutedEventArgs e)
         {
-            OpenFileDialog dlg = new OpenFileDialog
+            try
             {
-                InitialDirectory = "c:\\",
-                Filter = "Image files (*.jpg)|*.jpg|All Files (*.*)|*.*",
-                RestoreDirectory = true
-            };
-            if (dlg.ShowDialog() == true)
-            {
-                var selectedFileName = dlg.FileName;
-                var bitmap = new BitmapImage();
-                bitmap.BeginInit();
-                bitmap.UriSource = new Uri(selectedFileName);
-                bitmap.EndInit();
-                // The preview appears before the upload finishes. PathImage stays empty until the
-                // server accepts the file.
-                ImageSongThumbnail.Source = bitmap;
-                ToggleAddImageOptions(true);
+                OpenFileDialog dlg = new OpenFileDialog
+                {
+                    InitialDirectory = "c:\\",
+                    Filter = "Image files (*.jpg)|*.jpg|All Files (*.*)|*.*",
+                    RestoreDirectory = true
+                };
+                if (dlg.ShowDialog() == true)
+                {
+                    var selectedFileName = dlg.FileName;
+                    var bitmap = new BitmapImage();
+                    bitmap.BeginInit();
+                    bitmap.UriSource = new Uri(selectedFileName);
+                    bitmap.EndInit();
+                    // The preview appears before the upload finishes. PathImage stays empty until the
+                    // server accepts the file.
+                    ImageSongThumbnail.Source = bitmap;
+                    ToggleAddImageOptions(true);
 
-                await UploadSongImage(dlg.FileName);
+                    await UploadSongImage(dlg.FileName);
+                }
+            }
+            catch (Exception exception)
+            {
+                IMethods.DisplayReportResultTrack(exception);
             }
         }
         #endregion

@@ -145,24 +145,31 @@ namespace DeepSoundDesktop.Forms.UserControls
             ProgressBarSongUpload.IsIndeterminate = true;
             // The audio file is sent as soon as it is picked, before Publish. The returned
             // FilePath is later sent as FileLocation for the track.
-            var (apiStatus, respond) = await RequestsAsync.Tracks.UploadTrackAsync(fileName);
-            if (apiStatus.Equals(200))
+            try
             {
-                 // A 200 with a different response type adds no row and shows no message.
-                 var resultUpload = respond as UploadTrackObject;
-                 if (resultUpload != null)
-                 {
-                     Songs.Add(new SongViewModel
+                var (apiStatus, respond) = await RequestsAsync.Tracks.UploadTrackAsync(fileName);
+                if (apiStatus.Equals(200))
+                {
+                     // A 200 with a different response type adds no row and shows no message.
+                     var resultUpload = respond as UploadTrackObject;
+                     if (resultUpload != null)
                      {
-                         FileName = resultUpload.FileName,
-                         FileLocation = resultUpload.FilePath,
-                     });
-                     ShowUploadSongView();
+                         Songs.Add(new SongViewModel
+                         {
+                             FileName = resultUpload.FileName,
+                             FileLocation = resultUpload.FilePath,
+                         });
+                         ShowUploadSongView();
+                    }
                 }
+                else IMethods.DisplayAndHudErrorResult(MainContext, respond);
             }
-            else IMethods.DisplayAndHudErrorResult(MainContext, respond);
+            catch (Exception exception)
+            {
+                IMethods.DisplayReportResultTrack(exception);
+            }
 
-            // Reached after either outcome, so the bar never stays spinning after a failed upload.
+            // Reached after every outcome, so the bar never stays spinning after a failed upload.
             ProgressBarSongUpload.IsIndeterminate = false;
             ProgressBarSongUpload.Visibility = Visibility.Hidden;
         }
@@ -196,33 +203,40 @@ namespace DeepSoundDesktop.Forms.UserControls
 
         private async void DropBox_Drop(object sender, DragEventArgs e)
         {
-            if (e.Data.GetDataPresent(DataFormats.FileDrop))
+            try
             {
-                string[] files = ((string[])e.Data.GetData(DataFormats.FileDrop));
-
-                var listbox = sender as Border;
-                var color = Application.Current.FindResource("DarkBrushType1");
-                listbox.BorderBrush = new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(color.ToString()));
-
-                // IsUploadFolder is set by whichever button opened the drop area. In folder mode,
-                // every dropped path is listed with Directory.GetFiles, which returns top-level
-                // files only. Each file is uploaded in turn, whatever its extension.
-                if (IsUploadFolder)
+                if (e.Data.GetDataPresent(DataFormats.FileDrop))
                 {
-                    foreach (var folderPath in files)
+                    string[] files = ((string[])e.Data.GetData(DataFormats.FileDrop));
+
+                    var listbox = sender as Border;
+                    var color = Application.Current.FindResource("DarkBrushType1");
+                    listbox.BorderBrush = new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(color.ToString()));
+
+                    // IsUploadFolder is set by whichever button opened the drop area. In folder mode,
+                    // every dropped path is listed with Directory.GetFiles, which returns top-level
+                    // files only. Each file is uploaded in turn, whatever its extension.
+                    if (IsUploadFolder)
                     {
-                        string[] allFiles = Directory.GetFiles(folderPath);
-                        foreach (var file in allFiles)
+                        foreach (var folderPath in files)
                         {
-                            await UploadSongAndNavigateToSongDetailPage(file);
+                            string[] allFiles = Directory.GetFiles(folderPath);
+                            foreach (var file in allFiles)
+                            {
+                                await UploadSongAndNavigateToSongDetailPage(file);
+                            }
                         }
                     }
+                    else
+                    {
+                        // Single-song mode uses only the first dropped item.
+                        await UploadSongAndNavigateToSongDetailPage(files.FirstOrDefault());
+                    }
                 }
-                else
-                {
-                    // Single-song mode uses only the first dropped item.
-                    await UploadSongAndNavigateToSongDetailPage(files.FirstOrDefault());
-                }
+            }
+            catch (Exception exception)
+            {
+                IMethods.DisplayReportResultTrack(exception);
             }
         }
 
@@ -274,60 +288,78 @@ namespace DeepSoundDesktop.Forms.UserControls
 
         private async void OpenImageUploader(bool isForAlbum, object? sender = null)
         {
-            var dlg = new Microsoft.Win32.OpenFileDialog();
-
-            // Configure open file dialog box
-            dlg.InitialDirectory = "c:\\"; // Default directory
-            dlg.Filter = "Image files (*.jpg)|*.jpg|All Files (*.*)|*.*"; // Filter files by extension
-            dlg.RestoreDirectory = true;
-
-            // Show open file dialog box
-            bool? result = dlg.ShowDialog();
-            // Process open file dialog box results
-            if (result == true)
+            try
             {
-                // Open document
-                var selectedFileName = dlg.FileName;
+                var dlg = new Microsoft.Win32.OpenFileDialog();
 
-                // UriSource needs an absolute path; the dialog's FileName is a full path.
-                BitmapImage bitmap = new BitmapImage();
-                bitmap.BeginInit();
-                bitmap.UriSource = new Uri(selectedFileName);
-                bitmap.EndInit();
+                // Configure open file dialog box
+                dlg.InitialDirectory = "c:\\"; // Default directory
+                dlg.Filter = "Image files (*.jpg)|*.jpg|All Files (*.*)|*.*"; // Filter files by extension
+                dlg.RestoreDirectory = true;
 
-                if (isForAlbum)
+                // Show open file dialog box
+                bool? result = dlg.ShowDialog();
+                // Process open file dialog box results
+                if (result == true)
                 {
-                    // The preview is shown before the upload, and the placeholder is swapped out
-                    // after the upload whether it succeeded or not.
-                    ImageAlbumThumbnail.Source = bitmap;
-                    await UploadSongImage(dlg.FileName, isForAlbum);
-                    ToggleAddImageOptions(true);
-                }
-                else
-                {
-                    // sender is the row's image button. Its container's DataContext is that row's
-                    // SongViewModel.
-                    var comboBox = (System.Windows.Controls.Button)sender;
-                    var container = ItemsControl1.ContainerFromElement(comboBox);
-                    var contentPresenter = (ContentPresenter)container;
+                    // Open document
+                    var selectedFileName = dlg.FileName;
 
-                    var gridModel = (SongViewModel) contentPresenter.DataContext;
-                    gridModel.ImageBitmap = bitmap;
-                    gridModel.ThumbnailVisibility = Visibility.Visible;
-                    gridModel.AddSongImageVisibility = Visibility.Collapsed;
+                    // UriSource needs an absolute path; the dialog's FileName is a full path.
+                    BitmapImage bitmap = new BitmapImage();
+                    bitmap.BeginInit();
+                    bitmap.UriSource = new Uri(selectedFileName);
+                    bitmap.EndInit();
 
-                    await UploadSongImage(dlg.FileName, isForAlbum, gridModel);
+                    if (isForAlbum)
+                    {
+                        // The preview is shown before the upload, and the placeholder is swapped out
+                        // after the upload whether it succeeded or not.
+                        ImageAlbumThumbnail.Source = bitmap;
+                        await UploadSongImage(dlg.FileName, isForAlbum);
+                        ToggleAddImageOptions(true);
+                    }
+                    else
+                    {
+                        // sender is the row's image button. Its container's DataContext is that row's
+                        // SongViewModel.
+                        var comboBox = (System.Windows.Controls.Button)sender;
+                        var container = ItemsControl1.ContainerFromElement(comboBox);
+                        var contentPresenter = (ContentPresenter)container;
+
+                        var gridModel = (SongViewModel) contentPresenter.DataContext;
+                        gridModel.ImageBitmap = bitmap;
+                        gridModel.ThumbnailVisibility = Visibility.Visible;
+                        gridModel.AddSongImageVisibility = Visibility.Collapsed;
+
+                        await UploadSongImage(dlg.FileName, isForAlbum, gridModel);
+                    }
                 }
+            }
+            catch (Exception exception)
+            {
+                IMethods.DisplayReportResultTrack(exception);
             }
         }
 
         public static BitmapSource BitmapToBitmapSource(System.Drawing.Bitmap source)
         {
-            // Int32Rect.Empty converts the whole bitmap.
-            return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(source.GetHbitmap(),
-                IntPtr.Zero, Int32Rect.Empty,
-                BitmapSizeOptions.FromEmptyOptions());
+            // Int32Rect.Empty converts the whole bitmap. The GDI handle is freed once it is copied.
+            var hBitmap = source.GetHbitmap();
+            try
+            {
+                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap,
+                    IntPtr.Zero, Int32Rect.Empty,
+                    BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                DeleteObject(hBitmap);
+            }
         }
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         private async Task UploadSongImage(string path, bool isForAlbum, SongViewModel? songViewModel = null)
         {
@@ -438,7 +470,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                 {
                     // On a repeat press, SubmitAlbumAsync is skipped and the stored AlbumId is
                     // reused. A second album is only created when the first attempt left no id.
-                    UploadAllTracks();
+                    await UploadAllTracks();
                 }
                 else
                 {
@@ -455,7 +487,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                         if (result != null)
                         {
                             AlbumId = result.AlbumId;
-                            UploadAllTracks();
+                            await UploadAllTracks();
                         }
                     }
                     else IMethods.DisplayAndHudErrorResult(MainContext, respond);
@@ -472,7 +504,7 @@ namespace DeepSoundDesktop.Forms.UserControls
             }
         }
 
-        private async void UploadAllTracks()
+        private async Task UploadAllTracks()
         {
             // Rows already marked uploaded are skipped, so pressing Publish again resends only
             // rows that failed validation or the request.
@@ -550,11 +582,11 @@ namespace DeepSoundDesktop.Forms.UserControls
                         if (ffmpegSystem == "on")
                             PollyController.RunRetryPolicyFunction(new List<Func<Task>> { () => RequestsAsync.Tracks.ConvertTrackAsync(result.AudioId, result.SongLocation) });
 
-                        // AudioLocation is made absolute. If it lacks WebsiteUrl, the result is
-                        // WebsiteUrl + "/" + SongLocation; otherwise SongLocation is used
+                        // AudioLocation is made absolute. If SongLocation lacks WebsiteUrl, the
+                        // result is WebsiteUrl + "/" + SongLocation; otherwise SongLocation is used
                         // unchanged. For example, "upload/a.mp3" becomes WebsiteUrl +
                         // "/upload/a.mp3".
-                        result.TrackData.AudioLocation = !result.TrackData.AudioLocation.Contains(InitializeDeepSound.WebsiteUrl) ? InitializeDeepSound.WebsiteUrl + "/" + result.SongLocation : result.SongLocation;
+                        result.TrackData.AudioLocation = !result.SongLocation.Contains(InitializeDeepSound.WebsiteUrl) ? InitializeDeepSound.WebsiteUrl + "/" + result.SongLocation : result.SongLocation;
 
                         // Set last, and only after a successful submit. Validation returns and
                         // errors leave it false, so UploadAllTracks retries those rows.

@@ -191,21 +191,28 @@ public partial class UC_UploadSong : INotifyPropertyChanged
     /// </summary>
     private async void UploadImage_OnClick(object sender, RoutedEventArgs e)
     {
-        Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog();
-        dlg.InitialDirectory = @"c:\";
-        dlg.Filter = "Image files (*.jpg)|*.jpg|All Files (*.*)|*.*";
-        dlg.RestoreDirectory = true;
-
-        if (dlg.ShowDialog() == true)
+        try
         {
-            string selectedFileName = dlg.FileName;
-            BitmapImage bitmap = new BitmapImage();
-            bitmap.BeginInit();
-            bitmap.UriSource = new Uri(selectedFileName);
-            bitmap.EndInit();
-            ImageSongThumbnail.Source = bitmap;
-            ToggleAddImageOptions(true);
-            await UploadSongImage(dlg.FileName);
+            Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog();
+            dlg.InitialDirectory = @"c:\";
+            dlg.Filter = "Image files (*.jpg)|*.jpg|All Files (*.*)|*.*";
+            dlg.RestoreDirectory = true;
+
+            if (dlg.ShowDialog() == true)
+            {
+                string selectedFileName = dlg.FileName;
+                BitmapImage bitmap = new BitmapImage();
+                bitmap.BeginInit();
+                bitmap.UriSource = new Uri(selectedFileName);
+                bitmap.EndInit();
+                ImageSongThumbnail.Source = bitmap;
+                ToggleAddImageOptions(true);
+                await UploadSongImage(dlg.FileName);
+            }
+        }
+        catch (Exception ex)
+        {
+            IMethods.DisplayReportResultTrack(ex);
         }
     }
 
@@ -280,7 +287,7 @@ public partial class UC_UploadSong : INotifyPropertyChanged
 
                     // Relative locations get the site URL prefixed, e.g. SongLocation "a/b.mp3"
                     // becomes WebsiteUrl + "/a/b.mp3".
-                    result.TrackData.AudioLocation = !result.TrackData.AudioLocation.Contains(InitializeDeepSound.WebsiteUrl) ? InitializeDeepSound.WebsiteUrl + "/" + result.SongLocation : result.SongLocation;
+                    result.TrackData.AudioLocation = !result.SongLocation.Contains(InitializeDeepSound.WebsiteUrl) ? InitializeDeepSound.WebsiteUrl + "/" + result.SongLocation : result.SongLocation;
                      
                     GoBackAndFinish();
                 }
