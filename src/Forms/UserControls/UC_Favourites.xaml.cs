@@ -87,11 +87,13 @@ namespace DeepSoundDesktop.Forms.UserControls
         {
             try
             {
-                // An empty server list only switches to the no-content style; the locally loaded
-                // items and the count label are left as they were.
+                // An empty server list switches to the no-content style and empties the shown
+                // list; the count label is left as it was.
                 if (favorite.Data.SoundList.Count <= 0)
                 {
                     ListFavorites.Style = (Style)FindResource("StyleNoContent");
+                    _favourites.Clear();
+                    ProgressBar.Visibility = Visibility.Collapsed;
                     return;
                 }
 
@@ -155,6 +157,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                 // than replaced, which keeps the ItemsSource binding and current selection intact.
                 if (_favourites.Count > 0)
                 {
+                    var newIndex = 0;
                     foreach (DeepSoundDesktop.Helpers.Model.FodyClasses.SongDataClass item in list)
                     {
                         if (Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute) == false)
@@ -179,9 +182,9 @@ namespace DeepSoundDesktop.Forms.UserControls
                         }
                         else
                         {
-                            // New favourites go to the top, so a song added on the server appears
-                            // first without reordering the rest.
-                            _favourites.Insert(0, item);
+                            // New favourites go to the top, in the server's order, so a song added
+                            // on the server appears first without reordering the rest.
+                            _favourites.Insert(newIndex++, item);
                         }
                     }
 

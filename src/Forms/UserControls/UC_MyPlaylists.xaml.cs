@@ -63,84 +63,95 @@ namespace DeepSoundDesktop.Forms.UserControls
                     }
                 }
 
-                // Fire-and-forget task: exceptions thrown inside it are not caught by the
-                // surrounding try, and it touches MainContext, which is null until the first
-                // instance constructor assigns it.
+                // Fire-and-forget task: it reports its own exceptions, since the surrounding try
+                // can't catch them.
                 Task.Run(async () =>
                 {
-                    var (apiStatus, respond) = await RequestsAsync.Playlist.GetPlaylistAsync(Helpers.UserDetails.UserID.ToString(), "15", "0");
-                    if (apiStatus == 200 && respond is DeepSoundClient.Classes.Playlist.PlaylistObject playlists)
+                    try
                     {
-                        var list = playlists.Playlist.Select(playlist => new PlaylistDataClass
+                        var (apiStatus, respond) = await RequestsAsync.Playlist.GetPlaylistAsync(Helpers.UserDetails.UserID.ToString(), "15", "0");
+                        if (apiStatus == 200 && respond is DeepSoundClient.Classes.Playlist.PlaylistObject playlists)
                         {
-                            Thumbnail = playlist.Thumbnail,
-                            Id = playlist.Id,
-                            Name = Functions.IMethods.HtmlDecodestring(playlist.Name),
-                            Privacy = playlist.Privacy,
-                            PrivacyIcon = playlist.Privacy.Equals(0) ? PackIconKind.Earth : PackIconKind.Lock,
-                            Time = playlist.Time,
-                            Uid = playlist.Uid,
-                            UserId = playlist.UserId,
-                            Url = playlist.Url,
-                            PrivacyText = playlist.PrivacyText,
-                            Songs = playlist.Songs,
-                            ThumbnailReady = playlist.ThumbnailReady,
-                            Publisher = playlist.Publisher,
-                            SongCounter = playlist.Songs + " " + LocalResource.label_Songs,
-                            BitmapImage = Functions.IMethods.GetImageFromCache("Playlists", playlist.ThumbnailReady)
-                        }).ToList();
-                        if (_myPlaylists.Count != 0)
-                        {
-                            foreach (var item in list)
+                            var list = playlists.Playlist.Select(playlist => new PlaylistDataClass
                             {
-                                var playlistDataClass = _myPlaylists.FirstOrDefault(x => x.Id == item.Id);
-                                if (playlistDataClass != null)
+                                Thumbnail = playlist.Thumbnail,
+                                Id = playlist.Id,
+                                Name = Functions.IMethods.HtmlDecodestring(playlist.Name),
+                                Privacy = playlist.Privacy,
+                                PrivacyIcon = playlist.Privacy.Equals(0) ? PackIconKind.Earth : PackIconKind.Lock,
+                                Time = playlist.Time,
+                                Uid = playlist.Uid,
+                                UserId = playlist.UserId,
+                                Url = playlist.Url,
+                                PrivacyText = playlist.PrivacyText,
+                                Songs = playlist.Songs,
+                                ThumbnailReady = playlist.ThumbnailReady,
+                                Publisher = playlist.Publisher,
+                                SongCounter = playlist.Songs + " " + LocalResource.label_Songs,
+                                BitmapImage = Functions.IMethods.GetImageFromCache("Playlists", playlist.ThumbnailReady)
+                            }).ToList();
+                            // The shared collection is bound on the UI thread, so the merge runs
+                            // there, after the first instance has set MainContext.
+                            Application.Current.Dispatcher.Invoke(() =>
+                            {
+                                if (_myPlaylists.Count != 0)
                                 {
-                                    // The changed image is set on the incoming item, not on the
-                                    // cached object that stays in the list, so the displayed
-                                    // thumbnail stays the same.
-                                    if (playlistDataClass.Thumbnail != item.Thumbnail)
+                                    foreach (var item in list)
                                     {
-                                        item.BitmapImage = Functions.IMethods.GetImageFromCache("Playlists", item.Thumbnail);
-                                    }
+                                        var playlistDataClass = _myPlaylists.FirstOrDefault(x => x.Id == item.Id);
+                                        if (playlistDataClass != null)
+                                        {
+                                            // The changed image is set on the cached object that stays in
+                                            // the list, so the displayed thumbnail follows the site.
+                                            if (playlistDataClass.Thumbnail != item.Thumbnail)
+                                            {
+                                                playlistDataClass.Thumbnail = item.Thumbnail;
+                                                playlistDataClass.BitmapImage = Functions.IMethods.GetImageFromCache("Playlists", item.Thumbnail);
+                                            }
                                     
-                                    if (playlistDataClass.Name != item.Name)
-                                    {
-                                        playlistDataClass.Name = Functions.IMethods.HtmlDecodestring(item.Name);
-                                    }
+                                            if (playlistDataClass.Name != item.Name)
+                                            {
+                                                playlistDataClass.Name = Functions.IMethods.HtmlDecodestring(item.Name);
+                                            }
                                     
-                                    if (playlistDataClass.PrivacyText != item.PrivacyText)
-                                    {
-                                        playlistDataClass.PrivacyText = item.PrivacyText;
-                                    }
+                                            if (playlistDataClass.PrivacyText != item.PrivacyText)
+                                            {
+                                                playlistDataClass.PrivacyText = item.PrivacyText;
+                                            }
 
-                                    // Privacy 0 maps to the public Earth icon; any other value
-                                    // maps to Lock. The icon is worked out from the cached Privacy
-                                    // field, which this merge does not update.
-                                    playlistDataClass.PrivacyIcon = playlistDataClass.Privacy.Equals(0) ? PackIconKind.Earth : PackIconKind.Lock;
+                                            // Privacy 0 maps to the public Earth icon; any other value
+                                            // maps to Lock. The icon is worked out from the merged Privacy.
+                                            playlistDataClass.Privacy = item.Privacy;
+                                            playlistDataClass.PrivacyIcon = playlistDataClass.Privacy.Equals(0) ? PackIconKind.Earth : PackIconKind.Lock;
+                                        }
+                                        else
+                                        {
+                                            _myPlaylists.Insert(0, item);
+                                        }
+                                    }
+                                    // Merge order matters: matched items are updated in place, unknown
+                                    // ones are inserted at the front, then anything the server no longer
+                                    // returns is removed. For a cache of {1,2,3} and a server list
+                                    // {2,3,4}, the result holds 4,2,3.
+                                    _myPlaylists.RemoveAll(x => list.All(y => y.Id != x.Id));
                                 }
                                 else
                                 {
-                                    _myPlaylists.Insert(0, item);
+                                    // Fills the collection instead of replacing it, so a ListBox
+                                    // already bound to it shows the playlists.
+                                    _myPlaylists.AddRange(list);
                                 }
-                            }
-                            // Merge order matters: matched items are updated in place, unknown
-                            // ones are inserted at the front, then anything the server no longer
-                            // returns is removed. For a cache of {1,2,3} and a server list
-                            // {2,3,4}, the result holds 4,2,3.
-                            _myPlaylists.RemoveAll(x => list.All(y => y.Id != x.Id));
-                        }
-                        else
-                        {
-                            // Replaces the collection reference instead of filling it, so a
-                            // ListBox already bound to the old instance keeps showing the old one.
-                            _myPlaylists = new ObservableCollection<PlaylistDataClass>(list);
-                        }
                     
-                        if (_myPlaylists.Count > 0)
-                        {
-                            MainContext.btnAddToPlaylist.Visibility = Visibility.Visible;
+                                if (_myPlaylists.Count > 0)
+                                {
+                                    MainContext.btnAddToPlaylist.Visibility = Visibility.Visible;
+                                }
+                            });
                         }
+                    }
+                    catch (Exception e)
+                    {
+                        Functions.IMethods.DisplayReportResultTrack(e);
                     }
                 });
             }
@@ -231,7 +242,8 @@ namespace DeepSoundDesktop.Forms.UserControls
                         { 
                             if (playlistsVM.Thumbnail != item.Thumbnail)
                             {
-                                item.BitmapImage = Functions.IMethods.GetImageFromCache("Playlists", item.Thumbnail);
+                                playlistsVM.Thumbnail = item.Thumbnail;
+                                playlistsVM.BitmapImage = Functions.IMethods.GetImageFromCache("Playlists", item.Thumbnail);
                             }
 
                             if (playlistsVM.Name != item.Name)
@@ -249,6 +261,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                             playlistsVM.Songs = item.Songs;
                             playlistsVM.SongCounter = item.SongCounter;
 
+                            playlistsVM.Privacy = item.Privacy;
                             playlistsVM.PrivacyIcon = playlistsVM.Privacy.Equals(0) ? PackIconKind.Earth : PackIconKind.Lock;
                         }
                         else
@@ -270,10 +283,9 @@ namespace DeepSoundDesktop.Forms.UserControls
 
                 ListMyPlaylist.Items.Refresh();
 
-                // The regex swaps only a standalone "0" for the count, so it matches only while
-                // the label still holds its initial zero; once a count has replaced it, later
-                // refreshes leave the text as it is unless that count is itself 0.
-                lbl_YouCurrentlyHave.Text = Regex.Replace(lbl_YouCurrentlyHave.Text, @"\b0\b", ListMyPlaylist.Items.Count.ToString());
+                // The regex swaps the number in the label for the count, whichever count the
+                // cache put there first.
+                lbl_YouCurrentlyHave.Text = Regex.Replace(lbl_YouCurrentlyHave.Text, @"\b\d+\b", ListMyPlaylist.Items.Count.ToString());
                 lbl_YouCurrentlyHave.Visibility = Visibility.Visible;
                 ProgressBar.Visibility = Visibility.Collapsed;
 
@@ -365,8 +377,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                     {
                         // Runs before the API refresh, so the cached count claims the "0" first.
                         // With 3 cached playlists the label reads "You currently have 3
-                        // playlists", and the later replace in LoadPlaylistsList no longer finds a
-                        // standalone 0 to change.
+                        // playlists" until LoadPlaylistsList puts the site's count there.
                         lbl_YouCurrentlyHave.Text = Regex.Replace(lbl_YouCurrentlyHave.Text, @"\b0\b", _myPlaylists.Count.ToString());
                         lbl_YouCurrentlyHave.Visibility = Visibility.Visible;
                     }

@@ -294,6 +294,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                                 MainContext.DisplaySongOnUi(((IMapperBase)ClassMapper.Mapper)?.Map<SoundDataObject>(track)!);
                             }).ContinueWith((i) =>
                             {
+                                i.Exception?.DisplayReportResultTrack();
                                 // Runs only after DisplaySongOnUi finishes, whether or not it
                                 // threw. IndexOf is taken from the filtered list, so a dropped
                                 // track shifts positions: if row 3 was removed, the song labelled

@@ -79,13 +79,14 @@ namespace DeepSoundDesktop.Forms.UserControls
         {
             try
             {
-                // An empty server result shows the no-content style and returns before the cache
-                // is touched, so no local data is changed; the list stays bound to _recentlyPlayed
-                // by the cache's load, so this session's plays still show.
+                // An empty server result shows the no-content style, stops the bar and returns
+                // before the cache is touched, so no local data is changed; the list stays bound
+                // to _recentlyPlayed by the cache's load, so this session's plays still show.
                 if (recentlyPlayed.Data.SoundList.Count <= 0)
                 {
                     ListRecentlyPlayed.Style = (Style)FindResource("StyleNoContent");
                     MainContext.btnAddToPlaylist.Visibility = Visibility.Collapsed;
+                    ProgressBar.Visibility = Visibility.Collapsed;
                     return;
                 }
 
@@ -148,6 +149,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                 // server data is merged into it rather than replacing it.
                 if (_recentlyPlayed.Count > 0)
                 {
+                    var newIndex = 0;
                     foreach (var item in list)
                     {
                         // Only tracks whose AudioLocation is a well-formed URI are merged into a
@@ -160,16 +162,20 @@ namespace DeepSoundDesktop.Forms.UserControls
                             var oldItem = _recentlyPlayed.FirstOrDefault(x => x.Id == item.Id);
                             if (oldItem != null)
                             {
-                                if (oldItem.Thumbnail != item.Thumbnail) item.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                                if (oldItem.Thumbnail != item.Thumbnail)
+                                {
+                                    oldItem.Thumbnail = item.Thumbnail;
+                                    oldItem.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                                }
 
                                 if (oldItem.Title != item.Title) oldItem.Title = item.Title.HtmlDecodestring();
                                 if (oldItem.CategoryName != item.CategoryName) oldItem.CategoryName = item.CategoryName;
                             }
                             else
                             {
-                                // A track the cache has never seen goes to the top of the list, in
-                                // front of the cached ones.
-                                _recentlyPlayed.Insert(0, item);
+                                // Tracks the cache has never seen go to the top of the list, in the
+                                // server's order, in front of the cached ones.
+                                _recentlyPlayed.Insert(newIndex++, item);
                             }
                         }
                     }
@@ -180,9 +186,9 @@ namespace DeepSoundDesktop.Forms.UserControls
                 }
                 else
                 {
-                    foreach (var share in list.Where(share => !Uri.IsWellFormedUriString(share.AudioLocation, UriKind.RelativeOrAbsolute)))
+                    foreach (var share in list.Where(share => !Uri.IsWellFormedUriString(share.AudioLocation, UriKind.RelativeOrAbsolute)).ToList())
                     {
-                        _recentlyPlayed.Remove(share);
+                        list.Remove(share);
                     }
 
                     // The cached collection is replaced with a new instance built from the server
