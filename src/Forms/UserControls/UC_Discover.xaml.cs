@@ -143,9 +143,12 @@ namespace DeepSoundDesktop.Forms.UserControls
                         if (check != null)
                         {
                             if (check.Thumbnail != item.Thumbnail)
-                                item.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                            {
+                                check.Thumbnail = item.Thumbnail;
+                                check.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                            }
                             if (check.Title != item.Title)
-                                check.Title = IMethods.HtmlDecodestring(item.Title);
+                                check.Title = item.Title;
 
                             if (check.CategoryName != item.CategoryName)
                                 check.CategoryName = item.CategoryName;
@@ -162,10 +165,10 @@ namespace DeepSoundDesktop.Forms.UserControls
                 }
                 else
                 {
-                    foreach (var item in items)
+                    foreach (var item in items.ToList())
                     {
                         if (!Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute))
-                            _recommended.Remove(item);
+                            items.Remove(item);
                     }
 
                     _recommended = new ObservableCollection<SongDataClass>(items);
@@ -256,9 +259,12 @@ namespace DeepSoundDesktop.Forms.UserControls
                             if (check != null)
                             {
                                 if (check.Thumbnail != item.Thumbnail)
-                                    item.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                                {
+                                    check.Thumbnail = item.Thumbnail;
+                                    check.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                                }
                                 if (check.Title != item.Title)
-                                    check.Title = IMethods.HtmlDecodestring(item.Title);
+                                    check.Title = item.Title;
 
                                 if (check.CategoryName != item.CategoryName)
                                     check.CategoryName = item.CategoryName;
@@ -274,10 +280,10 @@ namespace DeepSoundDesktop.Forms.UserControls
                     }
                     else
                     {
-                        foreach (var item in items)
+                        foreach (var item in items.ToList())
                         {
                             if (!Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute))
-                                _recentlyPlayed.Remove(item);
+                                items.Remove(item);
                         }
 
                         _recentlyPlayed = new ObservableCollection<SongDataClass>(items);
@@ -372,10 +378,13 @@ namespace DeepSoundDesktop.Forms.UserControls
                         if (check != null)
                         {
                             if (check.Thumbnail != item.Thumbnail)
-                                item.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                            {
+                                check.Thumbnail = item.Thumbnail;
+                                check.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                            }
 
                             if (check.Title != item.Title)
-                                check.Title = IMethods.HtmlDecodestring(item.Title);
+                                check.Title = item.Title;
                         }
                         else
                         {
@@ -388,10 +397,10 @@ namespace DeepSoundDesktop.Forms.UserControls
                 }
                 else
                 {
-                    foreach (var item in items)
+                    foreach (var item in items.ToList())
                     {
                         if (!Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute))
-                            _newReleases.Remove(item);
+                            items.Remove(item);
                     }
 
                     _newReleases = new ObservableCollection<SongDataClass>(items);
@@ -444,7 +453,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                         LastActive = user.LastActive,
                         NameV = user.NameV,
                         OrAvatar = user.OrAvatar,
-                        OrCover = user.OrAvatar,
+                        OrCover = user.OrCover,
                         ProTime = user.ProTime,
                         Registered = user.Registered,
                         Src = user.Src,
@@ -476,7 +485,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                                 check.BitmapImageAvatar = IMethods.GetImageFromCache("Users", item.Avatar);
 
                             if (check.Name != item.Name)
-                                check.Name = item.Name == " " ? LocalResource.Lbl_User + item.Id : IMethods.HtmlDecodestring(item.Name);
+                                check.Name = item.Name;
                         }
                         else
                         {
@@ -664,7 +673,10 @@ namespace DeepSoundDesktop.Forms.UserControls
                     {
                         // DisplaySongOnUi runs on a worker task. The queue is set up in a
                         // continuation, so it starts only after the song has been displayed. The
-                        // continuation has no options, so it also runs when that task fails.
+                        // continuation has no options, so it also runs when that task fails. The
+                        // queue is a copy taken here, on the UI thread, so the continuation never
+                        // reads the shown list while a refresh merges into it.
+                        var queue = new ObservableCollection<SongDataClass>(_recentlyPlayed);
                         Task.Run(() =>
                         {
                             // The list item is mapped to the client's SoundDataObject shape before
@@ -674,7 +686,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                        {
                            // IndexOf locates the clicked song so playback begins at it and the
                            // rest of the list follows as the queue.
-                           MainContext.AudioPlayer.InitializeTracks(_recentlyPlayed, "_discoverRecentlyPlayed", _recentlyPlayed.IndexOf(recentlyPlayed), true);
+                           MainContext.AudioPlayer.InitializeTracks(queue, "_discoverRecentlyPlayed", queue.IndexOf(recentlyPlayed), true);
                        }));
                     }
                 }
@@ -687,12 +699,13 @@ namespace DeepSoundDesktop.Forms.UserControls
                         var d = listNewReleases.DataContext;
                         if (d is SongDataClass newRelease)
                         {
+                            var queue = new ObservableCollection<SongDataClass>(_newReleases);
                             Task.Run(() =>
                             {
                                 MainContext.DisplaySongOnUi(((IMapperBase)ClassMapper.Mapper)?.Map<DeepSoundClient.Classes.Global.SoundDataObject>(newRelease));
                             }).ContinueWith((i =>
                             {
-                                MainContext.AudioPlayer.InitializeTracks(_newReleases, "_discoverNewReleases", _newReleases.IndexOf(newRelease), true);
+                                MainContext.AudioPlayer.InitializeTracks(queue, "_discoverNewReleases", queue.IndexOf(newRelease), true);
                             }));
                         }
                     }
@@ -705,12 +718,13 @@ namespace DeepSoundDesktop.Forms.UserControls
                             var d = listRecommended.DataContext;
                             if (d is SongDataClass recommended)
                             {
+                                var queue = new ObservableCollection<SongDataClass>(_recommended);
                                 Task.Run(() =>
                                 {
                                     MainContext.DisplaySongOnUi(((IMapperBase)ClassMapper.Mapper)?.Map<DeepSoundClient.Classes.Global.SoundDataObject>(recommended));
                                 }).ContinueWith((i =>
                                 {
-                                    MainContext.AudioPlayer.InitializeTracks(_recommended, "_recommended", _recommended.IndexOf(recommended), true);
+                                    MainContext.AudioPlayer.InitializeTracks(queue, "_recommended", queue.IndexOf(recommended), true);
                                 }));
                             }
                         }

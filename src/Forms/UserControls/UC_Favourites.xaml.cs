@@ -175,7 +175,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                             }
 
                             if (dif.Title != item.Title)
-                                dif.Title = IMethods.HtmlDecodestring(item.Title);
+                                dif.Title = item.Title;
 
                             if (dif.CategoryName != item.CategoryName)
                                 dif.CategoryName = item.CategoryName;

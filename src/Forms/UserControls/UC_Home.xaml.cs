@@ -117,6 +117,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                             Songs = playlist.Songs,
                             ThumbnailReady = playlist.ThumbnailReady,
                             Publisher = playlist.Publisher,
+                            IsOwner = playlist.IsOwner,
                             BitmapImage = IMethods.GetImageFromCache("Playlists", playlist.ThumbnailReady),
                         }).ToList();
 
@@ -147,17 +148,16 @@ namespace DeepSoundDesktop.Forms.UserControls
                                 var changed = _playlists.FirstOrDefault(x => x.Id == item.Id);
                                 if (changed != null)
                                 {
-                                    // A new image is loaded into the fresh item, not into the item
-                                    // on screen. For an item already shown, the thumbnail
-                                    // therefore does not change here.
+                                    // A new image is loaded into the item on screen.
                                     if (changed.ThumbnailReady != item.ThumbnailReady)
-                                        item.BitmapImage = IMethods.GetImageFromCache("Playlists", item.ThumbnailReady);
+                                    {
+                                        changed.ThumbnailReady = item.ThumbnailReady;
+                                        changed.BitmapImage = IMethods.GetImageFromCache("Playlists", item.ThumbnailReady);
+                                    }
 
-                                    // item.Name was already HTML-decoded when the list was built,
-                                    // so a second decode only matters if the decoded text still
-                                    // holds entities.
+                                    // item.Name was already HTML-decoded when the list was built.
                                     if (changed.Name != item.Name)
-                                        changed.Name = IMethods.HtmlDecodestring(item.Name);
+                                        changed.Name = item.Name;
                                 }
                                 else
                                 {
@@ -373,6 +373,14 @@ namespace DeepSoundDesktop.Forms.UserControls
                     IMethods.DisplayReportResultTrack(e);
                 }
             }
+            else
+            {
+                // A non-200 status shows the no-connection style and is thrown, so the retry
+                // policy tries again, as for playlists.
+                NewsProgressBar.Visibility = Visibility.Collapsed;
+                ListNewsFeed.Style = (Style)FindResource("StyleNoConnection");
+                throw new Exception();
+            }
         }
 
         #endregion
@@ -467,10 +475,13 @@ namespace DeepSoundDesktop.Forms.UserControls
                                 changed.FavoritedColor = item.IsFavoriated == true ? new SolidColorBrush(IMethods.ConvertStringToColor("#e32636")) : new SolidColorBrush(Colors.Gray);
 
                                 if (changed.Thumbnail != item.Thumbnail)
-                                    item.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                                {
+                                    changed.Thumbnail = item.Thumbnail;
+                                    changed.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                                }
 
                                 if (changed.Title != item.Title)
-                                    changed.Title = IMethods.HtmlDecodestring(item.Title);
+                                    changed.Title = item.Title;
 
                                 if (changed.CategoryName != item.CategoryName)
                                     changed.CategoryName = item.CategoryName;
@@ -486,14 +497,13 @@ namespace DeepSoundDesktop.Forms.UserControls
                     }
                     else
                     {
-                        // This loop removes from the old _weeklyTop, which is replaced on the next
-                        // line anyway. The new collection is built from the unfiltered list, so
-                        // invalid-URI tracks are shown on this path.
-                        foreach (var item in list)
+                        // Invalid-URI tracks are dropped from the list before the new collection
+                        // is built from it.
+                        foreach (var item in list.ToList())
                         {
                             if (!Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute))
                             {
-                                _weeklyTop.Remove(item);
+                                list.Remove(item);
                             }
                         }
 
@@ -639,9 +649,9 @@ namespace DeepSoundDesktop.Forms.UserControls
                 for (var i = ListPlaylists.Items.Count - 1; i >= 0; --i)
                 {
                     // The items use a VirtualizingStackPanel, so ContainerFromIndex returns null
-                    // for items not realised. The cast then gives null, TransformToAncestor
-                    // throws, and the catch reports it.
+                    // for items not realised; those are passed over.
                     var item = ListPlaylists.ItemContainerGenerator.ContainerFromIndex(i) as ListBoxItem;
+                    if (item == null) continue;
                     var xofitem = item.TransformToAncestor(this).Transform(new Point(0, 0));
 
                     if (xofitem.X >= itemScrollPosition.X) continue;
@@ -669,6 +679,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                 for (var i = 0; i < ListPlaylists.Items.Count; ++i)
                 {
                     var item = ListPlaylists.ItemContainerGenerator.ContainerFromIndex(i) as ListBoxItem;
+                    if (item == null) continue;
                     var xofitem = item.TransformToAncestor(this).Transform(new Point(0, 0));
                     var xofitemplus = xofitem.X + item.ActualWidth;
 
@@ -759,13 +770,16 @@ namespace DeepSoundDesktop.Forms.UserControls
 
                                 // The song panel is updated on a worker thread. The continuation
                                 // then starts playback with the whole weekly list, so next and
-                                // previous walk through the tops starting at the clicked index.
+                                // previous walk through the tops starting at the clicked index. The
+                                // queue is a copy taken here, on the UI thread, so the continuation
+                                // never reads the shown list while a refresh merges into it.
+                                var queue = new ObservableCollection<SongDataClass>(_weeklyTop);
                                 Task.Run(() =>
                                 {
                                     MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(weeklyTop));
                                 }).ContinueWith(i =>
                                 {
-                                    MainContext.AudioPlayer.InitializeTracks(_weeklyTop, "_weeklyTop", _weeklyTop.IndexOf(weeklyTop), play: true);
+                                    MainContext.AudioPlayer.InitializeTracks(queue, "_weeklyTop", queue.IndexOf(weeklyTop), play: true);
                                 });
                             }
                         }

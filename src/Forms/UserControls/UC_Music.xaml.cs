@@ -219,16 +219,16 @@ public partial class UC_Music : UserControl
                         var dataExits = _topAlbums.FirstOrDefault(x => x.Id == item.Id);
                         if (dataExits != null)
                         {
-                            // The new image goes onto the incoming item, which is not in the
-                            // collection when a match exists, so the shown album keeps its old
-                            // image.
+                            // The new image goes onto the shown album.
                             if (dataExits.Thumbnail != item.Thumbnail)
-                                item.BitmapImageAlbum = IMethods.GetImageFromCache("Albums", item.Thumbnail);
+                            {
+                                dataExits.Thumbnail = item.Thumbnail;
+                                dataExits.BitmapImageAlbum = IMethods.GetImageFromCache("Albums", item.Thumbnail);
+                            }
 
-                            // An existing entry's title is decoded a second time here; it was
-                            // already decoded when the list was built.
+                            // The title was already decoded when the list was built.
                             if (dataExits.Title != item.Title)
-                                dataExits.Title = IMethods.HtmlDecodestring(item.Title);
+                                dataExits.Title = item.Title;
 
                             // Only the display label is updated; the existing entry's CountSongs
                             // stays unchanged, so the comparison is true again on the next
@@ -385,20 +385,26 @@ public partial class UC_Music : UserControl
                         if (dataExits != null)
                         {
                             if (dataExits.Thumbnail != item.Thumbnail)
-                                item.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                            {
+                                dataExits.Thumbnail = item.Thumbnail;
+                                dataExits.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                            }
 
                             if (dataExits.Title != item.Title)
-                                dataExits.Title = IMethods.HtmlDecodestring(item.Title);
+                                dataExits.Title = item.Title;
 
                             if (dataExits.CategoryName != item.CategoryName)
                                 dataExits.CategoryName = item.CategoryName;
 
-                            // Only the brush changes; the existing entry's IsFavoriated keeps its
-                            // old value, so later comparisons still see a difference.
+                            // The flag follows the service along with the brush, so a later heart
+                            // toggle starts from the right state.
                             if (dataExits.IsFavoriated != item.IsFavoriated)
+                            {
+                                dataExits.IsFavoriated = item.IsFavoriated;
                                 dataExits.FavoritedColor = item.IsFavoriated == true
                                     ? new SolidColorBrush(IMethods.ConvertStringToColor("#e32636"))
                                     : new SolidColorBrush(Colors.Gray);
+                            }
                         }
                         else
                         {
@@ -411,13 +417,12 @@ public partial class UC_Music : UserControl
                 }
                 else
                 {
-                    // This loop removes items from the old _topSongs, not from list. The next line
-                    // replaces the collection with the full list, so songs with a malformed
-                    // AudioLocation stay in it on this path.
-                    foreach (var fc in list)
+                    // Songs with a malformed AudioLocation are dropped from the list before the
+                    // collection is replaced with it.
+                    foreach (var fc in list.ToList())
                         //Not URL
                         if (!Uri.IsWellFormedUriString(fc.AudioLocation, UriKind.RelativeOrAbsolute))
-                            _topSongs.Remove(fc);
+                            list.Remove(fc);
 
                     _topSongs = new ObservableCollection<SongDataClass>(list);
                     ListTopSongs.ItemsSource = _topSongs;
@@ -656,10 +661,13 @@ public partial class UC_Music : UserControl
                         if (dataExits != null)
                         {
                             if (dataExits.Thumbnail != item.Thumbnail)
-                                item.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                            {
+                                dataExits.Thumbnail = item.Thumbnail;
+                                dataExits.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                            }
 
                             if (dataExits.Title != item.Title)
-                                dataExits.Title = IMethods.HtmlDecodestring(item.Title);
+                                dataExits.Title = item.Title;
 
                             if (dataExits.CategoryName != item.CategoryName)
                                 dataExits.CategoryName = item.CategoryName;
@@ -674,10 +682,10 @@ public partial class UC_Music : UserControl
                 }
                 else
                 {
-                    foreach (var fc in list)
+                    foreach (var fc in list.ToList())
                         //Not URL
                         if (!Uri.IsWellFormedUriString(fc.AudioLocation, UriKind.RelativeOrAbsolute))
-                            _bestNewReleases.Remove(fc);
+                            list.Remove(fc);
 
                     _bestNewReleases = new ObservableCollection<SongDataClass>(list);
                     ListBestNewReleases.ItemsSource = _bestNewReleases;
@@ -767,10 +775,13 @@ public partial class UC_Music : UserControl
                         if (dataExits != null)
                         {
                             if (dataExits.Thumbnail != item.Thumbnail)
-                                item.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                            {
+                                dataExits.Thumbnail = item.Thumbnail;
+                                dataExits.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                            }
 
                             if (dataExits.Title != item.Title)
-                                dataExits.Title = IMethods.HtmlDecodestring(item.Title);
+                                dataExits.Title = item.Title;
 
                             if (dataExits.CategoryName != item.CategoryName)
                                 dataExits.CategoryName = item.CategoryName;
@@ -785,10 +796,10 @@ public partial class UC_Music : UserControl
                 }
                 else
                 {
-                    foreach (var fc in list)
+                    foreach (var fc in list.ToList())
                         //Not URL
                         if (!Uri.IsWellFormedUriString(fc.AudioLocation, UriKind.RelativeOrAbsolute))
-                            _latestSongs.Remove(fc);
+                            list.Remove(fc);
 
                     _latestSongs = new ObservableCollection<SongDataClass>(list);
                     ListLatestMusic.ItemsSource = _latestSongs;
@@ -900,6 +911,9 @@ public partial class UC_Music : UserControl
                     if (dataContext is SongDataClass topSong)
                     {
                         //Update Song in UI
+                        // The queue is a copy taken here, on the UI thread, so the continuation
+                        // never reads the shown list while a refresh merges into it.
+                        var queue = new ObservableCollection<SongDataClass>(_topSongs);
                         Task.Run(() =>
                         {
                             // The song is shown on a worker thread, and the queue is set in a
@@ -909,8 +923,8 @@ public partial class UC_Music : UserControl
                         }).ContinueWith(i =>
                         {
                             //Open current Top Song list and it's will go to next or previous if exits
-                            MainContext.AudioPlayer.InitializeTracks(_topSongs, nameof(_topSongs),
-                                _topSongs.IndexOf(topSong),
+                            MainContext.AudioPlayer.InitializeTracks(queue, nameof(_topSongs),
+                                queue.IndexOf(topSong),
                                 true);
                         });
                     }
@@ -923,13 +937,14 @@ public partial class UC_Music : UserControl
                     var dataContext = item2.DataContext;
                     if (dataContext is SongDataClass topSong)
                     {
+                        var queue = new ObservableCollection<SongDataClass>(_latestSongs);
                         Task.Run(() =>
                         {
                             MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(topSong));
                         }).ContinueWith(i =>
                         {
-                            MainContext.AudioPlayer.InitializeTracks(_latestSongs, nameof(_latestSongs),
-                                _latestSongs.IndexOf(topSong),
+                            MainContext.AudioPlayer.InitializeTracks(queue, nameof(_latestSongs),
+                                queue.IndexOf(topSong),
                                 true);
                         });
                     }
@@ -941,13 +956,14 @@ public partial class UC_Music : UserControl
                     var dataContext = item3.DataContext;
                     if (dataContext is SongDataClass latest)
                     {
+                        var queue = new ObservableCollection<SongDataClass>(_bestNewReleases);
                         Task.Run(() =>
                         {
                             MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(latest));
                         }).ContinueWith(i =>
                         {
-                            MainContext.AudioPlayer.InitializeTracks(_bestNewReleases, nameof(_bestNewReleases),
-                                _bestNewReleases.IndexOf(latest),
+                            MainContext.AudioPlayer.InitializeTracks(queue, nameof(_bestNewReleases),
+                                queue.IndexOf(latest),
                                 true);
                         });
                     }

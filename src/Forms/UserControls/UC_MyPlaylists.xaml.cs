@@ -111,7 +111,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                                     
                                             if (playlistDataClass.Name != item.Name)
                                             {
-                                                playlistDataClass.Name = Functions.IMethods.HtmlDecodestring(item.Name);
+                                                playlistDataClass.Name = item.Name;
                                             }
                                     
                                             if (playlistDataClass.PrivacyText != item.PrivacyText)
@@ -224,6 +224,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                     Songs = playlist.Songs,
                     ThumbnailReady = playlist.ThumbnailReady,
                     Publisher = playlist.Publisher,
+                    IsOwner = playlist.IsOwner,
                     SongCounter = playlist.Songs + " " + LocalResource.label_Songs,
                     BitmapImage = Functions.IMethods.GetImageFromCache("Playlists", playlist.ThumbnailReady)
                 }).ToList();
@@ -248,7 +249,7 @@ namespace DeepSoundDesktop.Forms.UserControls
 
                             if (playlistsVM.Name != item.Name)
                             {
-                                playlistsVM.Name = Functions.IMethods.HtmlDecodestring(item.Name);
+                                playlistsVM.Name = item.Name;
                             }
                             
                             if (playlistsVM.PrivacyText != item.PrivacyText)

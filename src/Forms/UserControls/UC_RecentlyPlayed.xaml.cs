@@ -168,7 +168,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                                     oldItem.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
                                 }
 
-                                if (oldItem.Title != item.Title) oldItem.Title = item.Title.HtmlDecodestring();
+                                if (oldItem.Title != item.Title) oldItem.Title = item.Title;
                                 if (oldItem.CategoryName != item.CategoryName) oldItem.CategoryName = item.CategoryName;
                             }
                             else
