@@ -219,6 +219,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                     {
                         if (!(respond is ErrorObject error)) return;
                         var errorText = error.Error.Replace("&#039;", "'") ?? "";
+                        IMethods.DisplayAndHudErrorResult(MainContext, errorText);
                     }
                     else if (apiStatus.Equals(404))
                     {
@@ -237,6 +238,11 @@ namespace DeepSoundDesktop.Forms.UserControls
             {
                 Dispatcher?.Invoke(() => ProgressBar.Visibility = Visibility.Hidden);
                 IMethods.DisplayReportResultTrack(e);
+            }
+            finally
+            {
+                // Every other exit, such as an error status, hides the bar here.
+                Dispatcher?.Invoke(() => ProgressBar.Visibility = Visibility.Hidden);
             }
         }
 

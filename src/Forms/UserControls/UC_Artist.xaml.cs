@@ -39,8 +39,8 @@ public partial class UC_Artist
             InitializeComponent();
 
             MainContext = main;
-            // A null user leaves _userData null. SetUp then skips the header and BtnFollow skips
-            // the request.
+            // A null user leaves _userData null. SetUp then skips the header, the profile is not
+            // loaded and BtnFollow skips the request.
             if (user != null) _userData = JsonConvert.DeserializeObject<UserDataObject>(user);
 
             SetUpArtistPage();
@@ -76,6 +76,8 @@ public partial class UC_Artist
 
     private async Task LoadProfile_API()
     {
+        if (_userData == null) return;
+
         var (apiStatus, respond) = await RequestsAsync.User.ProfileAsync(_userData.Id.ToString(), "all");
         if (apiStatus == 200)
         {
@@ -98,9 +100,8 @@ public partial class UC_Artist
     {
         try
         {
-            // Only a non-null first group with zero items takes this branch. A null Albums makes
-            // the comparison false, so execution falls through to the mapping branch.
-            if (ProfileObject.Data.Albums?.FirstOrDefault()?.Count <= 0)
+            // A missing or empty first group takes this branch.
+            if (!(ProfileObject.Data.Albums?.FirstOrDefault()?.Count > 0))
             {
                 AlbumsArrows.Visibility = Visibility.Collapsed;
                 lblAlbums.Visibility = Visibility.Collapsed;
@@ -141,10 +142,13 @@ public partial class UC_Artist
                         if (check != null)
                         {
                             if (check.Thumbnail != item.Thumbnail)
-                                item.BitmapImageAlbum = IMethods.GetImageFromCache("Albums", item.Thumbnail);
+                            {
+                                check.Thumbnail = item.Thumbnail;
+                                check.BitmapImageAlbum = IMethods.GetImageFromCache("Albums", item.Thumbnail);
+                            }
 
                             if (check.Title != item.Title)
-                                check.Title = item.Title.HtmlDecodestring();
+                                check.Title = item.Title;
 
                             if (check.CountSongs != item.CountSongs)
                                 check.SongCounter = item.CountSongs + " " + LocalResource.label_Songs;
@@ -193,8 +197,8 @@ public partial class UC_Artist
     {
         try
         {
-            // As with albums, only an existing empty first group hides the panel early.
-            if (trending.Data.Latestsongs?.FirstOrDefault()?.Count <= 0)
+            // As with albums, a missing or empty first group hides the panel early.
+            if (!(trending.Data.Latestsongs?.FirstOrDefault()?.Count > 0))
             {
                 LatestSongsPanel.Visibility = Visibility.Hidden;
                 return;
@@ -262,7 +266,10 @@ public partial class UC_Artist
                     if (check != null)
                     {
                         if (check.Thumbnail != item.Thumbnail)
-                            item.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                        {
+                            check.Thumbnail = item.Thumbnail;
+                            check.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                        }
 
                         if (check.Title != item.Title)
                             check.Title = item.Title;
@@ -303,7 +310,7 @@ public partial class UC_Artist
     {
         try
         {
-            if (trending.Data.Playlists?.FirstOrDefault()?.Count <= 0)
+            if (!(trending.Data.Playlists?.FirstOrDefault()?.Count > 0))
             {
                 PlaylistPanel.Visibility = Visibility.Hidden;
                 return;
@@ -335,7 +342,10 @@ public partial class UC_Artist
                     if (check != null)
                     {
                         if (check.ThumbnailReady != item.ThumbnailReady)
-                            item.BitmapImage = IMethods.GetImageFromCache("Playlists", item.ThumbnailReady);
+                        {
+                            check.ThumbnailReady = item.ThumbnailReady;
+                            check.BitmapImage = IMethods.GetImageFromCache("Playlists", item.ThumbnailReady);
+                        }
 
                         if (check.Name != item.Name)
                             check.Name = item.Name;

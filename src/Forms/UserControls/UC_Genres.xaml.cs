@@ -75,12 +75,22 @@ public partial class UC_Genres
             }
             else
             {
-                // With no cached genres there is no id to load songs for, so only the genre list
-                // is fetched.
+                // With no cached genres there is no id to load songs for until the genre list is
+                // fetched; the first fetched genre's songs are loaded then.
                 if (IMethods.CheckForInternetConnection())
                     PollyController.RunRetryPolicyFunction(new List<Func<Task?>>
                     {
-                        GetGenresCategories_API
+                        async () =>
+                        {
+                            await GetGenresCategories_API();
+                            if (_genres.FirstOrDefault() is { } genre)
+                            {
+                                ListGenreMusic_Title.Text = genre.CateogryName;
+                                await GetGenresSongs_API(genre.Id);
+                            }
+                            else
+                                ProgressBar.Visibility = Visibility.Collapsed;
+                        }
                     });
                 else
                 {
@@ -134,10 +144,13 @@ public partial class UC_Genres
                         {
                             // refresh image
                             if (i.BackgroundThumb != item.BackgroundThumb)
-                                item.BitmapImageGenre = IMethods.GetImageFromCache("Genres",item.BackgroundThumb);
+                            {
+                                i.BackgroundThumb = item.BackgroundThumb;
+                                i.BitmapImageGenre = IMethods.GetImageFromCache("Genres",item.BackgroundThumb);
+                            }
 
-                            // refresh title
-                            if (i.CateogryName != item.CateogryName) i.CateogryName = IMethods.HtmlDecodestring(item.CateogryName);
+                            // refresh title, decoded when the list was built
+                            if (i.CateogryName != item.CateogryName) i.CateogryName = item.CateogryName;
                         }
                         else
                         {
@@ -307,7 +320,10 @@ public partial class UC_Genres
 
             if (!(musicList.Count > 0))
             {
+                // An empty genre shows the no-content message, not the last genre's songs.
                 ListGenreSongs.Style = (Style)FindResource("StyleNoContent");
+                if (id == _selectedGenreId) ListGenreSongs.ItemsSource = null;
+                ProgressBar.Visibility = Visibility.Collapsed;
                 return;
             }
 
@@ -399,10 +415,14 @@ public partial class UC_Genres
                         if (i != null)
                         {
                             // refresh image
-                            if (i.Thumbnail != item.Thumbnail) item.BitmapImageSong = IMethods.GetImageFromCache("Songs",item.Thumbnail);
+                            if (i.Thumbnail != item.Thumbnail)
+                            {
+                                i.Thumbnail = item.Thumbnail;
+                                i.BitmapImageSong = IMethods.GetImageFromCache("Songs",item.Thumbnail);
+                            }
 
-                            // refresh title
-                            if (i.Title != item.Title) i.Title = IMethods.HtmlDecodestring(item.Title);
+                            // refresh title, decoded when the list was built
+                            if (i.Title != item.Title) i.Title = item.Title;
 
                             // refresh CategoryName
                             if (i.CategoryName != item.CategoryName) i.CategoryName = item.CategoryName;
@@ -425,11 +445,15 @@ public partial class UC_Genres
                 countList.RemoveAll(soundData => !Uri.IsWellFormedUriString(soundData.AudioLocation, UriKind.RelativeOrAbsolute));
 
                 _genresMusicList.Add(id, new ObservableCollection<SongDataClass>(countList));
-                ListGenreSongs.ItemsSource = _genresMusicList[id];
 
-                // The genre id is recorded only when its list is first created. On later refreshes
-                // ItemsSource is not changed here.
-                _selectedGenreId = id;
+                // The list is shown only for the genre now selected (or the first one, before any
+                // is selected), so a late answer for another genre changes nothing on screen. On
+                // later refreshes ItemsSource is not changed here.
+                if (id == _selectedGenreId || _selectedGenreId == 0)
+                {
+                    ListGenreSongs.ItemsSource = _genresMusicList[id];
+                    _selectedGenreId = id;
+                }
             }
 
             ProgressBar.Visibility = Visibility.Collapsed;
@@ -527,35 +551,33 @@ public partial class UC_Genres
                 if (row.DataContext is not SongDataClass genreMusic)
                     return;
 
-                // IndexOf returns -1 if the row is no longer in the selected genre's list. That -1
-                // is then stored and passed to the player unchanged.
-                var index = _genresMusicList[_selectedGenreId].IndexOf(genreMusic);
+                // The row's own genre is the one whose list holds it, which the list shown may
+                // still be while another genre's songs load.
+                var genreId = _genresMusicList.First(g => g.Value.Contains(genreMusic)).Key;
+                var index = _genresMusicList[genreId].IndexOf(genreMusic);
 
                 // Genre ids are used as dictionary keys, and the code treats 0 as "nothing played
                 // yet": LastOrDefault on an empty dictionary gives key 0. The last entry in
-                // insertion order is taken as the row that was playing. Its Play/Pause icon is
-                // toggled back before the new row is marked.
+                // insertion order is taken as the row that was playing. Its icon is set back to
+                // Play before the new row is marked.
                 if (!_previosPlayed.Keys.LastOrDefault().Equals(0))
                 {
-                    // Looks up the earlier row by its stored index into that genre's list. This
-                    // assumes that list has not been reordered or shortened since the row was
-                    // played. Inserts at the front and RemoveAll during a refresh both shift the
-                    // indexes.
-                    var previosPlayed = _genresMusicList[_previosPlayed.LastOrDefault().Key][_previosPlayed.LastOrDefault().Value];
-                    previosPlayed.isPlaying = (previosPlayed.isPlaying.Equals(MaterialDesignThemes.Wpf.PackIconKind.Play)) ? MaterialDesignThemes.Wpf.PackIconKind.Pause : MaterialDesignThemes.Wpf.PackIconKind.Play;
+                    // Looks up the earlier row by its stored index into that genre's list. A refresh
+                    // may have shifted or shortened that list since, so a row no longer there is
+                    // passed over, and the row found is only ever set back to Play.
+                    var previosPlayed = _genresMusicList[_previosPlayed.LastOrDefault().Key].ElementAtOrDefault(_previosPlayed.LastOrDefault().Value);
+                    if (previosPlayed != null)
+                        previosPlayed.isPlaying = MaterialDesignThemes.Wpf.PackIconKind.Play;
                 }
 
-                // Keeps one remembered index per genre. Updating an existing key keeps that key's
-                // original position in the dictionary, so the "last" entry is the genre first
-                // added most recently, not the genre played most recently.
-                if (_previosPlayed.ContainsKey(_selectedGenreId))
-                    _previosPlayed[_selectedGenreId] = index;
-                else
-                    _previosPlayed.Add(_selectedGenreId, index);
+                // Keeps one remembered index per genre. The key is added again at the end, so the
+                // "last" entry is the genre played most recently.
+                _previosPlayed.Remove(genreId);
+                _previosPlayed.Add(genreId, index);
 
                 // The icon flips on every click, so clicking the same row twice leaves it showing
-                // Pause, then Play. The earlier-row toggle above also runs for the same row, which
-                // cancels this flip.
+                // Pause, then Play. The earlier-row reset above also runs for the same row, so a
+                // playing row shows Pause again after it.
                 genreMusic.isPlaying = (genreMusic.isPlaying.Equals(MaterialDesignThemes.Wpf.PackIconKind.Play)) ? MaterialDesignThemes.Wpf.PackIconKind.Pause : MaterialDesignThemes.Wpf.PackIconKind.Play;
 
                 // DisplaySongOnUi runs off the UI thread. The player is given the whole genre list
@@ -563,7 +585,7 @@ public partial class UC_Genres
                 // this genre; for example, genre 7 gives "_genresMusicList?id7".
                 Task.Run(() => { MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(genreMusic)); }).ContinueWith((i) =>
                 {
-                    MainContext.AudioPlayer.InitializeTracks(_genresMusicList[_selectedGenreId], $"_genresMusicList?id{_selectedGenreId}",index, true);
+                    MainContext.AudioPlayer.InitializeTracks(_genresMusicList[genreId], $"_genresMusicList?id{genreId}",index, true);
                 });
             }
         }

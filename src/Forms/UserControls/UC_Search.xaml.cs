@@ -241,7 +241,7 @@ public partial class UC_Search : UserControl
                 Publisher = t.Publisher,
                 CountSongs = t.CountSongs,
                 SongCounter = t.CountSongs + " " + DeepSoundDesktop.Language.LocalResource.label_Songs,
-                BitmapImageAlbum = IMethods.GetImageFromCache("Songs", t.Thumbnail),
+                BitmapImageAlbum = IMethods.GetImageFromCache("Albums", t.Thumbnail),
             }).ToList();
 
             //Save image to cache
@@ -292,7 +292,7 @@ public partial class UC_Search : UserControl
                 LastActive = user.LastActive,
                 NameV = user.NameV,
                 OrAvatar = user.OrAvatar,
-                OrCover = user.OrAvatar,
+                OrCover = user.OrCover,
                 ProTime = user.ProTime,
                 Registered = user.Registered,
                 Src = user.Src,
