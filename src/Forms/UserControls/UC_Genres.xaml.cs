@@ -570,9 +570,9 @@ public partial class UC_Genres
                         previosPlayed.isPlaying = MaterialDesignThemes.Wpf.PackIconKind.Play;
                 }
 
-                // Keeps one remembered index per genre. The key is added again at the end, so the
-                // "last" entry is the genre played most recently.
-                _previosPlayed.Remove(genreId);
+                // Keeps only the row played last, so the "last" entry is always the genre played
+                // most recently (a removed key may come back in its old place, not at the end).
+                _previosPlayed.Clear();
                 _previosPlayed.Add(genreId, index);
 
                 // The icon flips on every click, so clicking the same row twice leaves it showing
