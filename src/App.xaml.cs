@@ -68,16 +68,10 @@ public partial class App
                 }
                 else
                 {
-                    // The second test adds nothing beyond the first: an empty string fails both
-                    // checks, and an all-space value passes the first check.
-                    if (!string.IsNullOrEmpty(AppSettings.LangResources) || !string.IsNullOrWhiteSpace(AppSettings.LangResources))
+                    if (!string.IsNullOrEmpty(AppSettings.LangResources))
                     {
                         var lang = AppSettings.LangResources;
-                        var nameAssembly = Assembly.GetExecutingAssembly().GetName().Name;
 
-                        // Built from the assembly name and the language code, for example
-                        // "LocalResources.eu.resx" for the default "eu".
-                        var fileSource = "pack://application:,,,/" + nameAssembly + ";component//language/" + "LocalResources." + lang + ".resx";
                         // Only these three exact spellings turn on right-to-left for the default
                         // language.
                         switch (lang)

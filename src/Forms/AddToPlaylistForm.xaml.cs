@@ -31,31 +31,31 @@ public partial class AddToPlaylistForm
     {
         try
         {
-            var trackId = "";
+            var playlistIds = "";
             if (ListPlaylists.Items.Count > 0)
             {
-                ApiHelper Api = new ApiHelper(MainContext, Dispatcher);
-                foreach (var x in ListPlaylists.Items)
+                var apiHelper = new ApiHelper(MainContext, Dispatcher);
+                foreach (var item in ListPlaylists.Items)
                 {
                     // The check box comes from the item template, so it is found through the
                     // item's generated container.
-                    var lbi = ListPlaylists.ItemContainerGenerator.ContainerFromItem(x) as ListBoxItem;
-                    var checkBox = IMethods.FindVisualChild<CheckBox>(lbi);
+                    var listBoxItem = ListPlaylists.ItemContainerGenerator.ContainerFromItem(item) as ListBoxItem;
+                    var checkBox = IMethods.FindVisualChild<CheckBox>(listBoxItem);
                     if (checkBox != null)
                         if (checkBox.IsChecked.Equals(true))
                         {
                             // The ticked playlist ids are joined with commas, and the last comma
                             // is trimmed before sending.
-                            var listingId = ((Helpers.Model.FodyClasses.PlaylistDataClass)x).Id.ToString();
-                            if (!string.IsNullOrEmpty(listingId))
-                                trackId += listingId + ",";
+                            var playlistId = ((Helpers.Model.FodyClasses.PlaylistDataClass)item).Id.ToString();
+                            if (!string.IsNullOrEmpty(playlistId))
+                                playlistIds += playlistId + ",";
                         }
                 }
 
                 // The request is sent only when at least one playlist is ticked, and it is not
                 // awaited.
-                if (!string.IsNullOrEmpty(trackId))
-                    Api.AddToPlaylist(MainContext.CurrentTrack.Id.ToString(), trackId.TrimEnd(',')).ConfigureAwait(false);
+                if (!string.IsNullOrEmpty(playlistIds))
+                    apiHelper.AddToPlaylist(MainContext.CurrentTrack.Id.ToString(), playlistIds.TrimEnd(',')).ConfigureAwait(false);
             }
 
             // The dialog closes whether or not anything was added.

@@ -21,7 +21,7 @@ public partial class LoginForm : Window
     #region Variables
 
     public static bool IsCanceled;
-    private bool _checked = false;
+    private bool _keepMeSignedIn = false;
     private string _username = "", _password = "" ,_email = "", _repassword = "";
         
     #endregion
@@ -98,7 +98,7 @@ public partial class LoginForm : Window
                 try
                 {
                     // "Keep me signed in" follows the box at each attempt.
-                    _checked = btn_Check.IsChecked == true;
+                    _keepMeSignedIn = btn_KeepMeSignedIn.IsChecked == true;
                     
                     if (IsCanceled)
                         IsCanceled = false;
@@ -145,7 +145,7 @@ public partial class LoginForm : Window
                                         UserDetails.Admin = result.Data.Admin;
                                         
                                         // A cancelled sign-in stores nothing.
-                                        if (_checked && IsCanceled == false)
+                                        if (_keepMeSignedIn && IsCanceled == false)
                                         {
                                             var sql = new SqLiteDatabase();
                                             var userData = new LoginDataTb

@@ -94,9 +94,9 @@ public partial class MainWindow : Window
             {
                 Hide();
 
-                var ins = new WelcomePage(this);
-                ins.Activate();
-                ins.ShowDialog();
+                var welcomePage = new WelcomePage(this);
+                welcomePage.Activate();
+                welcomePage.ShowDialog();
                 // A walkthrough closed before its end shows the main window too; it shows again at
                 // the next start, since it wasn't finished.
                 Show();
@@ -451,10 +451,10 @@ public partial class MainWindow : Window
                 IMethods.DisplayReportResultTrack(exception);
             }
 
-            var fun = new ApiHelper(this, Dispatcher);
+            var apiHelper = new ApiHelper(this, Dispatcher);
             // Fire-and-forget. The options load in the background and the constructor does not
             // wait for them.
-            fun.GetOptions_Async().ConfigureAwait(false);
+            apiHelper.GetOptions_Async().ConfigureAwait(false);
         }
         catch (Exception exception)
         {
@@ -468,8 +468,8 @@ public partial class MainWindow : Window
         {
             try
             { 
-                var addUser = new UC_Settings();
-                UC_Change(addUser);
+                var settings = new UC_Settings();
+                UC_Change(settings);
             }
             catch (Exception exception)
             {
@@ -492,12 +492,12 @@ public partial class MainWindow : Window
     {
         try
         {
-            var ah = new ApiHelper(this, Dispatcher);
+            var apiHelper = new ApiHelper(this, Dispatcher);
             try
             {
                 if (IMethods.CheckForInternetConnection())
                 {
-                    await ah.LogoutUserAsync(); 
+                    await apiHelper.LogoutUserAsync(); 
                 }
 
                 System.Windows.Forms.Application.Restart();
@@ -944,7 +944,7 @@ public partial class MainWindow : Window
                         btnFavorite.Visibility = Visibility.Visible;
 
                         // A null IsFavoriated counts as not favourite and shows gray.
-                        iconFavorite.Foreground = track.IsFavoriated != null && (bool)track.IsFavoriated ? new SolidColorBrush(IMethods.ConvertStringToColor("#e32636")) : new SolidColorBrush(Colors.Gray);
+                        iconFavorite.Foreground = track.IsFavoriated == true ? new SolidColorBrush(IMethods.ConvertStringToColor("#e32636")) : new SolidColorBrush(Colors.Gray);
                     });
                 }
             }
@@ -967,9 +967,9 @@ public partial class MainWindow : Window
             if (CurrentTrack == null)
                 return;
 
-            var fun = new ApiHelper(this, Dispatcher);
+            var apiHelper = new ApiHelper(this, Dispatcher);
             var data = ClassMapper.Mapper?.Map<SongDataClass>(CurrentTrack);
-            fun.AddOrRemoveFavoriteTrack(data).ConfigureAwait(false);
+            apiHelper.AddOrRemoveFavoriteTrack(data).ConfigureAwait(false);
             // The click has flipped the copy's state; the current track and the heart's colour
             // follow it.
             CurrentTrack.IsFavoriated = data.IsFavoriated;

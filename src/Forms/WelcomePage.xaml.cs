@@ -42,7 +42,7 @@ namespace DeepSoundDesktop.Forms
                     Numberpage = Numberpage - 1;
                     FrameNavigator.GoBack();
                     // Any back step leaves the last slide, so the finish icon reverts to an arrow.
-                    RightArrowbutton.Kind = MaterialDesignThemes.Wpf.PackIconKind.ArrowRight;
+                    RightButtonIcon.Kind = MaterialDesignThemes.Wpf.PackIconKind.ArrowRight;
                 }
             }
             catch (Exception exception)
@@ -57,7 +57,7 @@ namespace DeepSoundDesktop.Forms
             {
                 // Check is set only on Page3, so this branch runs on the click after reaching the
                 // last slide. Numberpage is 3 by then, so none of the page branches below match.
-                if (RightArrowbutton.Kind == MaterialDesignThemes.Wpf.PackIconKind.Check)
+                if (RightButtonIcon.Kind == MaterialDesignThemes.Wpf.PackIconKind.Check)
                 {
                     // Saving false keeps the walkthrough from showing on later starts.
                     ApplicationSettings.SaveShowWalkTroughSlidesSettings(false);
@@ -81,7 +81,7 @@ namespace DeepSoundDesktop.Forms
                 {
                     FrameNavigator.Content = new Page3();
                     Numberpage = 3;
-                    RightArrowbutton.Kind = MaterialDesignThemes.Wpf.PackIconKind.Check;
+                    RightButtonIcon.Kind = MaterialDesignThemes.Wpf.PackIconKind.Check;
                 }
             }
 
