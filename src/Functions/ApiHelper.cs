@@ -130,16 +130,16 @@ namespace DeepSoundDesktop.Functions
                         {  
                             // Only the first control in UcFavouritesList is updated. If that list
                             // is empty, only the database is written.
-                            if (MainContext.UcFavouritesList.FirstOrDefault() is UC_Favourites ghj)
+                            if (MainContext.UcFavouritesList.FirstOrDefault() is UC_Favourites favourites)
                             {
                                 // Matching on Id keeps a track from being added twice when it is
                                 // already shown.
-                                if (ghj._favourites.FirstOrDefault(a => a.Id == t.Id) ==  null)
+                                if (favourites._favourites.FirstOrDefault(a => a.Id == t.Id) ==  null)
                                 {
                                     // The thumbnail is loaded from the "Songs" image cache so the
                                     // list item has a picture as soon as it is added.
                                     t.BitmapImageSong = IMethods.GetImageFromCache("Songs", t.Thumbnail);
-                                    ghj._favourites.Add(t);
+                                    favourites._favourites.Add(t);
                                 }
                                
                             }
@@ -157,9 +157,9 @@ namespace DeepSoundDesktop.Functions
                             // exists. The table row is deleted in either case.
                             if (MainContext.UcFavouritesList.FirstOrDefault() != null)
                             {
-                                if (MainContext.UcFavouritesList.First() is UC_Favourites ghj)
+                                if (MainContext.UcFavouritesList.First() is UC_Favourites favourites)
                                 {
-                                    ghj._favourites.RemoveAll(a => a.Id == t.Id);
+                                    favourites._favourites.RemoveAll(a => a.Id == t.Id);
                                 }
                             }
                         });
@@ -171,7 +171,7 @@ namespace DeepSoundDesktop.Functions
                 // The server is called only after the local list and table have changed, so the UI
                 // updates without waiting for the network. Because of ConfigureAwait(false), the
                 // call may run on a pool thread rather than the UI thread.
-                var (apiStatus, _) = await RequestsAsync.Tracks.AddOrRemoveFavoriteTrackAsync(t.AudioId);
+                await RequestsAsync.Tracks.AddOrRemoveFavoriteTrackAsync(t.AudioId);
             }
             catch (Exception e)
             {
@@ -192,7 +192,7 @@ namespace DeepSoundDesktop.Functions
                 // stored options.
                 sql.DropAll();
 
-                var (apiStatus, respond) = await RequestsAsync.Auth.LogoutAsync().ConfigureAwait(false);
+                await RequestsAsync.Auth.LogoutAsync().ConfigureAwait(false);
             }
             catch (Exception e)
             {
@@ -309,7 +309,7 @@ namespace DeepSoundDesktop.Functions
                 {
                     // A non-200 status that comes with an ErrorObject logs the user out and wipes
                     // local data. Any other non-200 payload is left alone.
-                    if (dataSetting is DeepSoundClient.Classes.Global.ErrorObject error)
+                    if (dataSetting is DeepSoundClient.Classes.Global.ErrorObject)
                     {
                         await LogoutUserAsync();
                     }
@@ -365,13 +365,13 @@ namespace DeepSoundDesktop.Functions
                 {
                     // A track counts as already played when an entry with the same Id exists. That
                     // entry is moved instead of added again, so the list holds one entry per Id.
-                    var downloadObject = UC_RecentlyPlayed._recentlyPlayed.FirstOrDefault(a => a.Id == t.Id);
-                    if (downloadObject != null)
+                    var playedTrack = UC_RecentlyPlayed._recentlyPlayed.FirstOrDefault(a => a.Id == t.Id);
+                    if (playedTrack != null)
                     {
                         // Replaying a track only moves it to the top; no new row is written to the
                         // table. If it is already at index 0, Move(0, 0) leaves the list
                         // unchanged.
-                        int index = UC_RecentlyPlayed._recentlyPlayed.IndexOf(downloadObject);
+                        int index = UC_RecentlyPlayed._recentlyPlayed.IndexOf(playedTrack);
                         UC_RecentlyPlayed._recentlyPlayed.Move(index, 0);
                     }
                     else

@@ -298,7 +298,7 @@ namespace DeepSoundDesktop.Functions
                     Output = new WaveOutEvent();
                     // The handler is attached to each new output, because the old one was disposed
                     // together with its subscription.
-                    Output.PlaybackStopped += _output_PlaybackStopped;
+                    Output.PlaybackStopped += Output_PlaybackStopped;
                     Output.Init(AudioFileReader);
 
                     MainContext.Dispatcher.Invoke(() =>
@@ -315,7 +315,7 @@ namespace DeepSoundDesktop.Functions
                     {
                         // The slider uses seconds, the same unit the timer and SetPosition use.
                         // For example, a 3:30 track gives a maximum of 210.
-                        MainContext.SliderSongProgress.Maximum = Convert.ToDouble(GetLenghtInSeconds());
+                        MainContext.SliderSongProgress.Maximum = GetLenghtInSeconds();
                     }); 
 
                     if (AppSettings.SongCachingSystem)
@@ -424,7 +424,7 @@ namespace DeepSoundDesktop.Functions
             }
         }
 
-        private void _output_PlaybackStopped(object sender, StoppedEventArgs e)
+        private void Output_PlaybackStopped(object sender, StoppedEventArgs e)
         {
             try
             {
@@ -467,8 +467,8 @@ namespace DeepSoundDesktop.Functions
                     {
                         // 8 kHz, 8-bit stereo PCM keeps cached WAV files small, at the cost of
                         // quality.
-                        WaveFormat WaveFormat = new WaveFormat(8000, 8, 2);
-                        using (var conversionStream = new WaveFormatConversionStream(WaveFormat, new MediaFoundationReader(url)))
+                        var waveFormat = new WaveFormat(8000, 8, 2);
+                        using (var conversionStream = new WaveFormatConversionStream(waveFormat, new MediaFoundationReader(url)))
                         {
                             WaveFileWriter.CreateWaveFile(IMethods.CacheAudioFolder + soundName, conversionStream);
                         }
@@ -530,10 +530,10 @@ namespace DeepSoundDesktop.Functions
 
                     // The list item is found by Id, because CurrentTrack may be a different
                     // instance. Its isPlaying icon is what the list shows.
-                    var newTrack = TrackList.FirstOrDefault(a => a.Id == CurrentTrack.Id);
-                    if (newTrack != null)
+                    var listedTrack = TrackList.FirstOrDefault(a => a.Id == CurrentTrack.Id);
+                    if (listedTrack != null)
                     {
-                        newTrack.isPlaying = PackIconKind.Pause;
+                        listedTrack.isPlaying = PackIconKind.Pause;
                     }
                 }
             }
@@ -555,10 +555,10 @@ namespace DeepSoundDesktop.Functions
                         MainContext.icon_MainPlay.Kind = PackIconKind.Play;
                     });
 
-                    var newTrack = TrackList.FirstOrDefault(a => a.Id == CurrentTrack.Id);
-                    if (newTrack != null)
+                    var listedTrack = TrackList.FirstOrDefault(a => a.Id == CurrentTrack.Id);
+                    if (listedTrack != null)
                     {
-                        newTrack.isPlaying = PackIconKind.Play;
+                        listedTrack.isPlaying = PackIconKind.Play;
                     }
                 }
             }
@@ -572,10 +572,10 @@ namespace DeepSoundDesktop.Functions
             try
             {
                 // The track being left shows the Play icon again before the index moves on.
-                var newTrack = TrackList.FirstOrDefault(a => a.Id == CurrentTrack.Id);
-                if (newTrack != null)
+                var listedTrack = TrackList.FirstOrDefault(a => a.Id == CurrentTrack.Id);
+                if (listedTrack != null)
                 {
-                    newTrack.isPlaying = PackIconKind.Play;
+                    listedTrack.isPlaying = PackIconKind.Play;
                 }
             }
             catch (Exception e)

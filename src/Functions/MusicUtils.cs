@@ -62,8 +62,7 @@ public class MusicUtils
     /// </summary>
     public double GetProgressSlider(long currentDuration, long totalDuration)
     {
-        double progressSlider = 0;
-        progressSlider = ((double)currentDuration / (double)totalDuration) * MaxProgress;
+        var progressSlider = (double)currentDuration / totalDuration * MaxProgress;
         return progressSlider;
     }
 

@@ -253,15 +253,15 @@ namespace DeepSoundDesktop.SQLite
 
                     if (settingsData != null)
                     {
-                        var ss = connection.Table<DataTables.SettingsAppTb>().FirstOrDefault();
-                        if (ss == null)
+                        var stored = connection.Table<DataTables.SettingsAppTb>().FirstOrDefault();
+                        if (stored == null)
                         {
                             connection.Insert(settingsData);
                         }
                         else
                         {
-                            ss.LangResources = settingsData.LangResources;
-                            connection.Update(ss);
+                            stored.LangResources = settingsData.LangResources;
+                            connection.Update(stored);
                         }
                     }
                 }
@@ -386,15 +386,15 @@ namespace DeepSoundDesktop.SQLite
                     // Ids are compared by scanning the stored list for each incoming item, so the
                     // cost grows with the product of both counts. For example, 200 incoming rows
                     // against 200 stored rows means 40,000 comparisons.
-                    var list1 = playlists.Where(c => !dbItemList.Select(fc => fc.Id).Contains(c.Id)).ToList();
-                    if (list1.Count > 0)
+                    var newRows = playlists.Where(c => !dbItemList.Select(fc => fc.Id).Contains(c.Id)).ToList();
+                    if (newRows.Count > 0)
                     {
-                        connection.InsertAll(list1);
+                        connection.InsertAll(newRows);
                     } 
-                    var list3 = dbItemList.Where(c => !playlists.Select(fc => fc.Id).Contains(c.Id)).ToList();
-                    if (list3.Count > 0)
+                    var staleRows = dbItemList.Where(c => !playlists.Select(fc => fc.Id).Contains(c.Id)).ToList();
+                    if (staleRows.Count > 0)
                     {
-                        foreach (var itemTable in list3)
+                        foreach (var itemTable in staleRows)
                         {
                             connection.Delete(itemTable);
                         }
@@ -596,15 +596,15 @@ namespace DeepSoundDesktop.SQLite
 
                     connection.BeginTransaction();
 
-                    var list1 = weeklyTops.Where(c => !dbItemList.Select(fc => fc.Id).Contains(c.Id)).ToList();
-                    if (list1.Count > 0)
+                    var newRows = weeklyTops.Where(c => !dbItemList.Select(fc => fc.Id).Contains(c.Id)).ToList();
+                    if (newRows.Count > 0)
                     {
-                        connection.InsertAll(list1);
+                        connection.InsertAll(newRows);
                     }
-                    var list3 = dbItemList.Where(c => !weeklyTops.Select(fc => fc.Id).Contains(c.Id)).ToList();
-                    if (list3.Count > 0)
+                    var staleRows = dbItemList.Where(c => !weeklyTops.Select(fc => fc.Id).Contains(c.Id)).ToList();
+                    if (staleRows.Count > 0)
                     {
-                        foreach (var itemTable in list3)
+                        foreach (var itemTable in staleRows)
                         {
                             connection.Delete(itemTable);
                         }
@@ -696,17 +696,17 @@ namespace DeepSoundDesktop.SQLite
 
                     connection.BeginTransaction();
 
-                    var list1 = albums.Where(c => !dbItemList.Select(fc => fc.Id).Contains(c.Id)).ToList();
-                    if (list1.Count > 0)
+                    var newRows = albums.Where(c => !dbItemList.Select(fc => fc.Id).Contains(c.Id)).ToList();
+                    if (newRows.Count > 0)
                     {
-                        connection.InsertAll(list1);
+                        connection.InsertAll(newRows);
                     }
                     // Deletion considers every stored album, not only top albums, so any stored Id
                     // absent from the input is removed.
-                    var list3 = dbItemList.Where(c => !albums.Select(fc => fc.Id).Contains(c.Id)).ToList();
-                    if (list3.Count > 0)
+                    var staleRows = dbItemList.Where(c => !albums.Select(fc => fc.Id).Contains(c.Id)).ToList();
+                    if (staleRows.Count > 0)
                     {
-                        foreach (var itemTable in list3)
+                        foreach (var itemTable in staleRows)
                         {
                             connection.Delete(itemTable);
                         }
@@ -857,15 +857,15 @@ namespace DeepSoundDesktop.SQLite
 
                     connection.BeginTransaction();
 
-                    var list1 = topSongs.Where(c => !dbItemList.Select(fc => fc.Id).Contains(c.Id)).ToList();
+                    var newRows = topSongs.Where(c => !dbItemList.Select(fc => fc.Id).Contains(c.Id)).ToList();
                     if (topSongs.Count > 0)
                     {
-                        connection.InsertAll(list1);
+                        connection.InsertAll(newRows);
                     }
-                    var list3 = dbItemList.Where(c => !topSongs.Select(fc => fc.Id).Contains(c.Id)).ToList();
+                    var staleRows = dbItemList.Where(c => !topSongs.Select(fc => fc.Id).Contains(c.Id)).ToList();
                     if (topSongs.Count > 0)
                     {
-                        foreach (var itemTable in list3)
+                        foreach (var itemTable in staleRows)
                         {
                             connection.Delete(itemTable);
                         }
@@ -895,11 +895,11 @@ namespace DeepSoundDesktop.SQLite
             {
                 using (var connection = OpenConnection())
                 {
-                    var artist = connection.Table<DataTables.GenresCategoriesTb>().ToList();
-                    if (artist != null)
+                    var genres = connection.Table<DataTables.GenresCategoriesTb>().ToList();
+                    if (genres != null)
                     {
                         // Rows are returned in reverse of table order.
-                        var list = artist.Select(genre => new GenresDataClass()
+                        var list = genres.Select(genre => new GenresDataClass()
                         {
                             Id = genre.Id,
                             CateogryName = genre.CateogryName,
@@ -941,15 +941,15 @@ namespace DeepSoundDesktop.SQLite
 
                     connection.BeginTransaction();
 
-                    var list1 = genres.Where(c => !dbItemList.Select(fc => fc.Id).Contains(c.Id)).ToList();
+                    var newRows = genres.Where(c => !dbItemList.Select(fc => fc.Id).Contains(c.Id)).ToList();
                     if (genres.Count > 0)
                     {
-                        connection.InsertAll(list1);
+                        connection.InsertAll(newRows);
                     }
-                    var list3 = dbItemList.Where(c => !genres.Select(fc => fc.Id).Contains(c.Id)).ToList();
+                    var staleRows = dbItemList.Where(c => !genres.Select(fc => fc.Id).Contains(c.Id)).ToList();
                     if (genres.Count > 0)
                     {
-                        foreach (var itemTable in list3)
+                        foreach (var itemTable in staleRows)
                         {
                             connection.Delete(itemTable);
                         }
@@ -982,15 +982,15 @@ namespace DeepSoundDesktop.SQLite
 
                     connection.BeginTransaction();
 
-                    var list1 = playlists.Where(c => !dbItemList.Select(fc => fc.Id).Contains(c.Id)).ToList();
-                    if (list1.Count > 0)
+                    var newRows = playlists.Where(c => !dbItemList.Select(fc => fc.Id).Contains(c.Id)).ToList();
+                    if (newRows.Count > 0)
                     {
-                        connection.InsertAll(list1);
+                        connection.InsertAll(newRows);
                     }
-                    var list3 = dbItemList.Where(c => !playlists.Select(fc => fc.Id).Contains(c.Id)).ToList();
-                    if (list3.Count > 0)
+                    var staleRows = dbItemList.Where(c => !playlists.Select(fc => fc.Id).Contains(c.Id)).ToList();
+                    if (staleRows.Count > 0)
                     {
-                        foreach (var itemTable in list3)
+                        foreach (var itemTable in staleRows)
                         {
                             connection.Delete(itemTable);
                         }
@@ -1061,11 +1061,11 @@ namespace DeepSoundDesktop.SQLite
             {
                 using (var connection = OpenConnection())
                 {
-                    var topWeekly = connection.Table<DataTables.RecentlyPlayedTb>().ToList();
-                    if (topWeekly != null)
+                    var recentlyPlayed = connection.Table<DataTables.RecentlyPlayedTb>().ToList();
+                    if (recentlyPlayed != null)
                     {
                         var list = new ObservableCollection<SongDataClass>();
-                        foreach (var item in topWeekly)
+                        foreach (var item in recentlyPlayed)
                         {
                             var dataSongs = new SongDataClass()
                             {
@@ -1171,41 +1171,41 @@ namespace DeepSoundDesktop.SQLite
         /// <summary>
         /// Replaces the stored recently played set with the input, matched by Id.
         /// </summary>
-        public void Insert_To_RecentlyPlayedTable(ObservableCollection<DataTables.RecentlyPlayedTb> weeklyTops)
+        public void Insert_To_RecentlyPlayedTable(ObservableCollection<DataTables.RecentlyPlayedTb> recentlyPlayed)
         {
             try
             {
                 using (var connection = OpenConnection())
                 {
-                    if (weeklyTops.Count <= 0)
+                    if (recentlyPlayed.Count <= 0)
                         return;
 
                     var dbItemList = connection.Table<DataTables.RecentlyPlayedTb>().ToList();
 
                     connection.BeginTransaction();
 
-                    var list1 = weeklyTops.Where(c => !dbItemList.Select(fc => fc.Id).Contains(c.Id)).ToList();
-                    if (list1.Count > 0)
+                    var newRows = recentlyPlayed.Where(c => !dbItemList.Select(fc => fc.Id).Contains(c.Id)).ToList();
+                    if (newRows.Count > 0)
                     {
-                        connection.InsertAll(list1);
+                        connection.InsertAll(newRows);
                     }
-                    var list3 = dbItemList.Where(c => !weeklyTops.Select(fc => fc.Id).Contains(c.Id)).ToList();
-                    if (list3.Count > 0)
+                    var staleRows = dbItemList.Where(c => !recentlyPlayed.Select(fc => fc.Id).Contains(c.Id)).ToList();
+                    if (staleRows.Count > 0)
                     {
-                        foreach (var itemTable in list3)
+                        foreach (var itemTable in staleRows)
                         {
                             connection.Delete(itemTable);
                         }
                     }
 
-                    connection.UpdateAll(weeklyTops);
+                    connection.UpdateAll(recentlyPlayed);
                     connection.Commit();
                 }
             }
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    RetryWhenLocked(e, () => Insert_To_RecentlyPlayedTable(weeklyTops));
+                    RetryWhenLocked(e, () => Insert_To_RecentlyPlayedTable(recentlyPlayed));
                 else
                     IMethods.DisplayReportResultTrack(e);
             }
@@ -1216,7 +1216,7 @@ namespace DeepSoundDesktop.SQLite
         /// again neither duplicates it nor changes its stored position. Every stored row is loaded
         /// to make this check.
         /// </summary>
-        public void Insert_To_RecentlyPlayedTable(DataTables.RecentlyPlayedTb weeklyTop)
+        public void Insert_To_RecentlyPlayedTable(DataTables.RecentlyPlayedTb track)
         {
             try
             {
@@ -1226,10 +1226,10 @@ namespace DeepSoundDesktop.SQLite
 
                     connection.BeginTransaction();
                      
-                    var itemTable = dbItemList.FirstOrDefault(c => c.Id == weeklyTop.Id); 
+                    var itemTable = dbItemList.FirstOrDefault(c => c.Id == track.Id); 
                     if (itemTable == null)
                     {
-                        connection.Insert(weeklyTop);
+                        connection.Insert(track);
                     } 
 
                     connection.Commit();
@@ -1238,7 +1238,7 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    RetryWhenLocked(e, () => Insert_To_RecentlyPlayedTable(weeklyTop));
+                    RetryWhenLocked(e, () => Insert_To_RecentlyPlayedTable(track));
                 else
                     IMethods.DisplayReportResultTrack(e);
             }
@@ -1251,11 +1251,11 @@ namespace DeepSoundDesktop.SQLite
             {
                 using (var connection = OpenConnection())
                 {
-                    var topWeekly = connection.Table<DataTables.FavoriteTb>().ToList();
-                    if (topWeekly != null)
+                    var favourites = connection.Table<DataTables.FavoriteTb>().ToList();
+                    if (favourites != null)
                     {
                         var list = new ObservableCollection<SongDataClass>();
-                        foreach (var item in topWeekly)
+                        foreach (var item in favourites)
                         {
                             var dataSongs = new SongDataClass()
                             {
@@ -1375,15 +1375,15 @@ namespace DeepSoundDesktop.SQLite
 
                     connection.BeginTransaction();
 
-                    var list1 = favourites.Where(c => !dbItemList.Select(fc => fc.Id).Contains(c.Id)).ToList();
-                    if (list1.Count > 0)
+                    var newRows = favourites.Where(c => !dbItemList.Select(fc => fc.Id).Contains(c.Id)).ToList();
+                    if (newRows.Count > 0)
                     {
-                        connection.InsertAll(list1);
+                        connection.InsertAll(newRows);
                     }
-                    var list3 = dbItemList.Where(c => !favourites.Select(fc => fc.Id).Contains(c.Id)).ToList();
-                    if (list3.Count > 0)
+                    var staleRows = dbItemList.Where(c => !favourites.Select(fc => fc.Id).Contains(c.Id)).ToList();
+                    if (staleRows.Count > 0)
                     {
-                        foreach (var itemTable in list3)
+                        foreach (var itemTable in staleRows)
                         {
                             connection.Delete(itemTable);
                         }
@@ -1402,7 +1402,7 @@ namespace DeepSoundDesktop.SQLite
             }
         }
 
-        public void Insert_To_FavouritesTable(DataTables.FavoriteTb favourites)
+        public void Insert_To_FavouritesTable(DataTables.FavoriteTb favourite)
         {
             try
             {
@@ -1410,9 +1410,9 @@ namespace DeepSoundDesktop.SQLite
                 {
                     // A favourite is inserted only if no row with the same Id exists, so adding
                     // the same track twice leaves one row.
-                    var itemTable = connection.Table<DataTables.FavoriteTb>().FirstOrDefault(a=> a.Id == favourites.Id);
+                    var itemTable = connection.Table<DataTables.FavoriteTb>().FirstOrDefault(a=> a.Id == favourite.Id);
                     if (itemTable == null)
-                        connection.Insert(favourites);
+                        connection.Insert(favourite);
 
                     connection.Commit();
                 }
@@ -1420,13 +1420,13 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    RetryWhenLocked(e, () => Insert_To_FavouritesTable(favourites));
+                    RetryWhenLocked(e, () => Insert_To_FavouritesTable(favourite));
                 else
                     IMethods.DisplayReportResultTrack(e);
             }
         }
 
-        public void Delete_From_FavouritesTable(DataTables.FavoriteTb favourites)
+        public void Delete_From_FavouritesTable(DataTables.FavoriteTb favourite)
         {
             try
             {
@@ -1435,7 +1435,7 @@ namespace DeepSoundDesktop.SQLite
                     // Removal matches on Id, not on the passed object, so a freshly built
                     // FavoriteTb with the right Id is enough. If nothing matches, the table is
                     // left unchanged.
-                    var itemTable = connection.Table<DataTables.FavoriteTb>().FirstOrDefault(a => a.Id == favourites.Id);
+                    var itemTable = connection.Table<DataTables.FavoriteTb>().FirstOrDefault(a => a.Id == favourite.Id);
                     if (itemTable != null)
                         connection.Delete(itemTable);
 
@@ -1445,7 +1445,7 @@ namespace DeepSoundDesktop.SQLite
             catch (Exception e)
             {
                 if (e.Message.Contains("database is locked"))
-                    RetryWhenLocked(e, () => Delete_From_FavouritesTable(favourites));
+                    RetryWhenLocked(e, () => Delete_From_FavouritesTable(favourite));
                 else
                     IMethods.DisplayReportResultTrack(e);
             }
