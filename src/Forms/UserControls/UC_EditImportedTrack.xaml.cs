@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Text;
-using System.Threading.Tasks;
 using System.Collections.ObjectModel;
 using System.Resources;
 using System.Threading.Tasks;
@@ -27,7 +26,7 @@ namespace DeepSoundDesktop.Forms.UserControls
     /// </summary>
     public partial class UC_EditImportedTrack : UserControl, INotifyPropertyChanged
     {
-        private readonly SoundDataObject SongsClass;
+        private readonly SoundDataObject ImportedTrack;
 
         private Visibility _thumbnailVisibility;
         public Visibility ThumbnailVisibility
@@ -88,12 +87,12 @@ namespace DeepSoundDesktop.Forms.UserControls
         /// Init has to run before SetData because SetData writes to controls that only exist after
         /// InitializeComponent.
         /// </summary>
-        public UC_EditImportedTrack(MainWindow mainContext, SoundDataObject songsClass, UserControl ucImportMusic)
+        public UC_EditImportedTrack(MainWindow mainContext, SoundDataObject importedTrack, UserControl ucImportMusic)
         {
             UcImportMusic = ucImportMusic;
             Init(mainContext);
 
-            SongsClass = songsClass;
+            ImportedTrack = importedTrack;
             SetData();
         }
 
@@ -107,11 +106,11 @@ namespace DeepSoundDesktop.Forms.UserControls
             CurrencySymbol = ListUtils.SettingsSiteList?.CurrencySymbol ?? "$";
 
             //Price
-            foreach (var c in ListUtils.PriceList)
+            foreach (var price in ListUtils.PriceList)
             {
                 // Any zero spelling of the price shows as "Free". Every other price gets the site
                 // currency symbol, so "1.99" with "$" shows as "$1.99".
-                if (c.Price == "0.00" || c.Price == "0.0" || c.Price == "0")
+                if (price.Price == "0.00" || price.Price == "0.0" || price.Price == "0")
                 {
                     // PriceList gets exactly one entry per ListUtils.PriceList item, in the same
                     // order. SetData and OnSelection rely on this to use a combo box index
@@ -120,7 +119,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                 }
                 else
                 {
-                    PriceList.Add(CurrencySymbol + c.Price);
+                    PriceList.Add(CurrencySymbol + price.Price);
                 }
             }
 
@@ -141,70 +140,70 @@ namespace DeepSoundDesktop.Forms.UserControls
         {
             try
             {
-                if (SongsClass != null)
+                if (ImportedTrack != null)
                 {
                     // Starts with no uploaded cover, so a save keeps the existing one unless a new
                     // upload succeeds.
                     PathImage = "";
 
                     //Thumbnail: a track without one shows the "Add image" prompt instead
-                    if (!string.IsNullOrWhiteSpace(SongsClass.Thumbnail))
+                    if (!string.IsNullOrWhiteSpace(ImportedTrack.Thumbnail))
                     {
                         var image = new BitmapImage();
                         image.BeginInit();
-                        image.UriSource = new Uri(SongsClass.Thumbnail);
+                        image.UriSource = new Uri(ImportedTrack.Thumbnail);
                         image.EndInit();
                         ImageSongThumbnail.Source = image;
                     }
-                    ToggleAddImageOptions(!string.IsNullOrWhiteSpace(SongsClass.Thumbnail));
+                    ToggleAddImageOptions(!string.IsNullOrWhiteSpace(ImportedTrack.Thumbnail));
 
 
-                    TitleTextBox.Text = SongsClass.Title;
-                    DescriptionTextBox.Text = IMethods.HtmlDecodestring(SongsClass.Description);
-                    LyricsTextBox.Text = IMethods.HtmlDecodestring(SongsClass.Lyrics);
-                    TagsTextBox.Text = SongsClass.Tags;
+                    TitleTextBox.Text = ImportedTrack.Title;
+                    DescriptionTextBox.Text = IMethods.HtmlDecodestring(ImportedTrack.Description);
+                    LyricsTextBox.Text = IMethods.HtmlDecodestring(ImportedTrack.Lyrics);
+                    TagsTextBox.Text = ImportedTrack.Tags;
 
 
                     //Genres
-                    var categoryName = IMethods.HtmlDecodestring(SongsClass.CategoryName);
-                    var item = GenresList.Select(x => x).Where(d => d.CateogryName == categoryName).FirstOrDefault();
-                    // When no genre matches, item is null, IndexOf returns -1 and the combo box
+                    var categoryName = IMethods.HtmlDecodestring(ImportedTrack.CategoryName);
+                    var genre = GenresList.Where(d => d.CateogryName == categoryName).FirstOrDefault();
+                    // When no genre matches, genre is null, IndexOf returns -1 and the combo box
                     // shows no selection.
-                    GenreComboBox.SelectedIndex = GenresList.IndexOf(item);
+                    GenreComboBox.SelectedIndex = GenresList.IndexOf(genre);
 
                     // Price
-                    if (SongsClass.Price == 0)
+                    if (ImportedTrack.Price == 0)
                     {
                         // A zero price selects the first price entry.
                         PriceComboBox.SelectedIndex = 0;
                     }
                     else
                     {
-                        var item2 = ListUtils.PriceList.Select(x => x).Where(d => d.Price == SongsClass.Price.ToString()).FirstOrDefault();
+                        var price = ListUtils.PriceList.Where(d => d.Price == ImportedTrack.Price.ToString()).FirstOrDefault();
                         // When the price is not in the list, IndexOf returns -1 and the selection
                         // is cleared.
-                        PriceComboBox.SelectedIndex = ListUtils.PriceList.ToList().IndexOf(item2);
+                        PriceComboBox.SelectedIndex = ListUtils.PriceList.ToList().IndexOf(price);
                     }
 
 
                     //AgeRestrictionComboBox
-                    AgeRestrictionComboBox.SelectedIndex = SongsClass.AgeRestriction == 0 ? 0 : 1;
+                    AgeRestrictionComboBox.SelectedIndex = ImportedTrack.AgeRestriction == 0 ? 0 : 1;
 
                     //AllowDownloadsComboBox: "Yes" is index 0, "No" index 1
-                    AllowDownloadsComboBox.SelectedIndex = SongsClass.AllowDownloads == 0 ? 1 : 0;
+                    AllowDownloadsComboBox.SelectedIndex = ImportedTrack.AllowDownloads == 0 ? 1 : 0;
 
                     //AvailabilityComboBox
-                    AvailabilityComboBox.SelectedIndex = SongsClass.Availability == 0 ? 0 : 1;
+                    AvailabilityComboBox.SelectedIndex = ImportedTrack.Availability == 0 ? 0 : 1;
 
                     // These values are assigned after the combo boxes are set, because setting
                     // SelectedIndex fires the SelectionChanged handlers. The track's own values
                     // therefore replace whatever those handlers derived.
-                    Status = SongsClass.Availability.ToString();
+                    Status = ImportedTrack.Availability.ToString();
 
-                    IdGenres = SongsClass.CategoryId.ToString();
-                    IdPrice = SongsClass.Price.ToString();
-                    IdAgeRestriction = SongsClass.AgeRestriction.ToString();
-                    IdAllowDownloads = SongsClass.AllowDownloads.ToString();
+                    IdGenres = ImportedTrack.CategoryId.ToString();
+                    IdPrice = ImportedTrack.Price.ToString();
+                    IdAgeRestriction = ImportedTrack.AgeRestriction.ToString();
+                    IdAllowDownloads = ImportedTrack.AllowDownloads.ToString();
                 }
             }
             catch (Exception e)
@@ -364,11 +363,11 @@ namespace DeepSoundDesktop.Forms.UserControls
                     dictionary.Add("song-thumbnail", PathImage);
                 }
                 //Api
-                var (apiStatus, respond) = await RequestsAsync.Tracks.EditTrackAsync(SongsClass.AudioId, false, dictionary);
+                var (apiStatus, respond) = await RequestsAsync.Tracks.EditTrackAsync(ImportedTrack.AudioId, false, dictionary);
                 if (apiStatus.Equals(200))
                 {
                     // Both screens close only on status 200 with an EditTrackObject response.
-                    if (respond is EditTrackObject result)
+                    if (respond is EditTrackObject)
                     {
                         GoBackAndFinish();
                     }
@@ -399,7 +398,6 @@ namespace DeepSoundDesktop.Forms.UserControls
         {
             try
             {
-                var checkText = itemString;
                 if (TypeDialog == "Genres")
                 {
                     // The genre combo box is bound to the same ListUtils.GenresList, so the
@@ -419,11 +417,11 @@ namespace DeepSoundDesktop.Forms.UserControls
                 {
                     // This branch matches on the item text. Text other than "Yes" or "No" leaves
                     // IdAllowDownloads unchanged.
-                    if (checkText == "Yes")
+                    if (itemString == "Yes")
                     {
                         IdAllowDownloads = "1";
                     }
-                    else if (checkText == "No")
+                    else if (itemString == "No")
                     {
                         IdAllowDownloads = "0";
                     }
@@ -438,28 +436,28 @@ namespace DeepSoundDesktop.Forms.UserControls
         private void GenreComboBox_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             TypeDialog = "Genres";
-            var select = sender as ComboBox;
-            var id = select.SelectedIndex;
-            var text = ((GenresObject.DataGenres)select.SelectedValue).CateogryName;
-            OnSelection(id, text);
+            var comboBox = sender as ComboBox;
+            var index = comboBox.SelectedIndex;
+            var value = ((GenresObject.DataGenres)comboBox.SelectedValue).CateogryName;
+            OnSelection(index, value);
         }
 
         private void AllowDownloadsComboBox_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             TypeDialog = "AllowDownloads";
-            var select = sender as ComboBox;
-            var id = select.SelectedIndex;
-            var text = ((ComboBoxItem)select.SelectedValue).Content.ToString();
-            OnSelection(id, text);
+            var comboBox = sender as ComboBox;
+            var index = comboBox.SelectedIndex;
+            var value = ((ComboBoxItem)comboBox.SelectedValue).Content.ToString();
+            OnSelection(index, value);
         }
 
         private void AgeRestrictionComboBox_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             TypeDialog = "AgeRestriction";
-            var select = sender as ComboBox;
-            var id = select.SelectedIndex;
-            var text = ((ComboBoxItem)select.SelectedValue).Content.ToString();
-            OnSelection(id, text);
+            var comboBox = sender as ComboBox;
+            var index = comboBox.SelectedIndex;
+            var value = ((ComboBoxItem)comboBox.SelectedValue).Content.ToString();
+            OnSelection(index, value);
 
 
 
@@ -468,31 +466,31 @@ namespace DeepSoundDesktop.Forms.UserControls
         private void AvailabilityComboBox_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             TypeDialog = "Availability";
-            var select = sender as ComboBox;
-            var id = select.SelectedIndex;
-            var text = ((ComboBoxItem)select.SelectedValue).Content.ToString();
+            var comboBox = sender as ComboBox;
+            var index = comboBox.SelectedIndex;
+            var value = ((ComboBoxItem)comboBox.SelectedValue).Content.ToString();
             // The first item ("Public") maps to "0" and the second ("Private") maps to "1".
-            Status = id == 0 ? "0" : "1";
-            OnSelection(id, text);
+            Status = index == 0 ? "0" : "1";
+            OnSelection(index, value);
         }
 
         private void DisplayEmbedCodeComboBox_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             TypeDialog = "DisplayEmbedCode";
-            var select = sender as ComboBox;
-            var id = select.SelectedIndex;
-            var text = ((ComboBoxItem)select.SelectedValue).Content.ToString();
-            OnSelection(id, text);
+            var comboBox = sender as ComboBox;
+            var index = comboBox.SelectedIndex;
+            var value = ((ComboBoxItem)comboBox.SelectedValue).Content.ToString();
+            OnSelection(index, value);
         }
 
         private void PriceComboBox_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             TypeDialog = "Price";
-            var select = sender as ComboBox;
-            var id = select.SelectedIndex;
+            var comboBox = sender as ComboBox;
+            var index = comboBox.SelectedIndex;
             // The displayed text is passed along, but the Price branch only uses the index.
-            var text = select.SelectedValue.ToString();
-            OnSelection(id, text);
+            var value = comboBox.SelectedValue.ToString();
+            OnSelection(index, value);
         }
     }
 }

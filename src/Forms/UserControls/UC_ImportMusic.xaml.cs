@@ -26,7 +26,7 @@ namespace DeepSoundDesktop.Forms.UserControls
             InitializeComponent();
         }
 
-        #region Methoeds
+        #region Methods
 
         private void ShowMessage(string message = "")
         {
@@ -76,8 +76,8 @@ namespace DeepSoundDesktop.Forms.UserControls
                             return;
                         }
 
-                        var ucUploadSong = new UC_EditImportedTrack(MainContext, result.Data, this);
-                        MainContext.UC_Append(ucUploadSong);
+                        var ucEditImportedTrack = new UC_EditImportedTrack(MainContext, result.Data, this);
+                        MainContext.UC_Append(ucEditImportedTrack);
                     }
                 }
                 else

@@ -26,7 +26,7 @@ public partial class UC_SelectFileToUpload
     /// async void because WPF event handlers must return void; an exception thrown by the upload is
     /// not caught here.
     /// </summary>
-    private async void UIElement_OnMouseDown(object sender, MouseButtonEventArgs e)
+    private async void DropBox_OnMouseDown(object sender, MouseButtonEventArgs e)
     {
         await UploadSong();
     }
@@ -78,12 +78,12 @@ public partial class UC_SelectFileToUpload
         if (e.Data.GetDataPresent(DataFormats.FileDrop))
         {
             e.Effects = DragDropEffects.Copy;
-            if (sender is Border listbox)
+            if (sender is Border border)
             {
                 var colorHover = Application.Current.FindResource("DefaultHoverColor");
                 // The hover resource is read as a string and parsed back into a Color, so it must
                 // hold a value ColorConverter can parse.
-                listbox.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(colorHover.ToString()));
+                border.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(colorHover.ToString()));
             }
         }
         else
@@ -94,10 +94,10 @@ public partial class UC_SelectFileToUpload
 
     private void DropBox_DragLeave(object sender, DragEventArgs e)
     {
-        if (sender is Border listbox)
+        if (sender is Border border)
         {
-            var colorHover = Application.Current.FindResource("DarkBrushType1");
-            listbox.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(colorHover.ToString()));
+            var colorDefault = Application.Current.FindResource("DarkBrushType1");
+            border.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(colorDefault.ToString()));
         }
     }
 
@@ -107,10 +107,10 @@ public partial class UC_SelectFileToUpload
         // and FirstOrDefault throws.
         var files = (string[])e.Data.GetData(DataFormats.FileDrop);
 
-        if (sender is Border listbox)
+        if (sender is Border border)
         {
-            var colorHover = Application.Current.FindResource("DarkBrushType1");
-            listbox.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(colorHover.ToString()));
+            var colorDefault = Application.Current.FindResource("DarkBrushType1");
+            border.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(colorDefault.ToString()));
         }
 
         // Only the first dropped file is uploaded; any others are ignored.

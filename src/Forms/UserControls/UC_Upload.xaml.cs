@@ -20,18 +20,18 @@ public partial class UC_Upload
             UploadSingleSong.Visibility = Visibility.Collapsed;
     }
 
-    private void UIElement_OnMouseDown(object sender, MouseButtonEventArgs e)
+    private void UploadSingleSongOnMouseDown(object sender, MouseButtonEventArgs e)
     { 
         // Opens file selection on top of this screen, which stays in place for the Back button to
         // return to.
-        var ucUploadSong = new UC_SelectFileToUpload(MainContext);
-        MainContext.UC_Append(ucUploadSong);
+        var ucSelectFileToUpload = new UC_SelectFileToUpload(MainContext);
+        MainContext.UC_Append(ucSelectFileToUpload);
     }
 
     private void UploadAlbumOnMouseDown(object sender, MouseButtonEventArgs e)
     {
-        var ucUploadSong = new UC_UploadAlbum(MainContext);
-        MainContext.UC_Append(ucUploadSong);
+        var ucUploadAlbum = new UC_UploadAlbum(MainContext);
+        MainContext.UC_Append(ucUploadAlbum);
          
     }
     

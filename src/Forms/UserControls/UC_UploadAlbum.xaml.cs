@@ -48,11 +48,8 @@ namespace DeepSoundDesktop.Forms.UserControls
         public Visibility AddImageVisibility { get => addImageVisibility; set { if (addImageVisibility == value) return; addImageVisibility = value; OnPropertyChanged(); } }
         public Visibility SelectFilesViewVisibility { get => selectFilesViewVisibility; set { if (selectFilesViewVisibility == value) return; selectFilesViewVisibility = value; OnPropertyChanged(); } }
         public Visibility UploadSongViewVisibility { get => uploadSongViewVisibility; set { if (uploadSongViewVisibility == value) return; uploadSongViewVisibility = value; OnPropertyChanged(); } }
-        [field: DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private ObservableCollection<GenresObject.DataGenres> genresList;
         public ObservableCollection<GenresObject.DataGenres> GenresList { get => genresList; set { if (Equals(genresList, value)) return; genresList = value; OnPropertyChanged(); } }
-        [field: NonSerialized]
-        [field: DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private ObservableCollection<string> priceList = new();
 
         public ObservableCollection<string> PriceList { get => priceList; set { if (Equals(priceList, value)) return; priceList = value; OnPropertyChanged(); } }
@@ -116,14 +113,14 @@ namespace DeepSoundDesktop.Forms.UserControls
 
             // Songs is a field, and WPF bindings only resolve properties, so the list is attached
             // in code.
-            ItemsControl1.ItemsSource = Songs;
+            ItemsControlSongs.ItemsSource = Songs;
         }
         private void ToggleAddImageOptions(bool isImageSelected)
         {
             ThumbnailVisibility = isImageSelected ? Visibility.Visible : Visibility.Collapsed;
             AddImageVisibility = isImageSelected ? Visibility.Collapsed : Visibility.Visible;
         }
-        private async void UIElement_OnMouseDown(object sender, MouseButtonEventArgs e)
+        private async void DropBox_OnMouseDown(object sender, MouseButtonEventArgs e)
         {
             await OpenMusicFiles();
         }
@@ -207,11 +204,11 @@ namespace DeepSoundDesktop.Forms.UserControls
             {
                 if (e.Data.GetDataPresent(DataFormats.FileDrop))
                 {
-                    string[] files = ((string[])e.Data.GetData(DataFormats.FileDrop));
+                    string[] files = (string[])e.Data.GetData(DataFormats.FileDrop);
 
-                    var listbox = sender as Border;
+                    var border = sender as Border;
                     var color = Application.Current.FindResource("DarkBrushType1");
-                    listbox.BorderBrush = new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(color.ToString()));
+                    border.BorderBrush = new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(color.ToString()));
 
                     // IsUploadFolder is set by whichever button opened the drop area. In folder mode,
                     // every dropped path is listed with Directory.GetFiles, which returns top-level
@@ -259,7 +256,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                 // ContainerFromElement maps the clicked button to the row's ContentPresenter. Its
                 // DataContext is the SongViewModel for that row, so removing it from Songs removes
                 // the row.
-                var container = ItemsControl1.ContainerFromElement(button);
+                var container = ItemsControlSongs.ContainerFromElement(button);
                 var contentPresenter = (ContentPresenter)container;
                 var selectedSong = (SongViewModel)contentPresenter.DataContext;
 
@@ -323,16 +320,16 @@ namespace DeepSoundDesktop.Forms.UserControls
                     {
                         // sender is the row's image button. Its container's DataContext is that row's
                         // SongViewModel.
-                        var comboBox = (System.Windows.Controls.Button)sender;
-                        var container = ItemsControl1.ContainerFromElement(comboBox);
+                        var button = (Button)sender;
+                        var container = ItemsControlSongs.ContainerFromElement(button);
                         var contentPresenter = (ContentPresenter)container;
 
-                        var gridModel = (SongViewModel) contentPresenter.DataContext;
-                        gridModel.ImageBitmap = bitmap;
-                        gridModel.ThumbnailVisibility = Visibility.Visible;
-                        gridModel.AddSongImageVisibility = Visibility.Collapsed;
+                        var selectedSong = (SongViewModel)contentPresenter.DataContext;
+                        selectedSong.ImageBitmap = bitmap;
+                        selectedSong.ThumbnailVisibility = Visibility.Visible;
+                        selectedSong.AddSongImageVisibility = Visibility.Collapsed;
 
-                        await UploadSongImage(dlg.FileName, isForAlbum, gridModel);
+                        await UploadSongImage(dlg.FileName, isForAlbum, selectedSong);
                     }
                 }
             }
@@ -379,16 +376,14 @@ namespace DeepSoundDesktop.Forms.UserControls
                     {
                         // Per-song server thumbnail path. UploadSong refuses the row while it is
                         // empty.
-                        songViewModel.PathImage = resultUpload.Thumbnail; ;
+                        songViewModel.PathImage = resultUpload.Thumbnail;
                     }
                 }
             }
             else IMethods.DisplayAndHudErrorResult(MainContext, respond);
         }
 
-        [field: NonSerialized]
-        [field: DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        new public event PropertyChangedEventHandler PropertyChanged;
+        public event PropertyChangedEventHandler PropertyChanged;
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
@@ -508,7 +503,7 @@ namespace DeepSoundDesktop.Forms.UserControls
         {
             // Rows already marked uploaded are skipped, so pressing Publish again resends only
             // rows that failed validation or the request.
-            var notUploadedSongs = Songs.Select(x => x).Where(x => x.IsUploaded == false);
+            var notUploadedSongs = Songs.Where(x => x.IsUploaded == false);
             foreach (var song in notUploadedSongs)
             {
                 await UploadSong(song, AlbumId);
@@ -516,7 +511,7 @@ namespace DeepSoundDesktop.Forms.UserControls
 
             // Navigation back happens only when every row is marked uploaded. With no songs, 0 ==
             // 0, so the screen closes right after the album is created.
-            var isAllSongsUploaded = Songs.Select(x => x).Where(x => x.IsUploaded).ToList().Count == Songs.Count;
+            var isAllSongsUploaded = Songs.Where(x => x.IsUploaded).ToList().Count == Songs.Count;
             if (isAllSongsUploaded)
             {
                 GoBack();
@@ -534,32 +529,30 @@ namespace DeepSoundDesktop.Forms.UserControls
 
             try
             {
-                ResourceManager rm = new ResourceManager("DeepSoundDesktop.Language.LocalResource", Assembly.GetExecutingAssembly());
-
                 // Only title, description, tags and thumbnail are required. Lyrics and the combo
                 // ids are sent as they are, possibly null.
                 if (string.IsNullOrEmpty(songViewModel.FileName))
                 {
                     songViewModel.ShowError = Visibility.Visible;
-                    songViewModel.ErrorText = rm.GetString("lblEmptySongTitle");
+                    songViewModel.ErrorText = ResourceMngr.GetString("lblEmptySongTitle");
                     return;
                 }
                 if (string.IsNullOrEmpty(songViewModel.SongDescription))
                 {
                     songViewModel.ShowError = Visibility.Visible;
-                    songViewModel.ErrorText = rm.GetString("lblEmptySongDesc");
+                    songViewModel.ErrorText = ResourceMngr.GetString("lblEmptySongDesc");
                     return;
                 }
                 if (string.IsNullOrEmpty(songViewModel.SongTags))
                 {
                     songViewModel.ShowError = Visibility.Visible;
-                    songViewModel.ErrorText = rm.GetString("lblEmptySongTags");
+                    songViewModel.ErrorText = ResourceMngr.GetString("lblEmptySongTags");
                     return;
                 }
                 if (string.IsNullOrEmpty(songViewModel.PathImage))
                 {
                     songViewModel.ShowError = Visibility.Visible;
-                    songViewModel.ErrorText = rm.GetString("lblEmptySongThumbnail");
+                    songViewModel.ErrorText = ResourceMngr.GetString("lblEmptySongThumbnail");
                     return;
                 }
 
@@ -618,11 +611,9 @@ namespace DeepSoundDesktop.Forms.UserControls
         {
             try
             {
-                var selectedValue = itemString;
-
                 if (viewModel.SelectionType == "Genres")
                 {
-                    viewModel.IdGenres = ListUtils.GenresList[itemId]?.Id.ToString(); ;
+                    viewModel.IdGenres = ListUtils.GenresList[itemId]?.Id.ToString();
                 }
                 else if (viewModel.SelectionType == "Price")
                 {
@@ -637,11 +628,11 @@ namespace DeepSoundDesktop.Forms.UserControls
                 {
                     // Downloads are mapped by the item text, not the index. "Yes" → "1", "No" →
                     // "0"; any other text leaves the previous value.
-                    if (selectedValue == "Yes")
+                    if (itemString == "Yes")
                     {
                         viewModel.IdAllowDownloads = "1";
                     }
-                    else if (selectedValue == "No")
+                    else if (itemString == "No")
                     {
                         viewModel.IdAllowDownloads = "0";
                     }
@@ -677,8 +668,8 @@ namespace DeepSoundDesktop.Forms.UserControls
         private SongViewModel GetSelectedSong(object sender)
         {
             var comboBox = (ComboBox)sender;
-            var container = ItemsControl1.ContainerFromElement(comboBox);
-            // Null when the sender is not inside a generated row of ItemsControl1; the handlers
+            var container = ItemsControlSongs.ContainerFromElement(comboBox);
+            // Null when the sender is not inside a generated row of ItemsControlSongs; the handlers
             // then ignore the event.
             if (container == null) return null;
             var contentPresenter = (ContentPresenter)container;
@@ -693,21 +684,21 @@ namespace DeepSoundDesktop.Forms.UserControls
 
             selectedSong.SelectionType = "Genres";
 
-            var selectedComboBoxGridModel = sender as System.Windows.Controls.ComboBox;
-            int selectedGridModel = selectedComboBoxGridModel.SelectedIndex;
+            var comboBox = sender as ComboBox;
+            var index = comboBox.SelectedIndex;
             // With no SelectedValuePath, SelectedValue is the DataGenres item itself. Only its
             // name is passed along; the id comes from the index.
-            string selectedGridModelSecond = ((GenresObject.DataGenres)selectedComboBoxGridModel.SelectedValue).CateogryName;
+            var value = ((GenresObject.DataGenres)comboBox.SelectedValue).CateogryName;
 
-            OnSelection(selectedSong, selectedGridModel, selectedGridModelSecond);
+            OnSelection(selectedSong, index, value);
         }
 
         private void AlbumGenreComboBoxOnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var selectedComboBoxGridModel = sender as ComboBox;
-            int selectedGridModel = selectedComboBoxGridModel.SelectedIndex;
+            var comboBox = sender as ComboBox;
+            var index = comboBox.SelectedIndex;
 
-            OnSelection("Genres", selectedGridModel);
+            OnSelection("Genres", index);
         }
 
         private void AllowDownloadsComboBoxOnSelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -717,11 +708,11 @@ namespace DeepSoundDesktop.Forms.UserControls
 
             selectedSong.SelectionType = "AllowDownloads";
 
-            var selectedComboBoxGridModel = sender as System.Windows.Controls.ComboBox;
-            int selectedGridModel = selectedComboBoxGridModel.SelectedIndex;
-            string selectedGridModelSecond = ((ComboBoxItem)selectedComboBoxGridModel.SelectedValue).Content.ToString();
+            var comboBox = sender as ComboBox;
+            var index = comboBox.SelectedIndex;
+            var value = ((ComboBoxItem)comboBox.SelectedValue).Content.ToString();
 
-            OnSelection(selectedSong, selectedGridModel, selectedGridModelSecond);
+            OnSelection(selectedSong, index, value);
         }
 
         private void AgeRestrictionComboBoxOnSelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -731,11 +722,11 @@ namespace DeepSoundDesktop.Forms.UserControls
 
             selectedSong.SelectionType = "AgeRestriction";
 
-            var selectedComboBoxGridModel = sender as System.Windows.Controls.ComboBox;
-            int selectedGridModel = selectedComboBoxGridModel.SelectedIndex;
-            string selectedGridModelSecond = ((ComboBoxItem)selectedComboBoxGridModel.SelectedValue).Content.ToString();
+            var comboBox = sender as ComboBox;
+            var index = comboBox.SelectedIndex;
+            var value = ((ComboBoxItem)comboBox.SelectedValue).Content.ToString();
 
-            OnSelection(selectedSong, selectedGridModel, selectedGridModelSecond);
+            OnSelection(selectedSong, index, value);
         }
         private void AvailabilityComboBoxOnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -744,15 +735,15 @@ namespace DeepSoundDesktop.Forms.UserControls
 
             selectedSong.SelectionType = "Availability";
 
-            var selectedComboBoxGridModel = sender as System.Windows.Controls.ComboBox;
-            int selectedGridModel = selectedComboBoxGridModel.SelectedIndex;
-            string selectedGridModelSecond = ((ComboBoxItem)selectedComboBoxGridModel.SelectedValue).Content.ToString();
+            var comboBox = sender as ComboBox;
+            var index = comboBox.SelectedIndex;
+            var value = ((ComboBoxItem)comboBox.SelectedValue).Content.ToString();
 
             // Availability is stored here and not in OnSelection, which has no branch for it.
             // Index 0 ("Public") maps to "0"; "Private" maps to "1".
-            selectedSong.Status = selectedGridModel == 0 ? "0" : "1";
+            selectedSong.Status = index == 0 ? "0" : "1";
 
-            OnSelection(selectedSong, selectedGridModel, selectedGridModelSecond);
+            OnSelection(selectedSong, index, value);
         }
         private void DisplayEmbedCodeComboBoxOnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -761,11 +752,11 @@ namespace DeepSoundDesktop.Forms.UserControls
 
             selectedSong.SelectionType = "DisplayEmbedCode";
 
-            var selectedComboBoxGridModel = sender as System.Windows.Controls.ComboBox;
-            int selectedGridModel = selectedComboBoxGridModel.SelectedIndex;
-            string selectedGridModelSecond = ((ComboBoxItem)selectedComboBoxGridModel.SelectedValue).Content.ToString();
+            var comboBox = sender as ComboBox;
+            var index = comboBox.SelectedIndex;
+            var value = ((ComboBoxItem)comboBox.SelectedValue).Content.ToString();
 
-            OnSelection(selectedSong, selectedGridModel, selectedGridModelSecond);
+            OnSelection(selectedSong, index, value);
         }
 
         private void PriceComboBoxOnSelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -775,21 +766,21 @@ namespace DeepSoundDesktop.Forms.UserControls
 
             selectedSong.SelectionType = "Price";
 
-            var selectedComboBoxGridModel = sender as System.Windows.Controls.ComboBox;
-            int selectedGridModel = selectedComboBoxGridModel.SelectedIndex;
+            var comboBox = sender as ComboBox;
+            var index = comboBox.SelectedIndex;
             // SelectedValue is the display text, such as "Free" or "$1.99". The stored price comes
             // from the index instead.
-            string selectedGridModelSecond = selectedComboBoxGridModel.SelectedValue.ToString();
+            var value = comboBox.SelectedValue.ToString();
 
-            OnSelection(selectedSong, selectedGridModel, selectedGridModelSecond);
+            OnSelection(selectedSong, index, value);
         }
 
         private void AlbumPriceComboBoxOnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var selectedComboBoxGridModel = sender as ComboBox;
-            int selectedGridModel = selectedComboBoxGridModel.SelectedIndex;
+            var comboBox = sender as ComboBox;
+            var index = comboBox.SelectedIndex;
 
-            OnSelection("Price", selectedGridModel);
+            OnSelection("Price", index);
         }
     }
 }

@@ -239,14 +239,14 @@ public partial class UC_UploadSong : INotifyPropertyChanged
     /// The button is disabled for the whole request. It is re-enabled in finally, including after a
     /// failed validation returns early.
     /// </summary>
-    private async void PurchaseOnClick(object sender, RoutedEventArgs e)
+    private async void PublishOnClick(object sender, RoutedEventArgs e)
     {
         var rm = new ResourceManager("DeepSoundDesktop.Language.LocalResource", Assembly.GetExecutingAssembly());
 
         try
         {
             var pleaseWait = rm.GetString("lblPleaseWait");
-            ControlHelper.SetEnabled(btnPurchase, false, pleaseWait); //Please wait
+            ControlHelper.SetEnabled(btnPublish, false, pleaseWait); //Please wait
 
             // Fields are checked in order and only the first missing one is reported. Lyrics may
             // be empty.
@@ -303,8 +303,8 @@ public partial class UC_UploadSong : INotifyPropertyChanged
         }
         finally
         {
-            var purchase = rm.GetString("btn_Publish");
-            ControlHelper.SetEnabled(btnPurchase, true, purchase);
+            var publish = rm.GetString("btn_Publish");
+            ControlHelper.SetEnabled(btnPublish, true, publish);
         }
     }
 
@@ -316,8 +316,6 @@ public partial class UC_UploadSong : INotifyPropertyChanged
     {
         try
         {
-            var text = itemString;
-
             switch (TypeDialog)
             {
                 case "Genres":
@@ -334,7 +332,7 @@ public partial class UC_UploadSong : INotifyPropertyChanged
                     {
                         // Only the exact texts "Yes" and "No" change IdAllowDownloads. Any other
                         // text leaves it as it was.
-                        switch (text)
+                        switch (itemString)
                         {
                             case "Yes":
                                 IdAllowDownloads = "1";
@@ -361,9 +359,9 @@ public partial class UC_UploadSong : INotifyPropertyChanged
     {
         // TypeDialog must be set before OnSelection, since OnSelection switches on it.
         TypeDialog = "Genres";
-        var send = sender as ComboBox;
-        var index = send!.SelectedIndex;
-        var value = ((DataGenres)send.SelectedValue).CateogryName;
+        var comboBox = sender as ComboBox;
+        var index = comboBox.SelectedIndex;
+        var value = ((DataGenres)comboBox.SelectedValue).CateogryName;
 
         OnSelection(index, value);
     }
@@ -371,9 +369,9 @@ public partial class UC_UploadSong : INotifyPropertyChanged
     private void AllowDownloadsComboBox_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         TypeDialog = "AllowDownloads";
-        var send = sender as ComboBox;
-        var index = send!.SelectedIndex;
-        var value = ((ComboBoxItem)send.SelectedValue).Content.ToString();
+        var comboBox = sender as ComboBox;
+        var index = comboBox.SelectedIndex;
+        var value = ((ComboBoxItem)comboBox.SelectedValue).Content.ToString();
 
         OnSelection(index, value);
     }
@@ -381,9 +379,9 @@ public partial class UC_UploadSong : INotifyPropertyChanged
     private void AgeRestrictionComboBox_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         TypeDialog = "AgeRestriction";
-        var send = sender as ComboBox;
-        var index = send!.SelectedIndex;
-        var value = ((ComboBoxItem)send.SelectedValue).Content.ToString();
+        var comboBox = sender as ComboBox;
+        var index = comboBox.SelectedIndex;
+        var value = ((ComboBoxItem)comboBox.SelectedValue).Content.ToString();
 
         OnSelection(index, value);
     }
@@ -391,9 +389,9 @@ public partial class UC_UploadSong : INotifyPropertyChanged
     private void AvailabilityComboBox_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         TypeDialog = "Availability";
-        var send = sender as ComboBox;
-        var index = send!.SelectedIndex;
-        var value = ((ComboBoxItem)send.SelectedValue).Content.ToString();
+        var comboBox = sender as ComboBox;
+        var index = comboBox.SelectedIndex;
+        var value = ((ComboBoxItem)comboBox.SelectedValue).Content.ToString();
 
         // Public is index 0 and maps to "0". Private maps to "1".
         Status = index == 0 ? "0" : "1";
@@ -404,9 +402,9 @@ public partial class UC_UploadSong : INotifyPropertyChanged
     private void DisplayEmbedCodeComboBox_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         TypeDialog = "DisplayEmbedCode";
-        var send = sender as ComboBox;
-        var index = send!.SelectedIndex;
-        var value = ((ComboBoxItem)send.SelectedValue).Content.ToString();
+        var comboBox = sender as ComboBox;
+        var index = comboBox.SelectedIndex;
+        var value = ((ComboBoxItem)comboBox.SelectedValue).Content.ToString();
 
         OnSelection(index, value);
     }
@@ -414,11 +412,11 @@ public partial class UC_UploadSong : INotifyPropertyChanged
     private void PriceComboBox_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         TypeDialog = "Price";
-        var send = sender as ComboBox;
-        var index = send!.SelectedIndex;
+        var comboBox = sender as ComboBox;
+        var index = comboBox.SelectedIndex;
         // SelectedValue is the display text ("Free" or "$4.99"). What is sent is the raw price
         // looked up by index in OnSelection.
-        var value = ((string)send.SelectedValue).ToString();
+        var value = (string)comboBox.SelectedValue;
 
         OnSelection(index, value);
     }
