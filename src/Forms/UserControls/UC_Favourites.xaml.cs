@@ -83,13 +83,13 @@ namespace DeepSoundDesktop.Forms.UserControls
 
         #region Functions
 
-        private void LoadRecentlyPlayedList(GetSoundObject favorite)
+        private void LoadFavouritesList(GetSoundObject favourites)
         {
             try
             {
                 // An empty server list switches to the no-content style and empties the shown
                 // list; the count label is left as it was.
-                if (favorite.Data.SoundList.Count <= 0)
+                if (favourites.Data.SoundList.Count <= 0)
                 {
                     ListFavorites.Style = (Style)FindResource("StyleNoContent");
                     _favourites.Clear();
@@ -97,7 +97,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                     return;
                 }
 
-                var list = favorite.Data.SoundList.Select(t => new DeepSoundDesktop.Helpers.Model.FodyClasses.SongDataClass()
+                var list = favourites.Data.SoundList.Select(t => new DeepSoundDesktop.Helpers.Model.FodyClasses.SongDataClass()
                 {
                     Id = t.Id,
                     Thumbnail = t.Thumbnail,
@@ -147,7 +147,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                 }).ToList();
 
                 List<string> urls = new List<string>();
-                list.ForEach((DeepSoundDesktop.Helpers.Model.FodyClasses.SongDataClass a) => urls.Add(a.Thumbnail));
+                list.ForEach(a => urls.Add(a.Thumbnail));
 
                 // Thumbnail URLs are handed over for local caching before the view is built, so
                 // cover images can be served from cache later.
@@ -158,27 +158,27 @@ namespace DeepSoundDesktop.Forms.UserControls
                 if (_favourites.Count > 0)
                 {
                     var newIndex = 0;
-                    foreach (DeepSoundDesktop.Helpers.Model.FodyClasses.SongDataClass item in list)
+                    foreach (var item in list)
                     {
                         if (Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute) == false)
                             continue;
 
-                        var dif = _favourites.FirstOrDefault(x => x.Id == item.Id);
-                        if (dif != null)
+                        var existing = _favourites.FirstOrDefault(x => x.Id == item.Id);
+                        if (existing != null)
                         {
                             // Only changed fields are written, so unchanged rows do not reload
                             // their cover image from the cache.
-                            if (dif.Thumbnail != item.Thumbnail)
+                            if (existing.Thumbnail != item.Thumbnail)
                             {
-                                dif.Thumbnail = item.Thumbnail;
-                                dif.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                                existing.Thumbnail = item.Thumbnail;
+                                existing.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
                             }
 
-                            if (dif.Title != item.Title)
-                                dif.Title = item.Title;
+                            if (existing.Title != item.Title)
+                                existing.Title = item.Title;
 
-                            if (dif.CategoryName != item.CategoryName)
-                                dif.CategoryName = item.CategoryName;
+                            if (existing.CategoryName != item.CategoryName)
+                                existing.CategoryName = item.CategoryName;
                         }
                         else
                         {
@@ -190,7 +190,7 @@ namespace DeepSoundDesktop.Forms.UserControls
 
                     // Removes any shown song whose Id is absent from the fresh server page, so the
                     // view mirrors only the first 20 favourites returned.
-                    _favourites.RemoveAll((DeepSoundDesktop.Helpers.Model.FodyClasses.SongDataClass x) => list.All((DeepSoundDesktop.Helpers.Model.FodyClasses.SongDataClass y) => y.Id != x.Id));
+                    _favourites.RemoveAll(x => list.All(y => y.Id != x.Id));
                 }
                 else
                 {
@@ -311,7 +311,7 @@ namespace DeepSoundDesktop.Forms.UserControls
             {
                 if (respond is GetSoundObject tracks)
                 {
-                    LoadRecentlyPlayedList(tracks);
+                    LoadFavouritesList(tracks);
                 }
             }
             else
@@ -349,7 +349,7 @@ namespace DeepSoundDesktop.Forms.UserControls
 
                     if (_favourites.Count > 0)
                     {
-                        foreach (DeepSoundDesktop.Helpers.Model.FodyClasses.SongDataClass item in _favourites)
+                        foreach (var item in _favourites)
                         {
                             // Cover images are fetched on the UI thread because BitmapImageSong is
                             // bound to the item template.
@@ -378,11 +378,11 @@ namespace DeepSoundDesktop.Forms.UserControls
                     var item = button.DataContext;
 
                     // The container is looked up so the clicked row also becomes the selected row.
-                    var riadok = ListFavorites.ItemContainerGenerator.ContainerFromItem(item) as ListBoxItem;
-                    if (riadok != null)
+                    var listBoxItem = ListFavorites.ItemContainerGenerator.ContainerFromItem(item) as ListBoxItem;
+                    if (listBoxItem != null)
                     {
-                        riadok.IsSelected = true;
-                        var data = riadok.DataContext;
+                        listBoxItem.IsSelected = true;
+                        var data = listBoxItem.DataContext;
                         if (data is DeepSoundDesktop.Helpers.Model.FodyClasses.SongDataClass favorite)
                         {
                             // The song is shown first; the player queue is initialised only after
@@ -398,9 +398,9 @@ namespace DeepSoundDesktop.Forms.UserControls
                     }
                 }
             }
-            catch (Exception v)
+            catch (Exception exception)
             {
-                IMethods.DisplayReportResultTrack(v);
+                IMethods.DisplayReportResultTrack(exception);
             }
         }
 

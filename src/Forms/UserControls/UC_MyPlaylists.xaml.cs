@@ -51,10 +51,10 @@ namespace DeepSoundDesktop.Forms.UserControls
             try
             {
                 var db = new SqLiteDatabase();
-                var sqlEntity = db.Get_From_MyPlaylistsTable();
-                if (sqlEntity is { Count: > 0 })
+                var cachedPlaylists = db.Get_From_MyPlaylistsTable();
+                if (cachedPlaylists is { Count: > 0 })
                 {
-                    _myPlaylists = sqlEntity;
+                    _myPlaylists = cachedPlaylists;
                     foreach (var playlistDataClass in _myPlaylists)
                     {
                         playlistDataClass.PrivacyIcon = playlistDataClass.Privacy.Equals(0) ? PackIconKind.Earth : PackIconKind.Lock;
@@ -238,32 +238,32 @@ namespace DeepSoundDesktop.Forms.UserControls
                 {
                     foreach (var item in list)
                     {
-                        var playlistsVM = _myPlaylists.FirstOrDefault(x => x.Id == item.Id);
-                        if (playlistsVM != null)
+                        var existing = _myPlaylists.FirstOrDefault(x => x.Id == item.Id);
+                        if (existing != null)
                         { 
-                            if (playlistsVM.Thumbnail != item.Thumbnail)
+                            if (existing.Thumbnail != item.Thumbnail)
                             {
-                                playlistsVM.Thumbnail = item.Thumbnail;
-                                playlistsVM.BitmapImage = Functions.IMethods.GetImageFromCache("Playlists", item.Thumbnail);
+                                existing.Thumbnail = item.Thumbnail;
+                                existing.BitmapImage = Functions.IMethods.GetImageFromCache("Playlists", item.Thumbnail);
                             }
 
-                            if (playlistsVM.Name != item.Name)
+                            if (existing.Name != item.Name)
                             {
-                                playlistsVM.Name = item.Name;
+                                existing.Name = item.Name;
                             }
                             
-                            if (playlistsVM.PrivacyText != item.PrivacyText)
+                            if (existing.PrivacyText != item.PrivacyText)
                             {
-                                playlistsVM.PrivacyText = item.PrivacyText;
+                                existing.PrivacyText = item.PrivacyText;
                             }
 
                             // The song count follows the site, for example after a track was
                             // added to the playlist.
-                            playlistsVM.Songs = item.Songs;
-                            playlistsVM.SongCounter = item.SongCounter;
+                            existing.Songs = item.Songs;
+                            existing.SongCounter = item.SongCounter;
 
-                            playlistsVM.Privacy = item.Privacy;
-                            playlistsVM.PrivacyIcon = playlistsVM.Privacy.Equals(0) ? PackIconKind.Earth : PackIconKind.Lock;
+                            existing.Privacy = item.Privacy;
+                            existing.PrivacyIcon = existing.Privacy.Equals(0) ? PackIconKind.Earth : PackIconKind.Lock;
                         }
                         else
                         {
@@ -296,7 +296,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                     // always written on this path.
                     if (list.Count <= 0) return;
                     var db = new SqLiteDatabase();
-                    var sqlEntity = list.Select(pl => new MyPlaylistTb
+                    var rows = list.Select(pl => new MyPlaylistTb
                     {
                         Thumbnail = pl.Thumbnail,
                         Id = pl.Id,
@@ -312,7 +312,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                         Uid = pl.Uid,
                         Url = pl.Url,
                     }).ToList();
-                    db.Insert_To_MyPlaylistsTable(new ObservableCollection<MyPlaylistTb>(sqlEntity));
+                    db.Insert_To_MyPlaylistsTable(new ObservableCollection<MyPlaylistTb>(rows));
                 }).ConfigureAwait(false);
             }
             catch (Exception e)
@@ -366,11 +366,11 @@ namespace DeepSoundDesktop.Forms.UserControls
             try
             {
                 var db = new SqLiteDatabase();
-                var sqlEntity = db.Get_From_MyPlaylistsTable();
+                var cachedPlaylists = db.Get_From_MyPlaylistsTable();
                 // Unlike the static constructor, an empty cached result also replaces the
                 // collection here; only null is skipped.
-                if (sqlEntity != null)
-                    _myPlaylists = sqlEntity;
+                if (cachedPlaylists != null)
+                    _myPlaylists = cachedPlaylists;
 
                 Dispatcher.Invoke(() =>
                 {
@@ -417,15 +417,15 @@ namespace DeepSoundDesktop.Forms.UserControls
                 if (ListMyPlaylist.ItemContainerGenerator.ContainerFromItem(dataContext) is not ListBoxItem item) return;
                 item.IsSelected = true;
 
-                if (btn.Content is not PackIcon mt) return;
+                if (btn.Content is not PackIcon) return;
 
                 if (item.DataContext is not PlaylistDataClass playlistDataClass) return;
                 // The playlist travels to the detail view as JSON, so it is passed as a copy, not
                 // as the live item.
-                var objects = JsonConvert.SerializeObject(playlistDataClass);
+                var playlistJson = JsonConvert.SerializeObject(playlistDataClass);
 
-                var up = new UC_Playlist(MainContext, objects);
-                MainContext.UC_Append(up);
+                var ucPlaylist = new UC_Playlist(MainContext, playlistJson);
+                MainContext.UC_Append(ucPlaylist);
             }
             catch (Exception exception)
             {

@@ -35,7 +35,7 @@ namespace DeepSoundDesktop.Forms.UserControls
         /// Assigned in the constructor only. If deserialization yields null, the playlist is never
         /// fetched and this stays null.
         /// </summary>
-        private readonly PlaylistDataObject playlistData = null!;
+        private readonly PlaylistDataObject playlistData = null;
 
         public UC_Playlist(MainWindow main, string data)
         {
@@ -49,7 +49,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                 ListSongs.Visibility = Visibility.Hidden;
                 ProgressBar.Visibility = Visibility.Visible;
 
-                playlistData = JsonConvert.DeserializeObject<PlaylistDataObject>(data)!;
+                playlistData = JsonConvert.DeserializeObject<PlaylistDataObject>(data);
                 if (playlistData != null)
                 {
                     //check if it is currently playing
@@ -221,7 +221,7 @@ namespace DeepSoundDesktop.Forms.UserControls
             {
                 Dispatcher.Invoke(() =>
                 {
-                    Avatar.ImageSource = IMethods.GetImageFromCache("Playlists", playlistData.ThumbnailReady!);
+                    Avatar.ImageSource = IMethods.GetImageFromCache("Playlists", playlistData.ThumbnailReady);
                     ListName.Text = playlistData.Name;
                     TimeAgo.Text = IMethods.Time.TimeAgo(playlistData.Time);
                     // The publisher is optional. Without it the publisher text stays empty.
@@ -277,7 +277,7 @@ namespace DeepSoundDesktop.Forms.UserControls
         /// Plays from the clicked row. The row is selected first, then the song's details are shown
         /// off the UI thread, and the queue starts at that song's index.
         /// </summary>
-        private void ButtonBase_OnClick(object sender, RoutedEventArgs e)
+        private void BtnPlaySong_OnClick(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -291,7 +291,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                             Task.Run(() =>
                             {
                                 //Get & Show Song
-                                MainContext.DisplaySongOnUi(((IMapperBase)ClassMapper.Mapper)?.Map<SoundDataObject>(track)!);
+                                MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(track));
                             }).ContinueWith((i) =>
                             {
                                 i.Exception?.DisplayReportResultTrack();
@@ -299,7 +299,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                                 // threw. IndexOf is taken from the filtered list, so a dropped
                                 // track shifts positions: if row 3 was removed, the song labelled
                                 // 4 is at index 2.
-                                MainContext.AudioPlayer.InitializePlaylist(_songList, this.playlistData.Id.ToString(), _songList.IndexOf(track));
+                                MainContext.AudioPlayer.InitializePlaylist(_songList, playlistData.Id.ToString(), _songList.IndexOf(track));
                             });
                         }
                     }

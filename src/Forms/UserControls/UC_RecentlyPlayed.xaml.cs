@@ -39,7 +39,7 @@ namespace DeepSoundDesktop.Forms.UserControls
 
                 // Not awaited, so the constructor returns before loading ends; errors after the
                 // first await are reported inside that method.
-                GetRecenltyPlayed();
+                GetRecentlyPlayed();
             }
             catch (Exception e)
             {
@@ -47,7 +47,7 @@ namespace DeepSoundDesktop.Forms.UserControls
             }
         }
 
-        private async void GetRecenltyPlayed()
+        private async void GetRecentlyPlayed()
         {
             try
             {
@@ -186,9 +186,9 @@ namespace DeepSoundDesktop.Forms.UserControls
                 }
                 else
                 {
-                    foreach (var share in list.Where(share => !Uri.IsWellFormedUriString(share.AudioLocation, UriKind.RelativeOrAbsolute)).ToList())
+                    foreach (var track in list.Where(track => !Uri.IsWellFormedUriString(track.AudioLocation, UriKind.RelativeOrAbsolute)).ToList())
                     {
-                        list.Remove(share);
+                        list.Remove(track);
                     }
 
                     // The cached collection is replaced with a new instance built from the server
@@ -316,11 +316,11 @@ namespace DeepSoundDesktop.Forms.UserControls
             try
             {
                 var sqLiteDatabase = new SqLiteDatabase();
-                var sqlEntity = sqLiteDatabase.Get_From_RecentlyPlayedTable();
+                var cachedTracks = sqLiteDatabase.Get_From_RecentlyPlayedTable();
                 // A null result leaves whatever the static collection already held, for example
                 // from an earlier instance of this control.
-                if (sqlEntity != null)
-                    _recentlyPlayed = sqlEntity;
+                if (cachedTracks != null)
+                    _recentlyPlayed = cachedTracks;
 
                 // The list is bound even when empty, so the tracks played from now on show at
                 // its top. This method runs through Task.Run, so binding and image loading for
@@ -387,18 +387,18 @@ namespace DeepSoundDesktop.Forms.UserControls
 
                     //start play file
                     var clickItem = listBoxItem.DataContext;
-                    if (clickItem is SongDataClass recenltyPlayed)
+                    if (clickItem is SongDataClass playedTrack)
                     {
                         Task.Run(() =>
                         {
-                            MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<DeepSoundClient.Classes.Global.SoundDataObject>(recenltyPlayed));
+                            MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<DeepSoundClient.Classes.Global.SoundDataObject>(playedTrack));
                         }).ContinueWith(i =>
                         {
                             // The player gets a copy, which keeps the order the list had when play
                             // began while playing moves tracks to the top of _recentlyPlayed; if the
                             // track was removed by a merge in the meantime, IndexOf gives -1.
                             var tracks = new ObservableCollection<SongDataClass>(_recentlyPlayed);
-                            MainContext.AudioPlayer.InitializeTracks(tracks, "_recentlyPlayed", tracks.IndexOf(recenltyPlayed), true);
+                            MainContext.AudioPlayer.InitializeTracks(tracks, "_recentlyPlayed", tracks.IndexOf(playedTrack), true);
                         });
                     }
                 }

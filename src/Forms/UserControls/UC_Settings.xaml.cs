@@ -98,7 +98,7 @@ public partial class UC_Settings
         }
     }
 
-    private void BtnDeleteCachge_OnClick(object sender, RoutedEventArgs e)
+    private void BtnDeleteCache_OnClick(object sender, RoutedEventArgs e)
     {
         try
         {
