@@ -60,7 +60,7 @@ public partial class MainWindow : Window
     private readonly List<UserControl> UcSearchList = new List<UserControl>();
     private readonly List<UserControl> UcUploadList = new List<UserControl>();
     private readonly List<UserControl> UcImportList = new List<UserControl>();
-    private readonly bool StartWalkTrough;
+    private readonly bool StartWalkthrough;
     public MainWindow()
     {
         try
@@ -68,7 +68,7 @@ public partial class MainWindow : Window
             InitializeComponent();
             InitializeDeepSound.Initialize(AppSettings.TripleDesAppServiceProvider, System.Reflection.Assembly.GetExecutingAssembly().GetName(true).Name, AppSettings.WebExceptionSecurity,
                 AppSettings.SetApisReportMode);
-            StartWalkTrough = ApplicationSettings.GetShowWalkTroughSlidesSettings();
+            StartWalkthrough = ApplicationSettings.GetShowWalkthroughSlidesSettings();
             SetUp();
             AudioPlayer = new AudioPlayer(this);
             if (AppSettings.ShowButtonImportSong == false)
@@ -90,7 +90,7 @@ public partial class MainWindow : Window
         {
             WindowState = WindowState.Normal;
 
-            if (StartWalkTrough)
+            if (StartWalkthrough)
             {
                 Hide();
 

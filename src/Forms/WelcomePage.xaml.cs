@@ -60,7 +60,7 @@ namespace DeepSoundDesktop.Forms
                 if (RightButtonIcon.Kind == MaterialDesignThemes.Wpf.PackIconKind.Check)
                 {
                     // Saving false keeps the walkthrough from showing on later starts.
-                    ApplicationSettings.SaveShowWalkTroughSlidesSettings(false);
+                    ApplicationSettings.SaveShowWalkthroughSlidesSettings(false);
                     Close();
                     // This blocks the UI thread for 2 seconds before the main window appears.
                     Thread.Sleep(2000);

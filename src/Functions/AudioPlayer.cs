@@ -30,7 +30,7 @@ namespace DeepSoundDesktop.Functions
         /// </summary>
         private static int CurrentTrackIndex { get; set; }
         private ObservableCollection<SongDataClass> TrackList { get; set; }
-        private bool Shuffeled { get; set; }
+        private bool Shuffled { get; set; }
         private ObservableCollection<SongDataClass> BackupList { get; set; }
         /// <summary>
         /// Muting sets the volume to 0, so this is false while muted.
@@ -315,7 +315,7 @@ namespace DeepSoundDesktop.Functions
                     {
                         // The slider uses seconds, the same unit the timer and SetPosition use.
                         // For example, a 3:30 track gives a maximum of 210.
-                        MainContext.SliderSongProgress.Maximum = GetLenghtInSeconds();
+                        MainContext.SliderSongProgress.Maximum = GetLengthInSeconds();
                     }); 
 
                     if (AppSettings.SongCachingSystem)
@@ -346,22 +346,22 @@ namespace DeepSoundDesktop.Functions
                     // same items.
                     TrackList = new ObservableCollection<SongDataClass>(TrackList.OrderBy(a => Guid.NewGuid())
                         .ToList());
-                    Shuffeled = true;
+                    Shuffled = true;
                 }
                 else
                 {
-                    if (Shuffeled == false)
+                    if (Shuffled == false)
                     {
                         TrackList = new ObservableCollection<SongDataClass>(TrackList.OrderBy(a => Guid.NewGuid())
                             .ToList());
-                        Shuffeled = true;
+                        Shuffled = true;
                     }
                     else
                     {
                         // Turning shuffle off restores the original list instance. Items merged
                         // into the shuffled list meanwhile are not carried over.
                         TrackList = BackupList;
-                        Shuffeled = false;
+                        Shuffled = false;
                     }
                 }
 
@@ -634,7 +634,7 @@ namespace DeepSoundDesktop.Functions
             }
         }
 
-        public double GetLenghtInSeconds()
+        public double GetLengthInSeconds()
         {
             if (AudioFileReader != null)
             {

@@ -8,19 +8,19 @@ namespace DeepSoundDesktop.Helpers;
 /// </summary>
 public static class ApplicationSettings
 {
-    private static readonly string WalkTroughFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), AppSettings.ApplicationName, "ShowWalkTroughSlides");
+    private static readonly string WalkthroughFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), AppSettings.ApplicationName, "ShowWalkTroughSlides");
 
     /// <summary>
     /// True until the walkthrough has been finished once.
     /// </summary>
-    public static bool GetShowWalkTroughSlidesSettings()
+    public static bool GetShowWalkthroughSlidesSettings()
     {
-        return !File.Exists(WalkTroughFile) || bool.Parse(File.ReadAllText(WalkTroughFile));
+        return !File.Exists(WalkthroughFile) || bool.Parse(File.ReadAllText(WalkthroughFile));
     }
 
-    public static void SaveShowWalkTroughSlidesSettings(bool show)
+    public static void SaveShowWalkthroughSlidesSettings(bool show)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(WalkTroughFile));
-        File.WriteAllText(WalkTroughFile, show.ToString());
+        Directory.CreateDirectory(Path.GetDirectoryName(WalkthroughFile));
+        File.WriteAllText(WalkthroughFile, show.ToString());
     }
 }
