@@ -72,7 +72,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                 var items = discover.Randoms.Recommended.Select(t => new SongDataClass
                 {
                     Id = t.Id,
-                    BitmapImageSong = IMethods.GetImageFromCache("Songs", (t.Thumbnail)),
+                    BitmapImageSong = IMethods.GetImageFromCache("Songs", t.Thumbnail),
                     Thumbnail = t.Thumbnail,
                     Url = t.SecureUrl,
                     Registered = t.Registered,
@@ -139,19 +139,19 @@ namespace DeepSoundDesktop.Forms.UserControls
                         if (!Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute))
                             continue;
 
-                        var check = _recommended.FirstOrDefault(x => x.Id == item.Id);
-                        if (check != null)
+                        var existing = _recommended.FirstOrDefault(x => x.Id == item.Id);
+                        if (existing != null)
                         {
-                            if (check.Thumbnail != item.Thumbnail)
+                            if (existing.Thumbnail != item.Thumbnail)
                             {
-                                check.Thumbnail = item.Thumbnail;
-                                check.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                                existing.Thumbnail = item.Thumbnail;
+                                existing.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
                             }
-                            if (check.Title != item.Title)
-                                check.Title = item.Title;
+                            if (existing.Title != item.Title)
+                                existing.Title = item.Title;
 
-                            if (check.CategoryName != item.CategoryName)
-                                check.CategoryName = item.CategoryName;
+                            if (existing.CategoryName != item.CategoryName)
+                                existing.CategoryName = item.CategoryName;
                         }
                         else
                         {
@@ -195,7 +195,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                     var items = discover.RecentlyPlayed.Value.RecentlyPlayedClass.Data.Select(t => new SongDataClass
                     {
                         Id = t.Id,
-                        BitmapImageSong = IMethods.GetImageFromCache("Songs", (t.Thumbnail)),
+                        BitmapImageSong = IMethods.GetImageFromCache("Songs", t.Thumbnail),
                         Thumbnail = t.Thumbnail,
                         Url = t.SecureUrl,
                         Registered = t.Registered,
@@ -255,19 +255,19 @@ namespace DeepSoundDesktop.Forms.UserControls
                             if (!Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute))
                                 continue;
 
-                            var check = _recentlyPlayed.FirstOrDefault(x => x.Id == item.Id);
-                            if (check != null)
+                            var existing = _recentlyPlayed.FirstOrDefault(x => x.Id == item.Id);
+                            if (existing != null)
                             {
-                                if (check.Thumbnail != item.Thumbnail)
+                                if (existing.Thumbnail != item.Thumbnail)
                                 {
-                                    check.Thumbnail = item.Thumbnail;
-                                    check.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                                    existing.Thumbnail = item.Thumbnail;
+                                    existing.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
                                 }
-                                if (check.Title != item.Title)
-                                    check.Title = item.Title;
+                                if (existing.Title != item.Title)
+                                    existing.Title = item.Title;
 
-                                if (check.CategoryName != item.CategoryName)
-                                    check.CategoryName = item.CategoryName;
+                                if (existing.CategoryName != item.CategoryName)
+                                    existing.CategoryName = item.CategoryName;
                             }
                             else
                             {
@@ -307,12 +307,12 @@ namespace DeepSoundDesktop.Forms.UserControls
                 if (discover.NewReleases?.NewReleasesClass.Data?.AnythingArray == null || discover.NewReleases?.NewReleasesClass.Data?.AnythingArray.Count <= 0)
                     return;
 
-                // The null check above guarantees this chain is non-null here. The conditional
-                // operators only repeat that check.
+                // The null existing above guarantees this chain is non-null here. The conditional
+                // operators only repeat that existing.
                 var items = discover.NewReleases?.NewReleasesClass.Data?.AnythingArray.Select(t => new SongDataClass
                 {
                     Id = t.Id,
-                    BitmapImageSong = IMethods.GetImageFromCache("Songs", (t.Thumbnail)),
+                    BitmapImageSong = IMethods.GetImageFromCache("Songs", t.Thumbnail),
                     Thumbnail = t.Thumbnail,
                     Url = t.SecureUrl,
                     Registered = t.Registered,
@@ -374,17 +374,17 @@ namespace DeepSoundDesktop.Forms.UserControls
                         if (!Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute))
                             continue;
                         
-                        var check = _newReleases.FirstOrDefault(x => x.Id == item.Id);
-                        if (check != null)
+                        var existing = _newReleases.FirstOrDefault(x => x.Id == item.Id);
+                        if (existing != null)
                         {
-                            if (check.Thumbnail != item.Thumbnail)
+                            if (existing.Thumbnail != item.Thumbnail)
                             {
-                                check.Thumbnail = item.Thumbnail;
-                                check.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                                existing.Thumbnail = item.Thumbnail;
+                                existing.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
                             }
 
-                            if (check.Title != item.Title)
-                                check.Title = item.Title;
+                            if (existing.Title != item.Title)
+                                existing.Title = item.Title;
                         }
                         else
                         {
@@ -478,14 +478,14 @@ namespace DeepSoundDesktop.Forms.UserControls
                     //If the list has already been created before, then update it
                     foreach (var item in items)
                     {
-                        var check = _artists.FirstOrDefault(x => x.Id == item.Id);
-                        if (check != null)
+                        var existing = _artists.FirstOrDefault(x => x.Id == item.Id);
+                        if (existing != null)
                         {
-                            if (check.Avatar != item.Avatar)
-                                check.BitmapImageAvatar = IMethods.GetImageFromCache("Users", item.Avatar);
+                            if (existing.Avatar != item.Avatar)
+                                existing.BitmapImageAvatar = IMethods.GetImageFromCache("Users", item.Avatar);
 
-                            if (check.Name != item.Name)
-                                check.Name = item.Name;
+                            if (existing.Name != item.Name)
+                                existing.Name = item.Name;
                         }
                         else
                         {
@@ -591,7 +591,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                         // items, not just the visible ones.
                         var item = listBox.ItemContainerGenerator.ContainerFromIndex(index) as ListBoxItem;
                         var itemPos = item?.TransformToAncestor(this).Transform(new Point()); 
-                        if (!(itemPos!.Value.X + item.ActualWidth > parentPos.X + listBox.ActualWidth)) continue;
+                        if (!(itemPos.Value.X + item.ActualWidth > parentPos.X + listBox.ActualWidth)) continue;
 
                         listBox.ScrollIntoView(listBox.Items[index]);
                         break;
@@ -637,7 +637,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                     {
                         var item = listBox.ItemContainerGenerator.ContainerFromIndex(index) as ListBoxItem;
                         var itemPos = item?.TransformToAncestor(this).Transform(new Point());
-                        if (!(itemPos!.Value.X < parentPos.X)) continue;
+                        if (!(itemPos.Value.X < parentPos.X)) continue;
                         listBox.ScrollIntoView(listBox.Items[index]);
                         break;
                     }
@@ -653,7 +653,7 @@ namespace DeepSoundDesktop.Forms.UserControls
         {
             try
             {
-                // The Tag check ensures only the play button overlaid on a song image starts
+                // The Tag existing ensures only the play button overlaid on a song image starts
                 // playback.
                 if (sender is not Button button || !button.Tag.Equals("Play/Stop"))
                      return;
@@ -664,12 +664,12 @@ namespace DeepSoundDesktop.Forms.UserControls
                 // The list that owns the container decides the queue. Each list builds its own
                 // song objects, so a container is found in only one list. The lists are checked in
                 // this order: recently played, new releases, recommended.
-                if (ListRecentlyPlayed.ItemContainerGenerator.ContainerFromItem(data) is ListBoxItem listRecentlyPlayed)
+                if (ListRecentlyPlayed.ItemContainerGenerator.ContainerFromItem(data) is ListBoxItem recentlyPlayedItem)
                 {
-                    listRecentlyPlayed.IsSelected = true;
+                    recentlyPlayedItem.IsSelected = true;
                     
-                    var d = listRecentlyPlayed.DataContext;
-                    if (d is SongDataClass recentlyPlayed)
+                    var dataContext = recentlyPlayedItem.DataContext;
+                    if (dataContext is SongDataClass recentlyPlayed)
                     {
                         // DisplaySongOnUi runs on a worker task. The queue is set up in a
                         // continuation, so it starts only after the song has been displayed. The
@@ -681,51 +681,51 @@ namespace DeepSoundDesktop.Forms.UserControls
                         {
                             // The list item is mapped to the client's SoundDataObject shape before
                             // being passed to the main window.
-                            MainContext.DisplaySongOnUi(((IMapperBase)ClassMapper.Mapper)?.Map<DeepSoundClient.Classes.Global.SoundDataObject>(recentlyPlayed));
-                        }).ContinueWith((i =>
+                            MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<DeepSoundClient.Classes.Global.SoundDataObject>(recentlyPlayed));
+                        }).ContinueWith(i =>
                        {
                            // IndexOf locates the clicked song so playback begins at it and the
                            // rest of the list follows as the queue.
                            MainContext.AudioPlayer.InitializeTracks(queue, "_discoverRecentlyPlayed", queue.IndexOf(recentlyPlayed), true);
-                       }));
+                       });
                     }
                 }
                 else
                 {
-                    if (ListNewReleases.ItemContainerGenerator.ContainerFromItem(data) is ListBoxItem listNewReleases)
+                    if (ListNewReleases.ItemContainerGenerator.ContainerFromItem(data) is ListBoxItem newReleaseItem)
                     {
-                        listNewReleases.IsSelected = true;
+                        newReleaseItem.IsSelected = true;
 
-                        var d = listNewReleases.DataContext;
-                        if (d is SongDataClass newRelease)
+                        var dataContext = newReleaseItem.DataContext;
+                        if (dataContext is SongDataClass newRelease)
                         {
                             var queue = new ObservableCollection<SongDataClass>(_newReleases);
                             Task.Run(() =>
                             {
-                                MainContext.DisplaySongOnUi(((IMapperBase)ClassMapper.Mapper)?.Map<DeepSoundClient.Classes.Global.SoundDataObject>(newRelease));
-                            }).ContinueWith((i =>
+                                MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<DeepSoundClient.Classes.Global.SoundDataObject>(newRelease));
+                            }).ContinueWith(i =>
                             {
                                 MainContext.AudioPlayer.InitializeTracks(queue, "_discoverNewReleases", queue.IndexOf(newRelease), true);
-                            }));
+                            });
                         }
                     }
                     else
                     {
-                        if (ListRecommended.ItemContainerGenerator.ContainerFromItem(data) is ListBoxItem listRecommended)
+                        if (ListRecommended.ItemContainerGenerator.ContainerFromItem(data) is ListBoxItem recommendedItem)
                         {
-                            listRecommended.IsSelected = true;
+                            recommendedItem.IsSelected = true;
 
-                            var d = listRecommended.DataContext;
-                            if (d is SongDataClass recommended)
+                            var dataContext = recommendedItem.DataContext;
+                            if (dataContext is SongDataClass recommended)
                             {
                                 var queue = new ObservableCollection<SongDataClass>(_recommended);
                                 Task.Run(() =>
                                 {
-                                    MainContext.DisplaySongOnUi(((IMapperBase)ClassMapper.Mapper)?.Map<DeepSoundClient.Classes.Global.SoundDataObject>(recommended));
-                                }).ContinueWith((i =>
+                                    MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<DeepSoundClient.Classes.Global.SoundDataObject>(recommended));
+                                }).ContinueWith(i =>
                                 {
                                     MainContext.AudioPlayer.InitializeTracks(queue, "_recommended", queue.IndexOf(recommended), true);
-                                }));
+                                });
                             }
                         }
                     } 
@@ -741,20 +741,20 @@ namespace DeepSoundDesktop.Forms.UserControls
         {
             try
             {
-                if (ListArtists.SelectedItem is not UserDataClass artists)
+                if (ListArtists.SelectedItem is not UserDataClass artist)
                     return;
 
                 // The artist page receives the selected user as JSON rather than as the object
                 // itself.
-                var json = JsonConvert.SerializeObject(artists);
+                var json = JsonConvert.SerializeObject(artist);
 
                 // Clearing the selection lets the same artist be picked again and still raise
                 // SelectionChanged. The event this clearing raises returns early because
                 // SelectedItem is then null.
                 ListArtists.SelectedItem = null;  
-                var wowo = new UC_Artist(MainContext, json);
+                var artistPage = new UC_Artist(MainContext, json);
                 // The artist page is added through the main window, which owns page navigation.
-                MainContext.UC_Append(wowo);
+                MainContext.UC_Append(artistPage);
             }
             catch (Exception exception)
             {

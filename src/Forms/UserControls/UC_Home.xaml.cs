@@ -99,8 +99,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                 var data = respond as PlaylistObject;
                 if (data != null)
                 {
-                    var playlists = data.Playlist.Count;
-                    if (playlists > 0)
+                    if (data.Playlist.Count > 0)
                     {
                         // Create List Playlist  
                         var list = data.Playlist.Select(playlist => new PlaylistDataClass
@@ -137,27 +136,25 @@ namespace DeepSoundDesktop.Forms.UserControls
                         // the list does not flicker.
                         if (_playlists.Count != 0 && list.Count > 0)
                         {
-                            // Get All Differences > New Or Changed
-                            var differences = list;
 
                             // New items go in with Insert(0), so any playlists that arrive new in
                             // one response end up at the top in reverse response order. With 3 new
                             // items A, B, C, the list starts C, B, A.
-                            foreach (var item in differences)
+                            foreach (var item in list)
                             {
-                                var changed = _playlists.FirstOrDefault(x => x.Id == item.Id);
-                                if (changed != null)
+                                var existing = _playlists.FirstOrDefault(x => x.Id == item.Id);
+                                if (existing != null)
                                 {
                                     // A new image is loaded into the item on screen.
-                                    if (changed.ThumbnailReady != item.ThumbnailReady)
+                                    if (existing.ThumbnailReady != item.ThumbnailReady)
                                     {
-                                        changed.ThumbnailReady = item.ThumbnailReady;
-                                        changed.BitmapImage = IMethods.GetImageFromCache("Playlists", item.ThumbnailReady);
+                                        existing.ThumbnailReady = item.ThumbnailReady;
+                                        existing.BitmapImage = IMethods.GetImageFromCache("Playlists", item.ThumbnailReady);
                                     }
 
                                     // item.Name was already HTML-decoded when the list was built.
-                                    if (changed.Name != item.Name)
-                                        changed.Name = item.Name;
+                                    if (existing.Name != item.Name)
+                                        existing.Name = item.Name;
                                 }
                                 else
                                 {
@@ -185,7 +182,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                             if (list.Count <= 0) return;
                             // Save All To Database  
                             var sqlEntity = new SqLiteDatabase();
-                            var notificationsList = list.Select(pl => new PlaylistTb
+                            var rows = list.Select(pl => new PlaylistTb
                             {
                                 Thumbnail = pl.Thumbnail,
                                 Id = pl.Id,
@@ -202,7 +199,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                                 Url = pl.Url,
                             }).ToList();
 
-                            sqlEntity.Insert_To_PlaylistsTable(new ObservableCollection<PlaylistTb>(notificationsList));
+                            sqlEntity.Insert_To_PlaylistsTable(new ObservableCollection<PlaylistTb>(rows));
                         }).ConfigureAwait(false);
                     }
                 }
@@ -341,9 +338,9 @@ namespace DeepSoundDesktop.Forms.UserControls
                     list.ForEach(a => urls.Add(a.SThumbnail));
                     IMethods.SaveToLocal("Songs", urls);
 
-                    var urls2 = new List<string>();
-                    list.ForEach(a => urls2.Add(a.UserData.Avatar));
-                    IMethods.SaveToLocal("Users", urls2);
+                    var avatarUrls = new List<string>();
+                    list.ForEach(a => avatarUrls.Add(a.UserData.Avatar));
+                    IMethods.SaveToLocal("Users", avatarUrls);
                 }
 
                 // This runs on whatever thread the policy resumes on, while the StyleNoContent
@@ -466,25 +463,25 @@ namespace DeepSoundDesktop.Forms.UserControls
                             if (!Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute))
                                 continue;
 
-                            var changed = _weeklyTop.FirstOrDefault(x => x.Id == item.Id);
-                            if (changed != null)
+                            var existing = _weeklyTop.FirstOrDefault(x => x.Id == item.Id);
+                            if (existing != null)
                             {
                                 // The favourite colour is always refreshed from the server, so a
                                 // local toggle that the server has not yet stored gets overwritten
                                 // on the next load.
-                                changed.FavoritedColor = item.IsFavoriated == true ? new SolidColorBrush(IMethods.ConvertStringToColor("#e32636")) : new SolidColorBrush(Colors.Gray);
+                                existing.FavoritedColor = item.IsFavoriated == true ? new SolidColorBrush(IMethods.ConvertStringToColor("#e32636")) : new SolidColorBrush(Colors.Gray);
 
-                                if (changed.Thumbnail != item.Thumbnail)
+                                if (existing.Thumbnail != item.Thumbnail)
                                 {
-                                    changed.Thumbnail = item.Thumbnail;
-                                    changed.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                                    existing.Thumbnail = item.Thumbnail;
+                                    existing.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
                                 }
 
-                                if (changed.Title != item.Title)
-                                    changed.Title = item.Title;
+                                if (existing.Title != item.Title)
+                                    existing.Title = item.Title;
 
-                                if (changed.CategoryName != item.CategoryName)
-                                    changed.CategoryName = item.CategoryName;
+                                if (existing.CategoryName != item.CategoryName)
+                                    existing.CategoryName = item.CategoryName;
                             }
                             else
                             {
@@ -523,7 +520,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                     {
                         // Save All To Database  
                         var sql = new SqLiteDatabase();
-                        var weekleTopss = list.Select(t => new WeeklyTopTb()
+                        var rows = list.Select(t => new WeeklyTopTb()
                         {
                             ItunesAffiliateUrl = t.ItunesAffiliateUrl,
                             ThumbnailOriginal = t.ThumbnailOriginal,
@@ -591,7 +588,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                             TagsArray = JsonConvert.SerializeObject(t.TagsArray),
                         }).ToList();
 
-                        sql.Insert_To_WeeklyTopTable(new ObservableCollection<WeeklyTopTb>(weekleTopss));
+                        sql.Insert_To_WeeklyTopTable(new ObservableCollection<WeeklyTopTb>(rows));
                     }
                 }
             }
@@ -644,7 +641,7 @@ namespace DeepSoundDesktop.Forms.UserControls
                 // Scrolling left selects the last item whose left edge lies before the ListBox's
                 // left edge, then scrolls it into view. For example, with the ListBox at x=40 and
                 // items at x=-110 and x=40, the -110 item is chosen.
-                var itemScrollPosition = ListPlaylists.TransformToAncestor(this).Transform(new Point(0, 0));
+                var listPosition = ListPlaylists.TransformToAncestor(this).Transform(new Point(0, 0));
 
                 for (var i = ListPlaylists.Items.Count - 1; i >= 0; --i)
                 {
@@ -652,9 +649,9 @@ namespace DeepSoundDesktop.Forms.UserControls
                     // for items not realised; those are passed over.
                     var item = ListPlaylists.ItemContainerGenerator.ContainerFromIndex(i) as ListBoxItem;
                     if (item == null) continue;
-                    var xofitem = item.TransformToAncestor(this).Transform(new Point(0, 0));
+                    var itemPosition = item.TransformToAncestor(this).Transform(new Point(0, 0));
 
-                    if (xofitem.X >= itemScrollPosition.X) continue;
+                    if (itemPosition.X >= listPosition.X) continue;
 
                     ListPlaylists.SelectedIndex = i;
                     ListPlaylists.ScrollIntoView(ListPlaylists.SelectedItem);
@@ -671,7 +668,7 @@ namespace DeepSoundDesktop.Forms.UserControls
         {
             try
             {
-                var itemScrollPosition = ListPlaylists.TransformToAncestor(this).Transform(new Point(0, 0));
+                var listPosition = ListPlaylists.TransformToAncestor(this).Transform(new Point(0, 0));
 
                 // Scrolling right selects the first item whose right edge goes past the ListBox's
                 // right edge. For example, with the ListBox at x=40 and 600 wide, an item at x=560
@@ -680,10 +677,10 @@ namespace DeepSoundDesktop.Forms.UserControls
                 {
                     var item = ListPlaylists.ItemContainerGenerator.ContainerFromIndex(i) as ListBoxItem;
                     if (item == null) continue;
-                    var xofitem = item.TransformToAncestor(this).Transform(new Point(0, 0));
-                    var xofitemplus = xofitem.X + item.ActualWidth;
+                    var itemPosition = item.TransformToAncestor(this).Transform(new Point(0, 0));
+                    var itemRight = itemPosition.X + item.ActualWidth;
 
-                    if (xofitemplus <= itemScrollPosition.X + ListPlaylists.ActualWidth) continue;
+                    if (itemRight <= listPosition.X + ListPlaylists.ActualWidth) continue;
 
                     ListPlaylists.SelectedIndex = i; // move to the nth item
                     ListPlaylists.ScrollIntoView(ListPlaylists.SelectedItem); // scroll to the selectedindex
@@ -711,61 +708,59 @@ namespace DeepSoundDesktop.Forms.UserControls
                 if (button.Tag.Equals("Play/Stop"))
                 { 
                     var item = button.DataContext;
-                    if (ListPlaylists.ItemContainerGenerator.ContainerFromItem(item) is ListBoxItem myListBoxItem)
+                    if (ListPlaylists.ItemContainerGenerator.ContainerFromItem(item) is ListBoxItem playlistItem)
                     {
                         // Set Select for item
-                        myListBoxItem.IsSelected = true;
+                        playlistItem.IsSelected = true;
 
-                        if (button.Content is not PackIcon iconButton)
+                        if (button.Content is not PackIcon)
                             return;
 
-                        var playlist = ((FrameworkElement)myListBoxItem).DataContext as PlaylistDataClass;
+                        var playlist = playlistItem.DataContext as PlaylistDataClass;
 
                         if (playlist == null)
                             return;
 
-                        var obj = JsonConvert.SerializeObject(playlist);
+                        var playlistJson = JsonConvert.SerializeObject(playlist);
                           
-                        var playlistPage = new UC_Playlist(MainContext, obj);
+                        var playlistPage = new UC_Playlist(MainContext, playlistJson);
                         MainContext.UC_Append(playlistPage); 
                     }
                     else
                     {
-                        if (ListNewsFeed.ItemContainerGenerator.ContainerFromItem(item) is ListBoxItem listBoxItem)
+                        if (ListNewsFeed.ItemContainerGenerator.ContainerFromItem(item) is ListBoxItem newsItem)
                         {
                             // Set Select for item
-                            listBoxItem.IsSelected = true;
+                            newsItem.IsSelected = true;
 
-                            if (button.Content is not PackIcon iconButton)
+                            if (button.Content is not PackIcon)
                                 return;
 
-                            var data = ((FrameworkElement)listBoxItem).DataContext as NewsFeed;
+                            var data = newsItem.DataContext as NewsFeed;
 
                             if (data == null)
                                 return;
 
                             // If Mapper is null, the collection holds a single null element, so
-                            // Count is 1 and the track[0] access throws into the catch below.
-                            var track = new ObservableCollection<SongDataClass>
+                            // Count is 1 and the tracks[0] access throws into the catch below.
+                            var tracks = new ObservableCollection<SongDataClass>
                             {
                                 ClassMapper.Mapper?.Map<SongDataClass>(data.TrackData)
                             };
 
                             // A news feed item plays only when its audio location is an absolute
                             // URI. The "_newsFeed?id=" key names it per activity.
-                            if (track.Count > 0 && Uri.IsWellFormedUriString(track[0].AudioLocation, UriKind.Absolute))
-                                MainContext.AudioPlayer.InitializeTracks(track, "_newsFeed?id=" + data.AId, 0, play:true);
+                            if (tracks.Count > 0 && Uri.IsWellFormedUriString(tracks[0].AudioLocation, UriKind.Absolute))
+                                MainContext.AudioPlayer.InitializeTracks(tracks, "_newsFeed?id=" + data.AId, 0, play:true);
                         }
                         else
                         {
-                            if (ListWeeklyTop.ItemContainerGenerator.ContainerFromItem(item) is ListBoxItem listBoxItem2)
+                            if (ListWeeklyTop.ItemContainerGenerator.ContainerFromItem(item) is ListBoxItem weeklyTopItem)
                             {
                                 // Set Select for item
-                                listBoxItem2.IsSelected = true;
+                                weeklyTopItem.IsSelected = true;
 
-                                var obje = ((FrameworkElement)listBoxItem2).DataContext;
-
-                                if (obje is not SongDataClass weeklyTop)
+                                if (weeklyTopItem.DataContext is not SongDataClass weeklyTop)
                                     return;
 
                                 // The song panel is updated on a worker thread. The continuation
@@ -792,7 +787,7 @@ namespace DeepSoundDesktop.Forms.UserControls
             }
         }
 
-        private void ButtonBase_OnClick(object sender, RoutedEventArgs e)
+        private void BtnFavorite_OnClick(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -800,14 +795,13 @@ namespace DeepSoundDesktop.Forms.UserControls
                     return;
 
                 var item = button.DataContext;
-                if (ListWeeklyTop.ItemContainerGenerator.ContainerFromItem(item) is ListBoxItem myListBoxItem)
+                if (ListWeeklyTop.ItemContainerGenerator.ContainerFromItem(item) is ListBoxItem listBoxItem)
                 {
-                    var obj = ((FrameworkElement)myListBoxItem).DataContext;
-                    if (!(obj is SongDataClass weeklyTop))
+                    if (!(listBoxItem.DataContext is SongDataClass weeklyTop))
                         return;
 
                     // Create New Object from Api
-                    var apiRequest = new ApiHelper(MainContext, Dispatcher);
+                    var apiHelper = new ApiHelper(MainContext, Dispatcher);
 
                     Dispatcher.Invoke(() =>
                     {
@@ -818,7 +812,7 @@ namespace DeepSoundDesktop.Forms.UserControls
 
                     // The request is not awaited. ConfigureAwait on the returned task has no
                     // effect when nothing awaits it.
-                    apiRequest.AddOrRemoveFavoriteTrack(weeklyTop).ConfigureAwait(false);
+                    apiHelper.AddOrRemoveFavoriteTrack(weeklyTop).ConfigureAwait(false);
                 }
             }
             catch (Exception exception)
@@ -827,7 +821,7 @@ namespace DeepSoundDesktop.Forms.UserControls
             }
         }
 
-        private void UIElement_OnMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        private void UserAvatar_OnMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             try
             {
@@ -835,16 +829,16 @@ namespace DeepSoundDesktop.Forms.UserControls
                     return;
 
                 var item = image.DataContext;
-                if (ListNewsFeed.ItemContainerGenerator.ContainerFromItem(item) is ListBoxItem listBoxItem2)
+                if (ListNewsFeed.ItemContainerGenerator.ContainerFromItem(item) is ListBoxItem listBoxItem)
                 {
-                    if (((FrameworkElement)listBoxItem2).DataContext is not NewsFeed data)
+                    if (listBoxItem.DataContext is not NewsFeed data)
                         return;
 
                     // The publisher data is passed to the artist page as JSON, the same way the
                     // playlist page gets its object.
-                    var obj1 = JsonConvert.SerializeObject(data.UserData);
+                    var userJson = JsonConvert.SerializeObject(data.UserData);
 
-                    var artistPage = new UC_Artist(MainContext, obj1);
+                    var artistPage = new UC_Artist(MainContext, userJson);
                     MainContext.UC_Append(artistPage);
                 }
             }

@@ -216,25 +216,25 @@ public partial class UC_Music : UserControl
                     {
                         // Matching is by Id only; a duplicate Id in the service list updates the
                         // same existing entry twice.
-                        var dataExits = _topAlbums.FirstOrDefault(x => x.Id == item.Id);
-                        if (dataExits != null)
+                        var existing = _topAlbums.FirstOrDefault(x => x.Id == item.Id);
+                        if (existing != null)
                         {
                             // The new image goes onto the shown album.
-                            if (dataExits.Thumbnail != item.Thumbnail)
+                            if (existing.Thumbnail != item.Thumbnail)
                             {
-                                dataExits.Thumbnail = item.Thumbnail;
-                                dataExits.BitmapImageAlbum = IMethods.GetImageFromCache("Albums", item.Thumbnail);
+                                existing.Thumbnail = item.Thumbnail;
+                                existing.BitmapImageAlbum = IMethods.GetImageFromCache("Albums", item.Thumbnail);
                             }
 
                             // The title was already decoded when the list was built.
-                            if (dataExits.Title != item.Title)
-                                dataExits.Title = item.Title;
+                            if (existing.Title != item.Title)
+                                existing.Title = item.Title;
 
                             // Only the display label is updated; the existing entry's CountSongs
                             // stays unchanged, so the comparison is true again on the next
                             // refresh.
-                            if (dataExits.CountSongs != item.CountSongs)
-                                dataExits.SongCounter = item.CountSongs + " " + LocalResource.label_Songs;
+                            if (existing.CountSongs != item.CountSongs)
+                                existing.SongCounter = item.CountSongs + " " + LocalResource.label_Songs;
                         }
                         else
                         {
@@ -266,7 +266,7 @@ public partial class UC_Music : UserControl
                         // Publisher and Songs are stored as JSON text and CountSongs as a string
                         // because the table columns hold only simple values. IsTopAlbum = 1 marks
                         // these rows as top albums.
-                        var result = list.Select(t => new AlbumDataTb
+                        var rows = list.Select(t => new AlbumDataTb
                         {
                             Id = t.Id,
                             Thumbnail = t.Thumbnail,
@@ -291,7 +291,7 @@ public partial class UC_Music : UserControl
                             IsTopAlbum = 1
                         }).ToList();
 
-                        dbDatabase.Insert_To_AlbumsDataTable(new ObservableCollection<AlbumDataTb>(result));
+                        dbDatabase.Insert_To_AlbumsDataTable(new ObservableCollection<AlbumDataTb>(rows));
                     }
                 }).ConfigureAwait(false);
             }
@@ -381,27 +381,27 @@ public partial class UC_Music : UserControl
                         // Matching is by Id. Only Title, CategoryName and the favourite colour of
                         // the existing entry are refreshed; other changed fields keep their old
                         // values.
-                        var dataExits = _topSongs.FirstOrDefault(x => x.Id == item.Id);
-                        if (dataExits != null)
+                        var existing = _topSongs.FirstOrDefault(x => x.Id == item.Id);
+                        if (existing != null)
                         {
-                            if (dataExits.Thumbnail != item.Thumbnail)
+                            if (existing.Thumbnail != item.Thumbnail)
                             {
-                                dataExits.Thumbnail = item.Thumbnail;
-                                dataExits.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                                existing.Thumbnail = item.Thumbnail;
+                                existing.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
                             }
 
-                            if (dataExits.Title != item.Title)
-                                dataExits.Title = item.Title;
+                            if (existing.Title != item.Title)
+                                existing.Title = item.Title;
 
-                            if (dataExits.CategoryName != item.CategoryName)
-                                dataExits.CategoryName = item.CategoryName;
+                            if (existing.CategoryName != item.CategoryName)
+                                existing.CategoryName = item.CategoryName;
 
                             // The flag follows the service along with the brush, so a later heart
                             // toggle starts from the right state.
-                            if (dataExits.IsFavoriated != item.IsFavoriated)
+                            if (existing.IsFavoriated != item.IsFavoriated)
                             {
-                                dataExits.IsFavoriated = item.IsFavoriated;
-                                dataExits.FavoritedColor = item.IsFavoriated == true
+                                existing.IsFavoriated = item.IsFavoriated;
+                                existing.FavoritedColor = item.IsFavoriated == true
                                     ? new SolidColorBrush(IMethods.ConvertStringToColor("#e32636"))
                                     : new SolidColorBrush(Colors.Gray);
                             }
@@ -419,10 +419,10 @@ public partial class UC_Music : UserControl
                 {
                     // Songs with a malformed AudioLocation are dropped from the list before the
                     // collection is replaced with it.
-                    foreach (var fc in list.ToList())
+                    foreach (var track in list.ToList())
                         //Not URL
-                        if (!Uri.IsWellFormedUriString(fc.AudioLocation, UriKind.RelativeOrAbsolute))
-                            list.Remove(fc);
+                        if (!Uri.IsWellFormedUriString(track.AudioLocation, UriKind.RelativeOrAbsolute))
+                            list.Remove(track);
 
                     _topSongs = new ObservableCollection<SongDataClass>(list);
                     ListTopSongs.ItemsSource = _topSongs;
@@ -437,7 +437,7 @@ public partial class UC_Music : UserControl
                         //insert data to database
                         var dbDatabase = new SqLiteDatabase();
 
-                        var result = list.Select(t => new TopSongsTb
+                        var rows = list.Select(t => new TopSongsTb
                         {
                             ItunesAffiliateUrl = t.ItunesAffiliateUrl,
                             ThumbnailOriginal = t.ThumbnailOriginal,
@@ -505,7 +505,7 @@ public partial class UC_Music : UserControl
                             TagsArray = JsonConvert.SerializeObject(t.TagsArray)
                         }).ToList();
 
-                        dbDatabase.Insert_ToTopSongsTable(new ObservableCollection<TopSongsTb>(result));
+                        dbDatabase.Insert_ToTopSongsTable(new ObservableCollection<TopSongsTb>(rows));
                     }
                 }).ConfigureAwait(false);
             }
@@ -657,20 +657,20 @@ public partial class UC_Music : UserControl
                         //Not URL
                         if (!Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute)) continue;
 
-                        var dataExits = _bestNewReleases.FirstOrDefault(x => x.Id == item.Id);
-                        if (dataExits != null)
+                        var existing = _bestNewReleases.FirstOrDefault(x => x.Id == item.Id);
+                        if (existing != null)
                         {
-                            if (dataExits.Thumbnail != item.Thumbnail)
+                            if (existing.Thumbnail != item.Thumbnail)
                             {
-                                dataExits.Thumbnail = item.Thumbnail;
-                                dataExits.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                                existing.Thumbnail = item.Thumbnail;
+                                existing.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
                             }
 
-                            if (dataExits.Title != item.Title)
-                                dataExits.Title = item.Title;
+                            if (existing.Title != item.Title)
+                                existing.Title = item.Title;
 
-                            if (dataExits.CategoryName != item.CategoryName)
-                                dataExits.CategoryName = item.CategoryName;
+                            if (existing.CategoryName != item.CategoryName)
+                                existing.CategoryName = item.CategoryName;
                         }
                         else
                         {
@@ -682,10 +682,10 @@ public partial class UC_Music : UserControl
                 }
                 else
                 {
-                    foreach (var fc in list.ToList())
+                    foreach (var track in list.ToList())
                         //Not URL
-                        if (!Uri.IsWellFormedUriString(fc.AudioLocation, UriKind.RelativeOrAbsolute))
-                            list.Remove(fc);
+                        if (!Uri.IsWellFormedUriString(track.AudioLocation, UriKind.RelativeOrAbsolute))
+                            list.Remove(track);
 
                     _bestNewReleases = new ObservableCollection<SongDataClass>(list);
                     ListBestNewReleases.ItemsSource = _bestNewReleases;
@@ -771,20 +771,20 @@ public partial class UC_Music : UserControl
                         //Not URL
                         if (!Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute)) continue;
 
-                        var dataExits = _latestSongs.FirstOrDefault(x => x.Id == item.Id);
-                        if (dataExits != null)
+                        var existing = _latestSongs.FirstOrDefault(x => x.Id == item.Id);
+                        if (existing != null)
                         {
-                            if (dataExits.Thumbnail != item.Thumbnail)
+                            if (existing.Thumbnail != item.Thumbnail)
                             {
-                                dataExits.Thumbnail = item.Thumbnail;
-                                dataExits.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                                existing.Thumbnail = item.Thumbnail;
+                                existing.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
                             }
 
-                            if (dataExits.Title != item.Title)
-                                dataExits.Title = item.Title;
+                            if (existing.Title != item.Title)
+                                existing.Title = item.Title;
 
-                            if (dataExits.CategoryName != item.CategoryName)
-                                dataExits.CategoryName = item.CategoryName;
+                            if (existing.CategoryName != item.CategoryName)
+                                existing.CategoryName = item.CategoryName;
                         }
                         else
                         {
@@ -796,10 +796,10 @@ public partial class UC_Music : UserControl
                 }
                 else
                 {
-                    foreach (var fc in list.ToList())
+                    foreach (var track in list.ToList())
                         //Not URL
-                        if (!Uri.IsWellFormedUriString(fc.AudioLocation, UriKind.RelativeOrAbsolute))
-                            list.Remove(fc);
+                        if (!Uri.IsWellFormedUriString(track.AudioLocation, UriKind.RelativeOrAbsolute))
+                            list.Remove(track);
 
                     _latestSongs = new ObservableCollection<SongDataClass>(list);
                     ListLatestMusic.ItemsSource = _latestSongs;
@@ -822,28 +822,28 @@ public partial class UC_Music : UserControl
         try
         {
             var button = sender as Button;
-            ListBox listView = null;
+            ListBox listBox = null;
             switch (button?.Tag as string)
             {
                 case "TopAlbums":
-                    listView = ListTopAlbums;
+                    listBox = ListTopAlbums;
                     break;
                 case "BestNewReleases":
-                    listView = ListBestNewReleases;
+                    listBox = ListBestNewReleases;
                     break;
             }
 
-            var corner = listView.TransformToAncestor(this).Transform(new Point(0, 0));
-            for (var i = 0; i < listView.Items.Count; i++)
+            var listPosition = listBox.TransformToAncestor(this).Transform(new Point(0, 0));
+            for (var i = 0; i < listBox.Items.Count; i++)
             {
                 // Items without a generated container give null and make the loop throw; the
                 // exception is reported through the catch.
-                var item = listView.ItemContainerGenerator.ContainerFromIndex(i) as ListBoxItem;
+                var item = listBox.ItemContainerGenerator.ContainerFromIndex(i) as ListBoxItem;
                 if (item.TransformToAncestor(this).Transform(new Point(0, 0)).X + item.ActualWidth >
-                    corner.X + listView.ActualWidth)
+                    listPosition.X + listBox.ActualWidth)
                 {
-                    listView.SelectedIndex = i;
-                    listView.ScrollIntoView(listView.SelectedItem);
+                    listBox.SelectedIndex = i;
+                    listBox.ScrollIntoView(listBox.SelectedItem);
                     break;
                 }
             }
@@ -862,25 +862,25 @@ public partial class UC_Music : UserControl
         try
         {
             var button = sender as Button;
-            ListBox listView = null;
+            ListBox listBox = null;
             switch (button?.Tag as string)
             {
                 case "TopAlbums":
-                    listView = ListTopAlbums;
+                    listBox = ListTopAlbums;
                     break;
                 case "BestNewReleases":
-                    listView = ListBestNewReleases;
+                    listBox = ListBestNewReleases;
                     break;
             }
 
-            var corner = listView.TransformToAncestor(this).Transform(new Point(0, 0));
-            for (var i = listView.Items.Count - 1; i >= 0; i--)
+            var listPosition = listBox.TransformToAncestor(this).Transform(new Point(0, 0));
+            for (var i = listBox.Items.Count - 1; i >= 0; i--)
             {
-                var item = listView.ItemContainerGenerator.ContainerFromIndex(i) as ListBoxItem;
-                if (item.TransformToAncestor(this).Transform(new Point(0, 0)).X < corner.X)
+                var item = listBox.ItemContainerGenerator.ContainerFromIndex(i) as ListBoxItem;
+                if (item.TransformToAncestor(this).Transform(new Point(0, 0)).X < listPosition.X)
                 {
-                    listView.SelectedIndex = i;
-                    listView.ScrollIntoView(listView.SelectedItem);
+                    listBox.SelectedIndex = i;
+                    listBox.ScrollIntoView(listBox.SelectedItem);
                     break;
                 }
             }
@@ -903,11 +903,11 @@ public partial class UC_Music : UserControl
             if (sender is Button button)
             {
                 var data = button.DataContext;
-                if (ListTopSongs.ItemContainerGenerator.ContainerFromItem(data) is ListBoxItem item)
+                if (ListTopSongs.ItemContainerGenerator.ContainerFromItem(data) is ListBoxItem topSongItem)
                 {
-                    item.IsSelected = true;
+                    topSongItem.IsSelected = true;
 
-                    var dataContext = item.DataContext;
+                    var dataContext = topSongItem.DataContext;
                     if (dataContext is SongDataClass topSong)
                     {
                         //Update Song in UI
@@ -930,56 +930,56 @@ public partial class UC_Music : UserControl
                     }
                 }
 
-                if (ListLatestMusic.ItemContainerGenerator.ContainerFromItem(data) is ListBoxItem item2)
+                if (ListLatestMusic.ItemContainerGenerator.ContainerFromItem(data) is ListBoxItem latestItem)
                 {
-                    item2.IsSelected = true;
+                    latestItem.IsSelected = true;
 
-                    var dataContext = item2.DataContext;
-                    if (dataContext is SongDataClass topSong)
-                    {
-                        var queue = new ObservableCollection<SongDataClass>(_latestSongs);
-                        Task.Run(() =>
-                        {
-                            MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(topSong));
-                        }).ContinueWith(i =>
-                        {
-                            MainContext.AudioPlayer.InitializeTracks(queue, nameof(_latestSongs),
-                                queue.IndexOf(topSong),
-                                true);
-                        });
-                    }
-                }
-                else if (ListBestNewReleases.ItemContainerGenerator.ContainerFromItem(data) is ListBoxItem item3)
-                {
-                    item3.IsSelected = true;
-
-                    var dataContext = item3.DataContext;
+                    var dataContext = latestItem.DataContext;
                     if (dataContext is SongDataClass latest)
                     {
-                        var queue = new ObservableCollection<SongDataClass>(_bestNewReleases);
+                        var queue = new ObservableCollection<SongDataClass>(_latestSongs);
                         Task.Run(() =>
                         {
                             MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(latest));
                         }).ContinueWith(i =>
                         {
-                            MainContext.AudioPlayer.InitializeTracks(queue, nameof(_bestNewReleases),
+                            MainContext.AudioPlayer.InitializeTracks(queue, nameof(_latestSongs),
                                 queue.IndexOf(latest),
                                 true);
                         });
                     }
                 }
-                else if (ListTopAlbums.ItemContainerGenerator.ContainerFromItem(data) is ListBoxItem item4)
+                else if (ListBestNewReleases.ItemContainerGenerator.ContainerFromItem(data) is ListBoxItem newReleaseItem)
                 {
-                    item4.IsSelected = true;
+                    newReleaseItem.IsSelected = true;
+
+                    var dataContext = newReleaseItem.DataContext;
+                    if (dataContext is SongDataClass newRelease)
+                    {
+                        var queue = new ObservableCollection<SongDataClass>(_bestNewReleases);
+                        Task.Run(() =>
+                        {
+                            MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(newRelease));
+                        }).ContinueWith(i =>
+                        {
+                            MainContext.AudioPlayer.InitializeTracks(queue, nameof(_bestNewReleases),
+                                queue.IndexOf(newRelease),
+                                true);
+                        });
+                    }
+                }
+                else if (ListTopAlbums.ItemContainerGenerator.ContainerFromItem(data) is ListBoxItem albumItem)
+                {
+                    albumItem.IsSelected = true;
 
                     // Only a button whose content is a PackIcon opens the album; the whole album
                     // is passed to the page as JSON.
                     if (button.Content is not PackIcon) return;
-                    if (item4.DataContext is AlbumDataClass data2)
+                    if (albumItem.DataContext is AlbumDataClass album)
                     {
-                        var dataToString = JsonConvert.SerializeObject(data2);
-                        var fragment = new UC_Album(MainContext, dataToString);
-                        MainContext.UC_Append(fragment);
+                        var albumJson = JsonConvert.SerializeObject(album);
+                        var albumPage = new UC_Album(MainContext, albumJson);
+                        MainContext.UC_Append(albumPage);
                     }
                 }
             }
@@ -994,7 +994,7 @@ public partial class UC_Music : UserControl
     /// Toggles the heart in the top songs or latest lists. The colour flips at once from the
     /// current IsFavoriated value, then the service call runs without being awaited.
     /// </summary>
-    private void ButtonBase_OnClick(object sender, RoutedEventArgs e)
+    private void BtnFavorite_OnClick(object sender, RoutedEventArgs e)
     {
         try
         {
@@ -1002,12 +1002,12 @@ public partial class UC_Music : UserControl
             if (button != null)
             {
                 var data = button.DataContext;
-                if (ListTopSongs.ItemContainerGenerator.ContainerFromItem(data) is ListBoxItem item)
+                if (ListTopSongs.ItemContainerGenerator.ContainerFromItem(data) is ListBoxItem topSongItem)
                 {
-                    var dataContext = item.DataContext;
+                    var dataContext = topSongItem.DataContext;
                     if (dataContext is SongDataClass topSong)
                     {
-                        var api = new ApiHelper(MainContext, Dispatcher);
+                        var apiHelper = new ApiHelper(MainContext, Dispatcher);
                         Dispatcher.Invoke(() =>
                         {
                             topSong.FavoritedColor = topSong.IsFavoriated == true
@@ -1015,15 +1015,15 @@ public partial class UC_Music : UserControl
                                 : new SolidColorBrush(IMethods.ConvertStringToColor("#e32636"));
                         });
 
-                        api.AddOrRemoveFavoriteTrack(topSong).ConfigureAwait(false);
+                        apiHelper.AddOrRemoveFavoriteTrack(topSong).ConfigureAwait(false);
                     }
                 }
-                else if (ListLatestMusic.ItemContainerGenerator.ContainerFromItem(data) is ListBoxItem item4)
+                else if (ListLatestMusic.ItemContainerGenerator.ContainerFromItem(data) is ListBoxItem latestItem)
                 {
-                    var dataContext = item4.DataContext;
+                    var dataContext = latestItem.DataContext;
                     if (dataContext is SongDataClass latest)
                     {
-                        var api = new ApiHelper(MainContext, Dispatcher);
+                        var apiHelper = new ApiHelper(MainContext, Dispatcher);
                         Dispatcher.Invoke(() =>
                         {
                             latest.FavoritedColor = latest.IsFavoriated == true
@@ -1031,7 +1031,7 @@ public partial class UC_Music : UserControl
                                 : new SolidColorBrush(IMethods.ConvertStringToColor("#e32636"));
                         });
 
-                        api.AddOrRemoveFavoriteTrack(latest).ConfigureAwait(false);
+                        apiHelper.AddOrRemoveFavoriteTrack(latest).ConfigureAwait(false);
                     }
                 }
             }
