@@ -19,7 +19,7 @@ namespace DeepSoundDesktop.Forms.UserControls
 {
     public partial class UC_Album : UserControl
     {
-        #region MyRegion
+        #region Variables
 
 
         //Properties
@@ -105,10 +105,10 @@ namespace DeepSoundDesktop.Forms.UserControls
                         if (!(respond is GetAlbumSongsObject result))
                             return;
 
-                        var respondList = result.Songs?.Count;
+                        var songsCount = result.Songs?.Count;
                         // A null Songs list gives a null count, and the comparison is false, so a
                         // missing list is shown like an empty album.
-                        if (respondList > 0)
+                        if (songsCount > 0)
                         {
                             var list = result.Songs.Select(t => new SongDataClass
                             {
@@ -267,7 +267,7 @@ namespace DeepSoundDesktop.Forms.UserControls
             }
         }
 
-        private void ButtonBase_OnClick(object sender, RoutedEventArgs e)
+        private void BtnPlaySong_OnClick(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -280,12 +280,12 @@ namespace DeepSoundDesktop.Forms.UserControls
                     if (ListSongs.ItemContainerGenerator.ContainerFromItem(dataContext) is ListBoxItem item)
                     {
                         item.IsSelected = true;
-                        if (item.DataContext is SongDataClass PlayingType)
+                        if (item.DataContext is SongDataClass track)
                         {
-                            MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(PlayingType));
+                            MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(track));
                             // The index refers to _songList after filtering, which is also the
                             // list handed to the player, so the positions agree.
-                            MainContext.AudioPlayer.InitializeAlbum(_songList, albumData.Id.ToString(), _songList.IndexOf(PlayingType));
+                            MainContext.AudioPlayer.InitializeAlbum(_songList, albumData.Id.ToString(), _songList.IndexOf(track));
                         }
                     }
                 }

@@ -13,7 +13,6 @@ using DeepSoundDesktop.Helpers;
 using DeepSoundDesktop.Helpers.Model.FodyClasses;
 using MaterialDesignThemes.Wpf;
 using Newtonsoft.Json;
-using Polly;
 using DeepSoundClient.Classes.Albums;
 using DeepSoundClient;
 using DeepSoundClient.Classes.Playlist;
@@ -96,12 +95,12 @@ public partial class UC_Artist
         }
     }
 
-    private void LoadAlbumsList(ProfileObject ProfileObject)
+    private void LoadAlbumsList(ProfileObject profile)
     {
         try
         {
             // A missing or empty first group takes this branch.
-            if (!(ProfileObject.Data.Albums?.FirstOrDefault()?.Count > 0))
+            if (!(profile.Data.Albums?.FirstOrDefault()?.Count > 0))
             {
                 AlbumsArrows.Visibility = Visibility.Collapsed;
                 lblAlbums.Visibility = Visibility.Collapsed;
@@ -109,7 +108,7 @@ public partial class UC_Artist
             }
             else
             {
-                var albumsList = ProfileObject.Data.Albums?.FirstOrDefault()?.Select(t => new AlbumDataClass
+                var albumsList = profile.Data.Albums?.FirstOrDefault()?.Select(t => new AlbumDataClass
                 {
                     Id = t.Id,
                     Thumbnail = t.Thumbnail,
@@ -138,20 +137,20 @@ public partial class UC_Artist
                 {
                     foreach (var item in albumsList)
                     {
-                        var check = _albums.FirstOrDefault(x => x.Id == item.Id);
-                        if (check != null)
+                        var existing = _albums.FirstOrDefault(x => x.Id == item.Id);
+                        if (existing != null)
                         {
-                            if (check.Thumbnail != item.Thumbnail)
+                            if (existing.Thumbnail != item.Thumbnail)
                             {
-                                check.Thumbnail = item.Thumbnail;
-                                check.BitmapImageAlbum = IMethods.GetImageFromCache("Albums", item.Thumbnail);
+                                existing.Thumbnail = item.Thumbnail;
+                                existing.BitmapImageAlbum = IMethods.GetImageFromCache("Albums", item.Thumbnail);
                             }
 
-                            if (check.Title != item.Title)
-                                check.Title = item.Title;
+                            if (existing.Title != item.Title)
+                                existing.Title = item.Title;
 
-                            if (check.CountSongs != item.CountSongs)
-                                check.SongCounter = item.CountSongs + " " + LocalResource.label_Songs;
+                            if (existing.CountSongs != item.CountSongs)
+                                existing.SongCounter = item.CountSongs + " " + LocalResource.label_Songs;
                         }
                         else
                         {
@@ -193,18 +192,18 @@ public partial class UC_Artist
         }
     }
 
-    private void LoadLatestSongsList(ProfileObject trending)
+    private void LoadLatestSongsList(ProfileObject profile)
     {
         try
         {
             // As with albums, a missing or empty first group hides the panel early.
-            if (!(trending.Data.Latestsongs?.FirstOrDefault()?.Count > 0))
+            if (!(profile.Data.Latestsongs?.FirstOrDefault()?.Count > 0))
             {
                 LatestSongsPanel.Visibility = Visibility.Hidden;
                 return;
             }
 
-            var listLatestUserSongs = trending.Data.Latestsongs?.FirstOrDefault()?.Select(t => new SongDataClass
+            var listLatestUserSongs = profile.Data.Latestsongs?.FirstOrDefault()?.Select(t => new SongDataClass
             {
                 Id = t.Id,
                 Thumbnail = t.Thumbnail,
@@ -262,20 +261,20 @@ public partial class UC_Artist
                     if (!Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute))
                         continue;
 
-                    var check = _latestSongs.FirstOrDefault(x => x.Id == item.Id);
-                    if (check != null)
+                    var existing = _latestSongs.FirstOrDefault(x => x.Id == item.Id);
+                    if (existing != null)
                     {
-                        if (check.Thumbnail != item.Thumbnail)
+                        if (existing.Thumbnail != item.Thumbnail)
                         {
-                            check.Thumbnail = item.Thumbnail;
-                            check.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
+                            existing.Thumbnail = item.Thumbnail;
+                            existing.BitmapImageSong = IMethods.GetImageFromCache("Songs", item.Thumbnail);
                         }
 
-                        if (check.Title != item.Title)
-                            check.Title = item.Title;
+                        if (existing.Title != item.Title)
+                            existing.Title = item.Title;
 
-                        if (check.CategoryName != item.CategoryName)
-                            check.CategoryName = item.CategoryName;
+                        if (existing.CategoryName != item.CategoryName)
+                            existing.CategoryName = item.CategoryName;
                     }
                     else
                     {
@@ -306,17 +305,17 @@ public partial class UC_Artist
         }
     }
 
-    private void LoadPlaylists(ProfileObject trending)
+    private void LoadPlaylists(ProfileObject profile)
     {
         try
         {
-            if (!(trending.Data.Playlists?.FirstOrDefault()?.Count > 0))
+            if (!(profile.Data.Playlists?.FirstOrDefault()?.Count > 0))
             {
                 PlaylistPanel.Visibility = Visibility.Hidden;
                 return;
             }
 
-            var playlistItems = trending.Data.Playlists?.FirstOrDefault()?.Select(playlist => new PlaylistDataClass
+            var playlistItems = profile.Data.Playlists?.FirstOrDefault()?.Select(playlist => new PlaylistDataClass
             {
                 Thumbnail = playlist.Thumbnail,
                 Id = playlist.Id,
@@ -338,17 +337,17 @@ public partial class UC_Artist
             {
                 foreach (var item in playlistItems)
                 {
-                    var check = _playlists.FirstOrDefault(x => x.Id == item.Id);
-                    if (check != null)
+                    var existing = _playlists.FirstOrDefault(x => x.Id == item.Id);
+                    if (existing != null)
                     {
-                        if (check.ThumbnailReady != item.ThumbnailReady)
+                        if (existing.ThumbnailReady != item.ThumbnailReady)
                         {
-                            check.ThumbnailReady = item.ThumbnailReady;
-                            check.BitmapImage = IMethods.GetImageFromCache("Playlists", item.ThumbnailReady);
+                            existing.ThumbnailReady = item.ThumbnailReady;
+                            existing.BitmapImage = IMethods.GetImageFromCache("Playlists", item.ThumbnailReady);
                         }
 
-                        if (check.Name != item.Name)
-                            check.Name = item.Name;
+                        if (existing.Name != item.Name)
+                            existing.Name = item.Name;
                     }
                     else
                     {
@@ -477,66 +476,66 @@ public partial class UC_Artist
             // Only buttons tagged "Play/Stop" are handled here.
             if (!button.Tag.Equals("Play/Stop")) return;
 
-            var index = button.DataContext;
+            var dataContext = button.DataContext;
 
             // ContainerFromItem yields null when the item is not in that list, so a null result
             // moves the search on to the next list.
-            var controlListBoxItem = ListPlaylists.ItemContainerGenerator.ContainerFromItem(index) as ListBoxItem;
-            if (controlListBoxItem != null)
+            var playlistItem = ListPlaylists.ItemContainerGenerator.ContainerFromItem(dataContext) as ListBoxItem;
+            if (playlistItem != null)
             {
-                controlListBoxItem.IsSelected = true;
+                playlistItem.IsSelected = true;
                 // The button must hold a PackIcon; any other content ends the click without
                 // navigating.
-                if (((ContentControl)button).Content is not PackIcon playlistUrl) return;
+                if (button.Content is not PackIcon) return;
 
-                if (controlListBoxItem.DataContext is PlaylistDataClass item)
+                if (playlistItem.DataContext is PlaylistDataClass playlist)
                 {
                     // The item is passed to the new page as JSON, the same way this page receives
                     // its artist.
-                    var data = JsonConvert.SerializeObject(item);
-                    var up = new UC_Playlist(MainContext, data);
-                    MainContext.UC_Append(up);
+                    var playlistJson = JsonConvert.SerializeObject(playlist);
+                    var playlistPage = new UC_Playlist(MainContext, playlistJson);
+                    MainContext.UC_Append(playlistPage);
                 }
 
                 return;
             }
 
-            var listViewItem = ListLatestMusic.ItemContainerGenerator.ContainerFromItem(index) as ListBoxItem;
-            if (listViewItem != null)
+            var songItem = ListLatestMusic.ItemContainerGenerator.ContainerFromItem(dataContext) as ListBoxItem;
+            if (songItem != null)
             {
-                listViewItem.IsSelected = true;
-                if (((ContentControl)button).Content is not PackIcon playlistUrl) return;
+                songItem.IsSelected = true;
+                if (button.Content is not PackIcon) return;
 
-                if (listViewItem.DataContext is SongDataClass latestUserSongs)
+                if (songItem.DataContext is SongDataClass latestSong)
                     Task.Run(() =>
                     {
                         // The song is first shown in the player UI from a mapped SoundDataObject.
                         // Only afterwards, in the continuation, is the queue built from the whole
                         // latest-songs list, starting at the clicked index.
-                        MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(latestUserSongs));
+                        MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(latestSong));
                     }).ContinueWith(i =>
                     {
                         // The queue key combines a fixed prefix with the artist Id, so queues for
                         // different artists stay distinct.
                         MainContext.AudioPlayer.InitializeTracks(_latestSongs, "_latestSongs?UserId=" + _userData.Id,
-                            _latestSongs.IndexOf(latestUserSongs), true);
+                            _latestSongs.IndexOf(latestSong), true);
                     });
 
                 return;
             }
 
             // Latest Album and find page
-            var albumItem = ListAlbums.ItemContainerGenerator.ContainerFromItem(index) as ListBoxItem;
+            var albumItem = ListAlbums.ItemContainerGenerator.ContainerFromItem(dataContext) as ListBoxItem;
             if (albumItem != null)
             {
                 albumItem.IsSelected = true;
-                if (((ContentControl)button).Content is not PackIcon playlistUrl) return;
+                if (button.Content is not PackIcon) return;
 
-                if (albumItem.DataContext is AlbumDataClass item)
+                if (albumItem.DataContext is AlbumDataClass album)
                 {
-                    var data = JsonConvert.SerializeObject(item);
-                    var up = new UC_Album(MainContext, data);
-                    MainContext.UC_Append(up);
+                    var albumJson = JsonConvert.SerializeObject(album);
+                    var albumPage = new UC_Album(MainContext, albumJson);
+                    MainContext.UC_Append(albumPage);
                 }
             }
         }
@@ -563,7 +562,7 @@ public partial class UC_Artist
         try
         {
             // The helper receives this control's Dispatcher so it can return to the UI thread.
-            var dbFunctions = new ApiHelper(MainContext, Dispatcher);
+            var apiHelper = new ApiHelper(MainContext, Dispatcher);
 
             if (_userData != null)
                 if (btnFollow.Content.Equals(LocalResource.btn_Follow))
@@ -571,12 +570,12 @@ public partial class UC_Artist
                     // The label flips before the request is sent, and the request is not awaited.
                     // Its outcome is not reflected back in the button.
                     btnFollow.Content = LocalResource.btn_Following;
-                    dbFunctions.FollowUnfollowUser(_userData.Id.ToString(), true).ConfigureAwait(false);
+                    apiHelper.FollowUnfollowUser(_userData.Id.ToString(), true).ConfigureAwait(false);
                 }
                 else
                 {
                     btnFollow.Content = LocalResource.btn_Follow;
-                    dbFunctions.FollowUnfollowUser(_userData.Id.ToString(), false).ConfigureAwait(false);
+                    apiHelper.FollowUnfollowUser(_userData.Id.ToString(), false).ConfigureAwait(false);
                 }
         }
         catch (Exception exception)

@@ -33,7 +33,7 @@ public partial class UC_Genres
     private readonly MainWindow MainContext;
     public static ObservableCollection<GenresDataClass> _genres = new();
     public static Dictionary<int, ObservableCollection<SongDataClass>> _genresMusicList = new();
-    private static readonly Dictionary<int, int> _previosPlayed = new();
+    private static readonly Dictionary<int, int> _previousPlayed = new();
 
     public UC_Genres(MainWindow main)
     {
@@ -62,7 +62,7 @@ public partial class UC_Genres
                 // With a connection, the genre list is refreshed and the first genre's songs are
                 // loaded, both under the retry policy. The call is not awaited.
                 if (IMethods.CheckForInternetConnection())
-                    PollyController.RunRetryPolicyFunction(new List<Func<Task?>>
+                    PollyController.RunRetryPolicyFunction(new List<Func<Task>>
                     {
                         GetGenresCategories_API, () => GetGenresSongs_API(firstGenre.Id)
                     });
@@ -78,7 +78,7 @@ public partial class UC_Genres
                 // With no cached genres there is no id to load songs for until the genre list is
                 // fetched; the first fetched genre's songs are loaded then.
                 if (IMethods.CheckForInternetConnection())
-                    PollyController.RunRetryPolicyFunction(new List<Func<Task?>>
+                    PollyController.RunRetryPolicyFunction(new List<Func<Task>>
                     {
                         async () =>
                         {
@@ -116,7 +116,7 @@ public partial class UC_Genres
                 return;
             }
 
-            var countList = genres.Data.Select(genre => new GenresDataClass()
+            var list = genres.Data.Select(genre => new GenresDataClass()
             {
                 Id = genre.Id,
                 CateogryName = IMethods.HtmlDecodestring(genre.CateogryName),
@@ -129,28 +129,28 @@ public partial class UC_Genres
             }).ToList();
 
             var urls = new List<string>();
-            countList.ForEach(a => urls.Add(a.BackgroundThumb));
+            list.ForEach(a => urls.Add(a.BackgroundThumb));
             IMethods.SaveToLocal("Genres", urls);
 
             if (_genres.Count != 0)
             {
-                if (countList.Count > 0)
+                if (list.Count > 0)
                 {
                     // Update genres List
-                    foreach (var item in countList)
+                    foreach (var item in list)
                     {
-                        var i = _genres.FirstOrDefault(x => x.Id == item.Id);
-                        if (i != null)
+                        var existing = _genres.FirstOrDefault(x => x.Id == item.Id);
+                        if (existing != null)
                         {
                             // refresh image
-                            if (i.BackgroundThumb != item.BackgroundThumb)
+                            if (existing.BackgroundThumb != item.BackgroundThumb)
                             {
-                                i.BackgroundThumb = item.BackgroundThumb;
-                                i.BitmapImageGenre = IMethods.GetImageFromCache("Genres",item.BackgroundThumb);
+                                existing.BackgroundThumb = item.BackgroundThumb;
+                                existing.BitmapImageGenre = IMethods.GetImageFromCache("Genres",item.BackgroundThumb);
                             }
 
                             // refresh title, decoded when the list was built
-                            if (i.CateogryName != item.CateogryName) i.CateogryName = item.CateogryName;
+                            if (existing.CateogryName != item.CateogryName) existing.CateogryName = item.CateogryName;
                         }
                         else
                         {
@@ -162,14 +162,14 @@ public partial class UC_Genres
 
                     // Drops any cached genre the service no longer returns. This runs after the
                     // insert loop, so new items are never removed.
-                    _genres.RemoveAll(x => countList.All(y => y.Id != x.Id));
+                    _genres.RemoveAll(x => list.All(y => y.Id != x.Id));
                 }
             }
             else
             {
                 // On first load the collection object is replaced, so ItemsSource must be set
                 // again. Otherwise the ListBox keeps showing the old empty instance.
-                _genres = new ObservableCollection<GenresDataClass>(countList);
+                _genres = new ObservableCollection<GenresDataClass>(list);
                 ListGenres.ItemsSource = _genres;
             }
 
@@ -178,10 +178,10 @@ public partial class UC_Genres
             // are decoded a second time here.
             Task.Run(() =>
             {
-                if (countList.Count > 0)
+                if (list.Count > 0)
                 {
                     var sqlEntity = new SqLiteDatabase();
-                    var db = countList.Select(genre => new GenresCategoriesTb
+                    var rows = list.Select(genre => new GenresCategoriesTb
                     {
                         Id = genre.Id,
                         CateogryName = IMethods.HtmlDecodestring(genre.CateogryName),
@@ -190,7 +190,7 @@ public partial class UC_Genres
                         BackgroundThumb = genre.BackgroundThumb,
                         Tracks = genre.Tracks
                     }).ToList();
-                    sqlEntity.Insert_ToGenresCategoriesTable(new ObservableCollection<GenresCategoriesTb>(db));
+                    sqlEntity.Insert_ToGenresCategoriesTable(new ObservableCollection<GenresCategoriesTb>(rows));
                 }
             });
         }
@@ -200,16 +200,11 @@ public partial class UC_Genres
         }
     }
 
-    private async Task? GetGenresCategories_API()
+    private async Task GetGenresCategories_API()
     {
         var (apiStatus, respond) = await RequestsAsync.User.GenresAsync();
-        if (apiStatus != 200 || respond is not GenresObject genres)
-        {
-        }
-        else
-        {
+        if (apiStatus == 200 && respond is GenresObject genres)
             LoadGenresCategoriesList(genres);
-        }
     }
 
     private void GetGenresCategories_Async()
@@ -254,7 +249,7 @@ public partial class UC_Genres
         {
             // Origin of the strip relative to this control. An item whose left edge lies left of
             // it is partly or fully scrolled out.
-            var ds = ListGenres.TransformToAncestor(this).Transform(new System.Windows.Point(0, 0));
+            var listPosition = ListGenres.TransformToAncestor(this).Transform(new System.Windows.Point(0, 0));
             // Walks from the end so the nearest hidden item to the left is scrolled into view.
             // ContainerFromIndex returns null for items that have not been generated, which makes
             // the next line throw; that is caught below.
@@ -263,7 +258,7 @@ public partial class UC_Genres
                 var container = ListGenres.ItemContainerGenerator.ContainerFromIndex(i) as ListBoxItem;
 
                 var topLeft = container.TransformToAncestor(this).Transform(new System.Windows.Point(0, 0));
-                if (!(topLeft.X < ds.X)) continue;
+                if (!(topLeft.X < listPosition.X)) continue;
 
                 ListGenres.ScrollIntoView(ListGenres.Items[i]);
                 break;
@@ -279,8 +274,8 @@ public partial class UC_Genres
     {
         try
         {
-            var ds = ListGenres.TransformToAncestor(this);
-            var topLeftForList = ds.Transform(new System.Windows.Point(0, 0));
+            var listTransform = ListGenres.TransformToAncestor(this);
+            var listPosition = listTransform.Transform(new System.Windows.Point(0, 0));
 
             for (var i = 0; i < ListGenres.Items.Count; i++)
             {
@@ -289,7 +284,7 @@ public partial class UC_Genres
                 var topLeft = container.TransformToAncestor(this).Transform(new System.Windows.Point(0, 0));
                 // Skips every item that fits fully within the visible width. The first one
                 // crossing the right edge is scrolled into view.
-                if (topLeft.X + container.ActualWidth <= topLeftForList.X + ListGenres.ActualWidth) continue;
+                if (topLeft.X + container.ActualWidth <= listPosition.X + ListGenres.ActualWidth) continue;
 
                 ListGenres.ScrollIntoView(ListGenres.Items[i]);
                 break;
@@ -327,7 +322,7 @@ public partial class UC_Genres
                 return;
             }
 
-            var countList = musicList.Select(t => new SongDataClass
+            var list = musicList.Select(t => new SongDataClass
             {
                 ItunesAffiliateUrl = t.ItunesAffiliateUrl,
                 ThumbnailOriginal = t.ThumbnailOriginal,
@@ -398,34 +393,34 @@ public partial class UC_Genres
             }).ToList();
 
             var urls = new List<string>();
-            countList.ForEach(a => urls.Add(a.Thumbnail));
+            list.ForEach(a => urls.Add(a.Thumbnail));
             IMethods.SaveToLocal("Songs", urls);
 
             if (_genresMusicList.ContainsKey(id))
             {
-                if (countList.Count > 0)
+                if (list.Count > 0)
                 {
                     //Update Genres Songs List
-                    foreach (var item in countList)
+                    foreach (var item in list)
                     {
                         //check empty AudioLocation
                         if (!Uri.IsWellFormedUriString(item.AudioLocation, UriKind.RelativeOrAbsolute)) continue;
 
-                        var i = _genresMusicList[id].FirstOrDefault(x => x.Id == item.Id);
-                        if (i != null)
+                        var existing = _genresMusicList[id].FirstOrDefault(x => x.Id == item.Id);
+                        if (existing != null)
                         {
                             // refresh image
-                            if (i.Thumbnail != item.Thumbnail)
+                            if (existing.Thumbnail != item.Thumbnail)
                             {
-                                i.Thumbnail = item.Thumbnail;
-                                i.BitmapImageSong = IMethods.GetImageFromCache("Songs",item.Thumbnail);
+                                existing.Thumbnail = item.Thumbnail;
+                                existing.BitmapImageSong = IMethods.GetImageFromCache("Songs",item.Thumbnail);
                             }
 
                             // refresh title, decoded when the list was built
-                            if (i.Title != item.Title) i.Title = item.Title;
+                            if (existing.Title != item.Title) existing.Title = item.Title;
 
                             // refresh CategoryName
-                            if (i.CategoryName != item.CategoryName) i.CategoryName = item.CategoryName;
+                            if (existing.CategoryName != item.CategoryName) existing.CategoryName = item.CategoryName;
                         }
                         else
                         {
@@ -435,16 +430,16 @@ public partial class UC_Genres
 
                     // Removal compares against the full response, including rows skipped above for
                     // bad audio locations, so such rows already in the list are kept.
-                    _genresMusicList[id].RemoveAll(x => countList.All(y => y.Id != x.Id));
+                    _genresMusicList[id].RemoveAll(x => list.All(y => y.Id != x.Id));
                 }
             }
             else
             {
                 // A new genre list is filtered once here. The refresh branch filters per item
                 // instead.
-                countList.RemoveAll(soundData => !Uri.IsWellFormedUriString(soundData.AudioLocation, UriKind.RelativeOrAbsolute));
+                list.RemoveAll(soundData => !Uri.IsWellFormedUriString(soundData.AudioLocation, UriKind.RelativeOrAbsolute));
 
-                _genresMusicList.Add(id, new ObservableCollection<SongDataClass>(countList));
+                _genresMusicList.Add(id, new ObservableCollection<SongDataClass>(list));
 
                 // The list is shown only for the genre now selected (or the first one, before any
                 // is selected), so a late answer for another genre changes nothing on screen. On
@@ -464,7 +459,7 @@ public partial class UC_Genres
         }
     }
 
-    private async Task? GetGenresSongs_API(int id)
+    private async Task GetGenresSongs_API(int id)
     {
         try
         {
@@ -492,9 +487,9 @@ public partial class UC_Genres
                 .GetTracksByGenresAsync(id.ToString(), "15", "0");
             if (apiStatus.Equals(200))
             {
-                if (respond is GetTracksByGenresObject musicList)
+                if (respond is GetTracksByGenresObject tracks)
                 {
-                    LoadGenreSongsList(musicList, id);
+                    LoadGenreSongsList(tracks, id);
                 }
             }
         }
@@ -518,7 +513,7 @@ public partial class UC_Genres
 
                 // Each selection also refetches the genre list along with that genre's songs.
                 if (IMethods.CheckForInternetConnection())
-                    PollyController.RunRetryPolicyFunction(new List<Func<Task?>>
+                    PollyController.RunRetryPolicyFunction(new List<Func<Task>>
                     {
                         GetGenresCategories_API, () => GetGenresSongs_API(_selectedGenreId)
                     });
@@ -560,20 +555,20 @@ public partial class UC_Genres
                 // yet": LastOrDefault on an empty dictionary gives key 0. The last entry in
                 // insertion order is taken as the row that was playing. Its icon is set back to
                 // Play before the new row is marked.
-                if (!_previosPlayed.Keys.LastOrDefault().Equals(0))
+                if (!_previousPlayed.Keys.LastOrDefault().Equals(0))
                 {
                     // Looks up the earlier row by its stored index into that genre's list. A refresh
                     // may have shifted or shortened that list since, so a row no longer there is
                     // passed over, and the row found is only ever set back to Play.
-                    var previosPlayed = _genresMusicList[_previosPlayed.LastOrDefault().Key].ElementAtOrDefault(_previosPlayed.LastOrDefault().Value);
-                    if (previosPlayed != null)
-                        previosPlayed.isPlaying = MaterialDesignThemes.Wpf.PackIconKind.Play;
+                    var previousPlayed = _genresMusicList[_previousPlayed.LastOrDefault().Key].ElementAtOrDefault(_previousPlayed.LastOrDefault().Value);
+                    if (previousPlayed != null)
+                        previousPlayed.isPlaying = MaterialDesignThemes.Wpf.PackIconKind.Play;
                 }
 
                 // Keeps only the row played last, so the "last" entry is always the genre played
                 // most recently (a removed key may come back in its old place, not at the end).
-                _previosPlayed.Clear();
-                _previosPlayed.Add(genreId, index);
+                _previousPlayed.Clear();
+                _previousPlayed.Add(genreId, index);
 
                 // The icon flips on every click, so clicking the same row twice leaves it showing
                 // Pause, then Play. The earlier-row reset above also runs for the same row, so a
@@ -600,7 +595,7 @@ public partial class UC_Genres
         return Color.FromArgb(color.A, color.R, color.G, color.B);
     }
 
-    private void ButtonBase_OnClick(object sender, System.Windows.RoutedEventArgs e)
+    private void BtnFavorite_OnClick(object sender, System.Windows.RoutedEventArgs e)
     {
         try
         {
@@ -619,7 +614,7 @@ public partial class UC_Genres
                 // The heart colour is flipped from the current IsFavoriated value before the
                 // request. IsFavoriated is not changed here, so repeated clicks show the same
                 // colour unless the API helper updates it.
-                genreSong.FavoritedColor = (!(genreSong.IsFavoriated.HasValue && genreSong.IsFavoriated.Value))
+                genreSong.FavoritedColor = genreSong.IsFavoriated != true
                     ? new SolidColorBrush(IMethods.ConvertStringToColor("#e32636"))
                     : new SolidColorBrush(Colors.Gray);
             });

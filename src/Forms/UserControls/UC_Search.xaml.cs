@@ -50,48 +50,48 @@ public partial class UC_Search : UserControl
             var item = playButton.DataContext;
 
             //>> Songs Tracks
-            if (ListSearchedSongs.ItemContainerGenerator.ContainerFromItem(item) is ListBoxItem container)
+            if (ListSearchedSongs.ItemContainerGenerator.ContainerFromItem(item) is ListBoxItem songContainer)
             {
                 // Select the row so the song being played is highlighted.
-                container.IsSelected = true;
+                songContainer.IsSelected = true;
 
-                var dataContext = container.DataContext;
-                if (dataContext is SongDataClass favorite)
+                var dataContext = songContainer.DataContext;
+                if (dataContext is SongDataClass song)
                 {
-                    var index = _searchedSongs.IndexOf(favorite);
+                    var index = _searchedSongs.IndexOf(song);
 
                     // Showing the song runs on a pool thread so the click handler returns at once.
-                    Task.Run(() => { MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(favorite)); })
+                    Task.Run(() => { MainContext.DisplaySongOnUi(ClassMapper.Mapper?.Map<SoundDataObject>(song)); })
                         .ContinueWith((i) =>
                         {
                             // Queue the chosen song and every song after it in the current list.
                             // With 10 results and the third song chosen (index 2), GetRange(2, 8)
                             // queues 8 songs starting at that one. This runs only after the
                             // display task finishes.
-                            MainContext.AudioPlayer.InitializeTracks(new System.Collections.ObjectModel.ObservableCollection<SongDataClass>(_searchedSongs.ToList().GetRange(index, _searchedSongs.Count - index)), "_searchedSongs", 0);
+                            MainContext.AudioPlayer.InitializeTracks(new ObservableCollection<SongDataClass>(_searchedSongs.ToList().GetRange(index, _searchedSongs.Count - index)), "_searchedSongs", 0);
                         });
                 }
             }
 
 
             //>> Albums Tracks
-            if (ListSearchedAlbums.ItemContainerGenerator.ContainerFromItem(item) is not ListBoxItem container2)
+            if (ListSearchedAlbums.ItemContainerGenerator.ContainerFromItem(item) is not ListBoxItem albumContainer)
                 return;
 
-            container2.IsSelected = true;
+            albumContainer.IsSelected = true;
 
             // Only a button holding a PackIcon opens the album page.
             if (playButton.Content is not PackIcon)
                 return;
 
-            if (container2.DataContext is not AlbumDataClass albumObject)
+            if (albumContainer.DataContext is not AlbumDataClass album)
                 return;
 
             // The whole album object goes to the album page as a JSON string, not just its id.
-            var id = JsonConvert.SerializeObject(albumObject);
+            var albumJson = JsonConvert.SerializeObject(album);
 
-            var ucProfile = new UC_Album(MainContext, id);
-            MainContext.UC_Append(ucProfile);
+            var albumPage = new UC_Album(MainContext, albumJson);
+            MainContext.UC_Append(albumPage);
         }
         catch (Exception ex)
         {
@@ -204,15 +204,13 @@ public partial class UC_Search : UserControl
             IMethods.SaveToLocal("Songs", urls);
 
             //Remove All not Http Link 
-            foreach (var a in listSongs.ToList().Where(a => !Uri.IsWellFormedUriString(a.AudioLocation, UriKind.RelativeOrAbsolute)))
+            foreach (var song in listSongs.ToList().Where(song => !Uri.IsWellFormedUriString(song.AudioLocation, UriKind.RelativeOrAbsolute)))
             {
-                listSongs.Remove(a);
+                listSongs.Remove(song);
             }
 
-            var listSongsobvs = new System.Collections.ObjectModel.ObservableCollection<SongDataClass>(listSongs);
-
             //set song list
-            _searchedSongs = listSongsobvs;
+            _searchedSongs = new ObservableCollection<SongDataClass>(listSongs);
             // The field now holds a new collection, so the list must be rebound. The binding made
             // in the constructor still points at the old collection.
             ListSearchedSongs.ItemsSource = _searchedSongs;
@@ -249,10 +247,8 @@ public partial class UC_Search : UserControl
             listAlbums.ForEach(a => urls.Add(a.Thumbnail));
             IMethods.SaveToLocal("Albums", urls);
 
-            var listAlbumsobvs = new System.Collections.ObjectModel.ObservableCollection<AlbumDataClass>(listAlbums);
-
             //set album list
-            _searchedAlbums = listAlbumsobvs;
+            _searchedAlbums = new ObservableCollection<AlbumDataClass>(listAlbums);
             // Rebind because the field was replaced with a new collection.
             ListSearchedAlbums.ItemsSource = _searchedAlbums;
         }
@@ -309,10 +305,8 @@ public partial class UC_Search : UserControl
             listArtist.ForEach(a => urls.Add(a.Avatar));
             IMethods.SaveToLocal("Users", urls);
 
-            var listArtistobvs = new System.Collections.ObjectModel.ObservableCollection<UserDataClass>(listArtist);
-
             //set artist list
-            _searchedArtists = listArtistobvs;
+            _searchedArtists = new ObservableCollection<UserDataClass>(listArtist);
             // Rebind because the field was replaced with a new collection.
             ListSearchedArtists.ItemsSource = _searchedArtists;
         }
@@ -326,18 +320,18 @@ public partial class UC_Search : UserControl
     {
         try
         {
-            if (ListSearchedArtists.SelectedItem is not UserDataClass item)
+            if (ListSearchedArtists.SelectedItem is not UserDataClass artist)
                 return;
             // The whole artist object goes to the artist page as a JSON string.
-            var id = JsonConvert.SerializeObject(item);
+            var artistJson = JsonConvert.SerializeObject(artist);
 
             // Clearing the selection lets the same artist be picked again and still raise
             // SelectionChanged. Setting it to null re-enters this handler, which then stops at the
             // type check above.
             ListSearchedArtists.SelectedItem = null;
 
-            var ucProfile = new UC_Artist(MainContext, id);
-            MainContext.UC_Append(ucProfile);
+            var artistPage = new UC_Artist(MainContext, artistJson);
+            MainContext.UC_Append(artistPage);
         }
         catch (Exception ex)
         {
