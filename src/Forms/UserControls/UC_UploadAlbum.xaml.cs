@@ -283,7 +283,7 @@ namespace DeepSoundDesktop.Forms.UserControls
             OpenImageUploader(false, sender);
         }
 
-        private async void OpenImageUploader(bool isForAlbum, object? sender = null)
+        private async void OpenImageUploader(bool isForAlbum, object sender = null)
         {
             try
             {
@@ -358,7 +358,7 @@ namespace DeepSoundDesktop.Forms.UserControls
         [System.Runtime.InteropServices.DllImport("gdi32.dll")]
         private static extern bool DeleteObject(IntPtr hObject);
 
-        private async Task UploadSongImage(string path, bool isForAlbum, SongViewModel? songViewModel = null)
+        private async Task UploadSongImage(string path, bool isForAlbum, SongViewModel songViewModel = null)
         {
             var (apiStatus, respond) = await RequestsAsync.Tracks.UploadThumbnailAsync(path);
             if (apiStatus.Equals(200))
