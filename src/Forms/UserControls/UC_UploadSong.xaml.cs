@@ -416,7 +416,7 @@ public partial class UC_UploadSong : INotifyPropertyChanged
         var index = comboBox.SelectedIndex;
         // SelectedValue is the display text ("Free" or "$4.99"). What is sent is the raw price
         // looked up by index in OnSelection.
-        var value = (string)comboBox.SelectedValue;
+        var value = comboBox.SelectedValue.ToString();
 
         OnSelection(index, value);
     }
